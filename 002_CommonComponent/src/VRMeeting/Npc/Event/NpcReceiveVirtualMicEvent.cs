@@ -1,0 +1,18 @@
+using UnityEngine;
+using VRMeeting.Room;
+
+namespace VRMeeting.Npc.Event
+{
+    /// <summary>
+    /// Carries a virtual-mic clip for the NPC avatar to play.
+    /// </summary>
+    public class  NpcReceiveVirtualMicEvent
+    {
+        public AudioClip audioClip;
+
+        public NpcReceiveVirtualMicEvent(AudioClip audioClip)
+        {
+            this.audioClip = audioClip;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using VRMeeting.Room;
+
+namespace VRMeeting.Npc.Event
+{
+    /// <summary>
+    /// Requests that the NPC stop its current audio.
+    /// </summary>
+    public class  NpcResetToStartEvent
+    {
+    }
+}

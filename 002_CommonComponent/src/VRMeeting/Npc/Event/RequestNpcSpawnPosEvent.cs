@@ -1,0 +1,12 @@
+using UnityEngine;
+using VRMeeting.Room;
+
+namespace VRMeeting.Npc.Event
+{
+    /// <summary>
+    /// Asks the spawn-point object to report its transform.
+    /// </summary>
+    public class  RequestNpcSpawnPosEvent
+    {
+    }
+}
