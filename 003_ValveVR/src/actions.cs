@@ -3,6 +3,17 @@ using Valve.VR;
 namespace Valve.VR
 {
 	/// <summary>
+	/// Typed view of the "default" set, with the two actions the controller managers read: the hand
+	/// pose and the haptic output.
+	/// </summary>
+	public class SteamVR_Input_ActionSet_default : SteamVR_ActionSet
+	{
+		public virtual SteamVR_Action_Pose Pose { get { return SteamVR_Actions.default_Pose; } }
+		public virtual SteamVR_Action_Vibration Haptic { get { return SteamVR_Actions.default_Haptic; } }
+
+	}
+
+	/// <summary>
 	/// Typed view of the "buggy" action set. Each property reads the shared static action in
 	/// SteamVR_Actions on every access, so all instances of this class return the same action
 	/// objects; nothing is stored per instance.
