@@ -3,7 +3,6 @@ using System.Collections;
 using System.Runtime.InteropServices;
 using Org.BouncyCastle.Security;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.Networking;
 
 namespace VRAvatar.Networking
@@ -12,7 +11,7 @@ namespace VRAvatar.Networking
     {
         private static readonly string TAG = typeof(AvatarEncryptUtility).Name;
 
-        private static readonly string _AESKey = @"YOUR_BASE64_AES_256_KEY_HERE";
+        private static readonly string _AESKey = Environment.GetEnvironmentVariable("AVATAR_AES_KEY") ?? @"YOUR_BASE64_AES_256_KEY_HERE";
         private static readonly string _RandomAlgorithm = "SHA1PRNG";
         private static readonly string _CipherAlgorithm = "AES/GCM/NoPadding";
         private static readonly int _MacSize = 128;
@@ -106,9 +105,11 @@ namespace VRAvatar.Networking
                 _random.NextBytes(byteIv);
                 encodedIv = Convert.ToBase64String(byteIv);
                 var sTag = new byte[_TagLength];
-                var encryptedBytes  = new byte[srcBytes.Length];
+                var encryptedBytes  = new byte[srcBytes.Length + _TagLength];
                 if (aes_gcm_encrypt(srcBytes, srcBytes.Length, byteKey, byteIv, byteIv.Length, sTag, encryptedBytes) > 0)
                 {
+                    // The tag follows the ciphertext, where OpensslDecrypt reads it.
+                    Array.Copy(sTag, 0, encryptedBytes, srcBytes.Length, _TagLength);
                     return encryptedBytes;
                 }
                 return null;
