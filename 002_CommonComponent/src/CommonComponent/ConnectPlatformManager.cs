@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using CommonComponent.LogManager;
-using UniRx;
-using UnityEngine.Networking;
-using UnityEngine.UI;
 
 namespace CommonComponent
 {
