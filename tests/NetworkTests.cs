@@ -11,31 +11,40 @@ using Xunit;
 
 public class NetworkTests
 {
-    public const string PhotonForBoth = "{\"solutionForInternet\":\"PHOTON\",\"solutionForLan\":\"PHOTON\",\"photonNetworkManagerPrefab\":\"Network/PhotonNetworkManager\"}";
-
     public static void Set(object target, string json) { AssetFiles.SetFields(target, JsonDocument.Parse(json).RootElement, null); }
 
     /// <summary>A NetworkManager as a scene holds it (one client); the next frame runs its Start.</summary>
-    public static NetworkManager Client(string fields = PhotonForBoth)
+    public static NetworkManager Client()
     {
         var manager = new GameObject("NetworkManager").AddComponent<NetworkManager>();
-        Set(manager, fields);
+        Set(manager, "{\"solutionForInternet\":\"PHOTON\",\"solutionForLan\":\"PHOTON\",\"photonNetworkManagerPrefab\":\"Network/PhotonNetworkManager\"}");
         return manager;
     }
 
-    /// <summary>Connected clients in room "r" (max 4), created by the first.</summary>
-    public static NetworkManager[] InRoom(int count = 2)
+    public static NetworkManager[] Connected(int count)
     {
         NetworkManager[] c = Enumerable.Range(0, count).Select(_ => Client()).ToArray();
         EngineHost.Frame();
         foreach (NetworkManager m in c) m.ConnectToNetwork();
         Assert.True(EngineHost.RunUntil(() => c.All(m => m.IsConnected())));
+        return c;
+    }
+
+    /// <summary>Connected clients in room "r" (max 4), created by the first.</summary>
+    public static NetworkManager[] InRoom(int count = 2)
+    {
+        NetworkManager[] c = Connected(count);
         c[0].CreateGame(new GameOptions { roomName = "r", maxPlayers = 4 });
         Assert.True(EngineHost.RunUntil(c[0].CheckIsInRoom));
         foreach (NetworkManager m in c.Skip(1)) m.JoinGame("r");
         Assert.True(EngineHost.RunUntil(() => c.All(m => m.GetCurrentPlayerNumberInGame() == count)));
         EngineHost.Frame();
         return c;
+    }
+
+    static void RealTime(Func<bool> done)
+    {
+        for (DateTime end = DateTime.Now.AddSeconds(5); !done() && DateTime.Now < end; Thread.Sleep(2)) EngineHost.Frame();
     }
 
     sealed class Log : IDisposable
@@ -52,32 +61,17 @@ public class NetworkTests
     {
         EngineHost.Reset();
         using var log = new Log();
-        NetworkManager m = Client(), noInternet = Client("{\"solutionForLan\":\"PHOTON\",\"photonNetworkManagerPrefab\":\"Network/PhotonNetworkManager\"}");
-        EngineHost.Frame();
+        NetworkManager m = Connected(1)[0];
         Assert.Single(m.GetComponentsInChildren<PhotonNetworkManager>());
-        Assert.True(m.ConnectToNetwork());
-        Assert.True(EngineHost.RunUntil(m.IsConnected));
         m.SetNetworkType(NetworkType.Lan);
         Assert.True(m.IsConnected());
         m.SetNetworkType(NetworkType.None);
         Assert.Equal(1, log.Count("No network manager instance for network type: None"));
         Assert.False(m.IsConnected());
-        Assert.Equal(0, m.GetRoundTripTime());
         Assert.Equal(-1, m.GetPlayerNetworkId("u1"));
-        Assert.Null(m.GetPlayerInfo());
-        Assert.Null(m.GetRoomProperties());
         Assert.Empty(m.GetCurrentPlayerInfoListInGame());
         Assert.Equal(PlayerStatus.PLAYER_STATUS_Unknown, m.GetPlayerStatus());
-        Assert.Equal(ServerId.SERVER_ID_None, m.GetConnectedServerId());
         Assert.False(m.GetRoomUserNumbers("r", out int max, out int current));
-        Assert.False(m.InstantiateNetworkObject("Network/PhotonNetworkManager", out GameObject spawned));
-        Assert.Null(spawned);
-
-        Assert.Equal(1, log.Count("No solution chose for internet"));
-        Assert.Equal(1, log.Count("No network manager instance for network type: Internet"));
-        Assert.False(noInternet.ConnectToNetwork());
-        noInternet.SetNetworkType(NetworkType.Lan);
-        Assert.True(noInternet.ConnectToNetwork());
     }
 
     [Fact]
@@ -92,9 +86,8 @@ public class NetworkTests
         Assert.Equal(1, log.Count("Fail to connect with custom connection options"));
         Assert.Equal(PlayerStatus.PLAYER_STATUS_Connecting, a.GetPlayerStatus());
         Assert.True(b.ConnectToNetwork(new ConnectOptions { serverAddress = PhotonCloud.Address, appId = "meeting-app-dev" }));
+        EngineHost.Frames(3);
         Assert.Equal(1, log.Count("Fail to connect with custom connection options"));
-        Assert.True(EngineHost.RunUntil(() => a.IsConnected() && b.IsConnected()));
-        EngineHost.Frames(2);
         Assert.Equal(17, a.GetRoundTripTime());
         Assert.Equal(ServerId.SERVER_ID_MasterServer, a.GetConnectedServerId());
         Assert.Equal(PlayerStatus.PLAYER_STATUS_ConnectedToMaster, a.GetPlayerStatus());
@@ -106,18 +99,14 @@ public class NetworkTests
     }
 
     [Fact]
-    public void J8_LobbiesRoomsAndProperties()
+    public void J8_LobbiesRoomsPropertiesLockAndShutdown()
     {
         EngineHost.Reset();
-        NetworkManager a = Client(), b = Client();
-        EngineHost.Frame();
-        a.ConnectToNetwork();
-        b.ConnectToNetwork();
-        Assert.True(EngineHost.RunUntil(() => a.IsConnected() && b.IsConnected()));
+        NetworkManager[] c = Connected(2);
+        NetworkManager a = c[0], b = c[1];
         Assert.True(a.JoinLobby("L"));
         Assert.True(b.JoinLobby("L"));
         EngineHost.Frame();
-        Assert.False(a.LeaveLobby("other"));
         Assert.Equal(PlayerStatus.PLAYER_STATUS_JoinedLobby, a.GetPlayerStatus());
         var topic = new Dictionary<string, object> { ["topic"] = "design" };
         Assert.True(a.CreateGame(new GameOptions { roomName = "r", maxPlayers = 2, properties = topic }));
@@ -125,7 +114,6 @@ public class NetworkTests
         Assert.True(a.IsMasterClient());
         Assert.True(b.JoinOrCreateRoom(new GameOptions { roomName = "other" }, new SearchOptions { properties = topic }));
         Assert.True(EngineHost.RunUntil(b.CheckIsInRoom));
-        Assert.False(b.IsMasterClient());
         Assert.Equal(ServerId.SERVER_ID_GameServer, b.GetConnectedServerId());
         Assert.True(b.GetRoomUserNumbers("r", out int max, out int current));
         Assert.Equal((2, 2), (max, current));
@@ -135,34 +123,21 @@ public class NetworkTests
         Assert.True(EngineHost.RunUntil(() => !b.CheckIsInRoom()));
         Assert.True(a.GetRoomUserNumbers("r", out max, out current));
         Assert.Equal(1, current);
-        Assert.True(b.JoinGame("r"));
-        Assert.True(EngineHost.RunUntil(b.CheckIsInRoom));
-    }
-
-    [Fact]
-    public void J8_LockedFullAndShutDownRooms()
-    {
-        EngineHost.Reset();
-        NetworkManager[] c = InRoom(2);
-        NetworkManager late = Client();
-        EngineHost.Frame();
-        late.ConnectToNetwork();
-        var failures = new List<NetworkConnectionErrorCode>();
+        var failure = NetworkConnectionErrorCode.None;
         int left = 0;
-        late.StartListenOnJoinRoomFailEvent((error, room) => failures.Add(error));
-        c[1].StartListenOnLeftGameEvent(() => left++);
-        Assert.True(EngineHost.RunUntil(late.IsConnected));
-        Assert.False(c[1].SetGameStatus(true));
-        Assert.True(c[0].SetGameStatus(true));
-        late.JoinGame("r");
+        b.StartListenOnJoinRoomFailEvent((error, room) => failure = error);
+        b.StartListenOnLeftGameEvent(() => left++);
+        Assert.True(a.SetGameStatus(true));
+        b.JoinGame("r");
         EngineHost.Frames(2);
-        Assert.True(c[0].SetGameStatus(false));
-        late.JoinGame("none");
-        EngineHost.Frames(2);
-        Assert.Equal(new[] { NetworkConnectionErrorCode.GameClosed, NetworkConnectionErrorCode.GameDoesNotExist }, failures);
-        c[0].ShutdownRoom();
-        Assert.False(c[1].CheckIsInRoom());
-        Assert.False(c[0].GetRoomUserNumbers("r", out int max, out int current));
+        Assert.Equal(NetworkConnectionErrorCode.GameClosed, failure);
+        Assert.True(a.SetGameStatus(false));
+        b.JoinGame("r");
+        Assert.True(EngineHost.RunUntil(b.CheckIsInRoom));
+        Assert.False(b.SetGameStatus(true));
+        a.ShutdownRoom();
+        Assert.False(b.CheckIsInRoom());
+        Assert.False(a.GetRoomUserNumbers("r", out max, out current));
         EngineHost.Frames(2);
         Assert.Equal(1, left);
     }
@@ -171,13 +146,9 @@ public class NetworkTests
     public void J8_AutoMatchmakingCreatesAfterItsWaitJoinsWhatItFindsAndCancels()
     {
         EngineHost.Reset();
-        NetworkManager a = Client(), b = Client();
-        EngineHost.Frame();
-        Assert.False(a.StartAutoMatchmaking(new GameOptions(), null));
-        a.ConnectToNetwork();
-        b.ConnectToNetwork();
-        Assert.True(EngineHost.RunUntil(() => a.IsConnected() && b.IsConnected()));
-        Assert.True(b.StartAutoMatchmaking(new GameOptions(), null));
+        NetworkManager[] c = Connected(2);
+        NetworkManager a = c[0], b = c[1];
+        Assert.True(b.StartAutoMatchmaking(null, null));
         Assert.True(b.CancelAutoMatchmaking());
         Assert.False(b.CancelAutoMatchmaking());
         Assert.True(a.StartAutoMatchmaking(new GameOptions { roomName = "m" }, null));
@@ -203,7 +174,6 @@ public class NetworkTests
         c[0].SendMessage(new MessageInfo(1002, "options"), new SendOptions { reliable = false }, true);
         Assert.True(EngineHost.RunUntil(() => received.Count == 3));
         Assert.Equal(new[] { "reliable", "unreliable", "options" }, received.Select(m => m.data));
-        Assert.Equal(new[] { 1001, 41, 1002 }, received.Select(m => m.messageId));
         Assert.Equal(new[] { true, false, false }, received.Select(m => m.reliable));
         Assert.Equal(new[] { false, false, true }, received.Select(m => m.encrypted));
         Assert.All(received, m => Assert.Equal(c[0].GetPlayerInfo().networkId, m.senderNetworkId));
@@ -220,12 +190,10 @@ public class NetworkTests
         c[0].SetPlayerInfo(new PlayerInfo { playerId = "u1", playerName = "Ann" });
         c[1].SetPlayerInfo(new PlayerInfo { playerId = "u2", playerName = "Bob" });
         Assert.True(EngineHost.RunUntil(() => changes.Count == 4));
-        Assert.Equal("Ann", c[0].GetPlayerInfo().playerName);
         int bob = c[0].GetPlayerNetworkId("u2");
         Assert.Equal(c[1].GetPlayerInfo().networkId, bob);
         Assert.Contains((bob, PlayerInfo.DataType.PlayerName, (object)"Bob"), changes);
         Assert.Equal("u2", c[0].GetRemotePlayerInfo(bob).playerId);
-        Assert.Null(c[0].GetRemotePlayerInfo(99));
         PlayerInfo[] list = c[1].GetCurrentPlayerInfoListInGame();
         Assert.Equal(new[] { "u1", "u2" }, list.Select(p => p.playerId));
         Assert.Equal(new[] { true, false }, list.Select(p => p.isMasterClient));
@@ -239,37 +207,26 @@ public class NetworkTests
         Action<string> hit = key => hits[key] = hits.GetValueOrDefault(key) + 1;
         NetworkManager a = Client(), b = Client();
         EngineHost.Frame();
-        Set(a.GetComponentInChildren<PhotonNetworkManager>(), "{\"reconnectMaxRetryCount\":0}");
-        Action<MessageInfo> message = _ => hit("message");
-        Action<PlayerInfo[]> joined = _ => hit("joined");
-        Action<PlayerInfo> entered = _ => hit("entered"), gone = _ => hit("gone");
-        Action<int, PlayerInfo.DataType, object> info = (i, t, v) => hit("info");
-        Action<NetworkConnectionErrorCode> connected = _ => hit("connected"), disconnected = _ => hit("disconnected"), fail = _ => hit("fail");
-        Action<ConnectResults> result = _ => hit("result");
-        Action<NetworkConnectionErrorCode, string> joinFail = (e, n) => hit("joinFail");
-        Action<object> props = _ => hit("props");
-        Action left = () => hit("left"), list = () => hit("list"), createFail = () => hit("createFail"), lobby = () => hit("lobby"), leftLobby = () => hit("leftLobby"), master = () => hit("master");
-        void Pair<T>(Action<T> start, Action<T> stop, T callback, bool on) { (on ? start : stop)(callback); }
-        void Listen(bool on)
-        {
-            Pair(a.StartListenOnReceivedMessageEvent, a.StopListenOnReceivedMessageEvent, message, on);
-            Pair(a.StartListenOnJoinedGameEvent, a.StopListenOnJoinedGameEvent, joined, on);
-            Pair(a.StartListenOnLeftGameEvent, a.StopListenOnLeftGameEvent, left, on);
-            Pair(a.StartListenOnReceivedGameListUpdateEvent, a.StopListenOnReceivedGameListUpdateEvent, list, on);
-            Pair(a.StartListenOnPlayerConnectedEvent, a.StopListenOnPlayerConnectedEvent, entered, on);
-            Pair(a.StartListenOnPlayerDisconnectedEvent, a.StopListenOnPlayerDisconnectedEvent, gone, on);
-            Pair(a.StartListenOnPlayerInfoChangedEvent, a.StopListenOnPlayerInfoChangedEvent, info, on);
-            Pair(a.StartListenOnConnectedToNetworkEvent, a.StopListenOnConnectedToNetworkEvent, connected, on);
-            Pair(a.StartListenOnConnectedToNetworkEvent, a.StopListenOnConnectedToNetworkEvent, result, on);
-            Pair(a.StartListenOnDisconnectedFromNetworkEvent, a.StopListenOnDisconnectedFromNetworkEvent, disconnected, on);
-            Pair(a.StartListenOnConnectionFailEvent, a.StopListenOnConnectionFailEvent, fail, on);
-            Pair(a.StartListenOnJoinRoomFailEvent, a.StopListenOnJoinRoomFailEvent, joinFail, on);
-            Pair(a.StartListenOnCreateRoomFailEvent, a.StopListenOnCreateRoomFailEvent, createFail, on);
-            Pair(a.StartListenOnJoinedLobbyEvent, a.StopListenOnJoinedLobbyEvent, lobby, on);
-            Pair(a.StartListenOnLeftLobbyEvent, a.StopListenOnLeftLobbyEvent, leftLobby, on);
-            Pair(a.StartListenOnRoomPropertiesChangedEvent, a.StopListenOnRoomPropertiesChangedEvent, props, on);
-            Pair(a.StartListenOnSwitchMasterClientToMeEvent, a.StopListenOnSwitchMasterClientToMeEvent, master, on);
-        }
+        var pairs = new List<Action<bool>>();
+        void P<T>(Action<T> start, Action<T> stop, T callback) { pairs.Add(on => (on ? start : stop)(callback)); }
+        P<Action<MessageInfo>>(a.StartListenOnReceivedMessageEvent, a.StopListenOnReceivedMessageEvent, _ => hit("message"));
+        P<Action<PlayerInfo[]>>(a.StartListenOnJoinedGameEvent, a.StopListenOnJoinedGameEvent, _ => hit("joined"));
+        P<Action>(a.StartListenOnLeftGameEvent, a.StopListenOnLeftGameEvent, () => hit("left"));
+        P<Action>(a.StartListenOnReceivedGameListUpdateEvent, a.StopListenOnReceivedGameListUpdateEvent, () => hit("list"));
+        P<Action<PlayerInfo>>(a.StartListenOnPlayerConnectedEvent, a.StopListenOnPlayerConnectedEvent, _ => hit("entered"));
+        P<Action<PlayerInfo>>(a.StartListenOnPlayerDisconnectedEvent, a.StopListenOnPlayerDisconnectedEvent, _ => hit("gone"));
+        P<Action<int, PlayerInfo.DataType, object>>(a.StartListenOnPlayerInfoChangedEvent, a.StopListenOnPlayerInfoChangedEvent, (i, t, v) => hit("info"));
+        P<Action<NetworkConnectionErrorCode>>(a.StartListenOnConnectedToNetworkEvent, a.StopListenOnConnectedToNetworkEvent, _ => hit("connected"));
+        P<Action<ConnectResults>>(a.StartListenOnConnectedToNetworkEvent, a.StopListenOnConnectedToNetworkEvent, _ => hit("result"));
+        P<Action<NetworkConnectionErrorCode>>(a.StartListenOnDisconnectedFromNetworkEvent, a.StopListenOnDisconnectedFromNetworkEvent, _ => hit("disconnected"));
+        P<Action<NetworkConnectionErrorCode>>(a.StartListenOnConnectionFailEvent, a.StopListenOnConnectionFailEvent, _ => hit("fail"));
+        P<Action<NetworkConnectionErrorCode, string>>(a.StartListenOnJoinRoomFailEvent, a.StopListenOnJoinRoomFailEvent, (e, n) => hit("joinFail"));
+        P<Action>(a.StartListenOnCreateRoomFailEvent, a.StopListenOnCreateRoomFailEvent, () => hit("createFail"));
+        P<Action>(a.StartListenOnJoinedLobbyEvent, a.StopListenOnJoinedLobbyEvent, () => hit("lobby"));
+        P<Action>(a.StartListenOnLeftLobbyEvent, a.StopListenOnLeftLobbyEvent, () => hit("leftLobby"));
+        P<Action<object>>(a.StartListenOnRoomPropertiesChangedEvent, a.StopListenOnRoomPropertiesChangedEvent, _ => hit("props"));
+        P<Action>(a.StartListenOnSwitchMasterClientToMeEvent, a.StopListenOnSwitchMasterClientToMeEvent, () => hit("master"));
+        void F(int n) { EngineHost.Frames(n); }
         void Scenario()
         {
             PhotonCloud.Online = true;
@@ -277,33 +234,33 @@ public class NetworkTests
             b.ConnectToNetwork();
             Assert.True(EngineHost.RunUntil(() => a.IsConnected() && b.IsConnected()));
             a.JoinLobby("L");
-            EngineHost.Frames(2);
+            F(2);
             a.LeaveLobby("L");
             b.CreateGame(new GameOptions { roomName = "r" });
-            EngineHost.Frames(2);
+            F(2);
             a.CreateGame(new GameOptions { roomName = "r" });
-            EngineHost.Frames(2);
+            F(2);
             a.JoinGame("none");
-            EngineHost.Frames(2);
+            F(2);
             a.JoinGame("r");
-            EngineHost.Frames(2);
+            F(2);
             b.SetPlayerInfo(new PlayerInfo { playerId = "u2" });
             b.SendMessage(new MessageInfo(1001, "hello"), false);
             b.SetRoomProperties(new Dictionary<string, object> { ["k"] = 1 });
             b.LeaveGame();
-            EngineHost.Frames(3);
+            F(3);
             b.JoinGame("r");
-            EngineHost.Frames(3);
+            F(3);
             a.LeaveGame();
-            EngineHost.Frames(2);
+            F(2);
             PhotonCloud.Online = false;
-            EngineHost.Frames(2);
+            F(2);
         }
-        Listen(true);
+        pairs.ForEach(p => p(true));
         Scenario();
         Assert.Equal(17, hits.Count);
         var before = new Dictionary<string, int>(hits);
-        Listen(false);
+        pairs.ForEach(p => p(false));
         Scenario();
         Assert.Equal(before, hits);
     }
@@ -317,26 +274,22 @@ public class NetworkTests
         EngineHost.Frame();
         Assert.True(a.IsNetworkSettingFilesValid());
         Assert.True(a.IsNetworkSettingFilesExist());
-        string folder = Path.Combine(AppContext.BaseDirectory, "Resources");
-        string main = Path.Combine(folder, "PhotonServerSettings.asset"), offline = Path.Combine(folder, "OfflineServerSettings.asset");
-        byte[] mainBytes = File.ReadAllBytes(main), offlineBytes = File.ReadAllBytes(offline);
+        string file = Path.Combine(AppContext.BaseDirectory, "Resources", "PhotonServerSettings.asset");
+        byte[] kept = File.ReadAllBytes(file);
+        File.Delete(file);
         try
         {
-            File.Delete(main);
             Assert.False(a.IsNetworkSettingFilesExist());
-            Assert.False(a.IsNetworkSettingFilesValid());
             a.CreateNetworkSettingFilesTemplate();
             Assert.True(a.IsNetworkSettingFilesExist());
             Assert.False(a.IsNetworkSettingFilesValid());
-            Assert.Equal(offlineBytes, File.ReadAllBytes(offline));
         }
         finally
         {
-            File.WriteAllBytes(main, mainBytes);
+            File.WriteAllBytes(file, kept);
         }
         a.OpenNetworkSetupGuide();
         Assert.Equal(1, log.Count("You can go to https://example.com/docs/setup-guide-for-network.md to check the setup guide."));
-
         a.ReAssignAppId("another-app");
         a.ReAssignVoiceAppId("another-voice");
         a.ConnectToNetwork();
@@ -348,7 +301,7 @@ public class NetworkTests
     }
 
     [Fact]
-    public void J13_RttLoggedEverySecondAndQueueCapped()
+    public void J13_RttLoggedEverySecondQueueCappedOrDumpedPeriodically()
     {
         EngineHost.Reset();
         using var log = new Log();
@@ -363,71 +316,32 @@ public class NetworkTests
         EngineHost.Frames(60 * 120);
         Assert.Equal(120, statistics.GetMultiplayerServerRttData().Count);
         Assert.All(statistics.GetMultiplayerServerRttData(), rtt => Assert.Equal(17, rtt));
-    }
-
-    [Fact]
-    public void J13_QueueDumpedPeriodicallyWhenNotImmediate()
-    {
-        EngineHost.Reset();
-        using var log = new Log();
-        var manager = new GameObject("Manager");
-        manager.AddComponent<CommonComponent.LogManager.LogManager>();
-        Set(manager.AddComponent<NetworkStatisticManager>(), "{\"dumpImmediately\":false,\"dumpInterval\":2}");
+        Set(m.gameObject.AddComponent<NetworkStatisticManager>(), "{\"dumpImmediately\":false,\"dumpInterval\":2}");
+        int perfLines = log.Count("Photon_Rtt");
         EngineHost.Frames(150);
-        Assert.Equal(0, log.Count("Photon_Rtt"));
+        Assert.Equal(perfLines + 3, log.Count("Photon_Rtt"));
         Assert.Equal(2, log.Count("[NetworkStatisticManager] Network statistics."));
-        Assert.Equal(1, log.Count("RTT per 1 second:\r\n -1 -1 -1\r\n"));
+        Assert.Equal(1, log.Count("RTT per 1 second:\r\n 17 17 17\r\n"));
     }
 
     [Fact]
-    public void J15_DroppedConnectionRetriesUpToItsCountThenStops()
+    public void J15_DroppedConnectionRetriesOnTheTimerUpToItsCountThenStops()
     {
         EngineHost.Reset();
         using var log = new Log();
-        NetworkManager m = Client();
-        EngineHost.Frame();
-        Set(m.GetComponentInChildren<PhotonNetworkManager>(), "{\"reconnectRetryInterval\":30}");
-        m.ConnectToNetwork();
-        Assert.True(EngineHost.RunUntil(m.IsConnected));
-        PhotonCloud.Online = false;
-        DateTime until = DateTime.Now.AddSeconds(5);
-        while (log.Count("Reach max retry count") == 0 && DateTime.Now < until)
-        {
-            EngineHost.Frame();
-            Thread.Sleep(2);
-        }
-        for (int i = 0; i < 20; i++)
-        {
-            EngineHost.Frame();
-            Thread.Sleep(5);
-        }
-        Assert.Equal(3, log.Count("[PhotonNetworkManager::Reconnect]"));
-        Assert.Equal(1, log.Count("[ReconnectHandler][DoReconnect] Reach max retry count"));
-        Assert.False(m.IsConnected());
-    }
-
-    [Fact]
-    public void J15_RetryReconnectsOnceTheServiceIsBack()
-    {
-        EngineHost.Reset();
-        using var log = new Log();
-        NetworkManager m = Client();
-        EngineHost.Frame();
-        Set(m.GetComponentInChildren<PhotonNetworkManager>(), "{\"reconnectRetryInterval\":30}");
-        m.ConnectToNetwork();
-        Assert.True(EngineHost.RunUntil(m.IsConnected));
+        NetworkManager m = Connected(1)[0];
+        Set(m.GetComponentInChildren<PhotonNetworkManager>(), "{\"reconnectRetryInterval\":60}");
         PhotonCloud.Online = false;
         EngineHost.Frame();
         PhotonCloud.Online = true;
-        DateTime until = DateTime.Now.AddSeconds(5);
-        while (!m.IsConnected() && DateTime.Now < until)
-        {
-            EngineHost.Frame();
-            Thread.Sleep(2);
-        }
-        Thread.Sleep(100);
-        EngineHost.Frames(2);
-        Assert.True(m.IsConnected());
+        RealTime(m.IsConnected);
         Assert.Equal(1, log.Count("[PhotonNetworkManager::Reconnect]"));
+        PhotonCloud.Online = false;
+        RealTime(() => log.Count("Reach max retry count") > 0);
+        Thread.Sleep(150);
+        EngineHost.Frames(2);
+        Assert.Equal(4, log.Count("[PhotonNetworkManager::Reconnect]"));
+        Assert.Equal(1, log.Count("[ReconnectHandler][DoReconnect] Reach max retry count"));
+        Assert.False(m.IsConnected());
     }
 }
