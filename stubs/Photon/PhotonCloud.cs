@@ -132,6 +132,7 @@ namespace Photon
             State = ClientState.Connecting;
             Post(() =>
             {
+                if (State != ClientState.Connecting) return;
                 if (!PhotonCloud.Online)
                 {
                     State = ClientState.Disconnected;
@@ -147,9 +148,11 @@ namespace Photon
             return true;
         }
 
+        /// <summary>Also calls off a connect still under way.</summary>
         public void Disconnect()
         {
-            if (PhotonCloud.clients.Contains(this)) Close(ErrorCode.ClientDisconnect);
+            if (State == ClientState.Connecting) State = ClientState.Disconnected;
+            else if (PhotonCloud.clients.Contains(this)) Close(ErrorCode.ClientDisconnect);
         }
 
         /// <summary>Ends the connection on the service side; the client hears of it in its next Service().</summary>

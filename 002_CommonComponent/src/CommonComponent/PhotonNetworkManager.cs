@@ -375,7 +375,8 @@ namespace CommonComponent
         {
             mainThread.Post(_ =>
             {
-                if (this)
+                // Skipped when the object is gone or the retries were stopped meanwhile.
+                if (this && reconnectHandler != null)
                 {
                     Debug.Log("[PhotonNetworkManager::Reconnect] Reconnecting to " + (connectAddress ?? PhotonCloud.Address));
                     client.Connect(connectAddress, connectAppId);
