@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using LIV.SDK.Unity;
-using UnityEngine.SceneManagement;
 
 namespace CommonComponent
 {

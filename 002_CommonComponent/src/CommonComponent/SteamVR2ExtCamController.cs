@@ -1,6 +1,5 @@
 #if UNITY_EDITOR || UNITY_STANDALONE
 using UnityEngine;
-using UnityEngine.Rendering;
 using Valve.VR;
 
 namespace CommonComponent

@@ -1,0 +1,42 @@
+using UnityEngine;
+
+namespace CommonComponent
+{
+    /// <summary>
+    /// Loads the platform's camera rig prefab and finds the head, eyes and controllers in it.
+    /// </summary>
+    public abstract class ICameraRigBuilder
+    {
+        const string HeightAdjusterObjectName = "HeightAdjuster";
+
+        protected abstract string CameraRigPrefabPath { get; }
+
+        protected GameObject cameraRigSpawnerObj;
+        protected GameObject heightAdjusterObj;
+
+        public GameObject CameraRigSpawnerObj
+        {
+            get { return cameraRigSpawnerObj; }
+        }
+
+        public abstract void FindVRObjects(out GameObject mainCameraHead, out GameObject[] mainCameraEyes, out GameObject leftController, out GameObject rightController);
+
+        /// <summary>
+        /// Instantiates the rig prefab; the height adjuster is the rig's child of that name, or the
+        /// rig itself.
+        /// </summary>
+        protected void SetCameraRigSpawnerObj()
+        {
+            GameObject prefab = Resources.Load<GameObject>(CameraRigPrefabPath);
+            if (prefab == null)
+            {
+                Debug.LogError("[ICameraRigBuilder::SetCameraRigSpawnerObj] Camera rig prefab not found: " + CameraRigPrefabPath);
+                return;
+            }
+            cameraRigSpawnerObj = Object.Instantiate(prefab);
+            cameraRigSpawnerObj.name = prefab.name;
+            Transform heightAdjuster = cameraRigSpawnerObj.transform.Find(HeightAdjusterObjectName);
+            heightAdjusterObj = heightAdjuster != null ? heightAdjuster.gameObject : cameraRigSpawnerObj;
+        }
+    }
+}
