@@ -49,6 +49,7 @@ namespace HVR
                 sources = null;
                 Frame = null;
                 HasTracking = false;
+                Pose = new HVR_RigidTransform { rot = Quaternion.identity };
             };
         }
 

@@ -121,9 +121,15 @@ namespace UnityEngine
         }
     }
 
+    public partial class RenderTexture
+    {
+        /// <summary>Host side: the material the last Blit drew this texture with (its shader is not run).</summary>
+        public Material blitMaterial { get; internal set; }
+    }
+
     public static partial class Graphics
     {
-        /// <summary>Copies source into dest through the material, whose _MainTex becomes source (no shader runs).</summary>
+        /// <summary>Copies source into dest and records the material, whose _MainTex becomes source.</summary>
         public static void Blit(Texture source, RenderTexture dest, Material mat)
         {
             if (mat != null)
@@ -131,6 +137,10 @@ namespace UnityEngine
                 mat.mainTexture = source;
             }
             Blit(source, dest);
+            if (dest != null)
+            {
+                dest.blitMaterial = mat;
+            }
         }
     }
 }
