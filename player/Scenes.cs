@@ -1,0 +1,105 @@
+// The scenes of the host example, built as a Unity scene holds them: GameObjects, their components
+// with serialized fields set, prefab references loaded from Resources; server fields point at the stand-in.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text.Json.Nodes;
+using Servers;
+using UnityEngine;
+using VRAvatar;
+using VRAvatar.AvatarData;
+using VRAvatar.Networking;
+
+namespace Player
+{
+    internal static class Scenes
+    {
+        private static readonly List<GameObject> roots = new List<GameObject>();
+
+        /// <summary>A scene object, inactive until the scene is loaded (Awake once every field is set).</summary>
+        private static GameObject Obj(string name)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            roots.Add(go);
+            return go;
+        }
+
+        private static T Add<T>(GameObject go, params (string field, object value)[] fields) where T : Component
+        {
+            T component = go.AddComponent<T>();
+            foreach (var (field, value) in fields)
+                typeof(T).GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(component, value);
+            return component;
+        }
+
+        private static void Load()
+        {
+            foreach (GameObject go in roots) go.SetActive(true);
+            roots.Clear();
+        }
+
+        /// <summary>The avatar network test scene; typed "upload [file]", "activate ID", "delete ID" reach the upload tool.</summary>
+        public static Func<string, bool> Avatar(StandInServer server)
+        {
+            Account account = server.Accounts.Values.First();
+            string vrm = Path.Combine(AppContext.BaseDirectory, "VRM", "ViveSyncAvatar.vrm");
+            SeedAvatar(server, account.Email, vrm);
+            Add<VRAvatarManager>(Obj("VRAvatarManager"));
+            GameObject network = Obj("AvatarNetwork");
+            var login = Add<LoginHandler>(network, ("serverUrl", server.BaseUrl));
+            var service = Add<ViveServerAvatarService>(network, ("serverUrl", server.BaseUrl));
+            var download = Add<ViveDownloadService>(network);
+            (string, object)[] Tool(GameObject go) => new (string, object)[] { ("loginHandler", login), ("avatarDataManager", Add<AvatarDataManager>(go)),
+                ("serverAvatarService", service), ("downloadService", download), ("email", account.Email), ("password", account.Password) };
+            GameObject test = Obj("TestLoadAvatarNetwork"), upload = Obj("TestUploadVrmAvatarToServer");
+            Add<TestLoadAvatarNetwork>(test, Tool(test));
+            var tool = Add<TestUploadVrmAvatarToServer>(upload, Tool(upload));
+            Load();
+            var commands = new Dictionary<string, Action<string>>
+            {
+                ["upload"] = file => tool.UploadVrm(file ?? vrm),
+                ["activate"] = id => { tool.targetAvatarIdToHandle = int.Parse(id); tool.SetActiveAvatar(); },
+                ["delete"] = id => { tool.targetAvatarIdToHandle = int.Parse(id); tool.DeleteAvatar(); },
+            };
+            return line =>
+            {
+                string[] words = line.Split(' ', 2);
+                if (!commands.TryGetValue(words[0], out Action<string> run)) return false;
+                run(words.Length > 1 ? words[1] : null);
+                return true;
+            };
+        }
+
+        /// <summary>The account's activated avatar: the VRM encrypted as the clients upload it, with snapshot and head-icon images.</summary>
+        private static void SeedAvatar(StandInServer server, string email, string vrm)
+        {
+            var image = new Texture2D(8, 8);
+            image.SetPixels32(Enumerable.Repeat(new Color32(90, 140, 200, 255), 64).ToArray());
+            string png = Convert.ToBase64String(image.EncodeToPNG());
+            byte[] model = File.ReadAllBytes(vrm), iv = RandomNumberGenerator.GetBytes(12), tag = new byte[16], cipher = new byte[model.Length];
+            using (var aes = new AesGcm(Convert.FromBase64String(Environment.GetEnvironmentVariable("AVATAR_AES_KEY")), 16)) aes.Encrypt(iv, model, cipher, tag);
+            AvatarRecord avatar = server.AddAvatar(email, new JsonObject
+            {
+                ["avatarType"] = 0, ["modelData"] = new JsonObject { ["index"] = -1 }, ["snapshot"] = png, ["headIcon"] = png
+            });
+            lock (server.Gate)
+            {
+                avatar.Model = cipher.Concat(tag).ToArray();
+                avatar.ModelIv = Convert.ToBase64String(iv);
+                avatar.ModelFileName = Path.GetFileName(vrm);
+                server.ActivatedAvatars[email] = avatar.Id;
+            }
+        }
+
+        /// <summary>The meeting scene.</summary>
+        public static Func<string, bool> Meeting(StandInServer server, bool headset)
+        {
+            Load();
+            return line => false;
+        }
+    }
+}
