@@ -7,8 +7,12 @@ using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text.Json.Nodes;
+using Object = UnityEngine.Object;
+using CommonComponent;
+using CommonComponent.LogManager;
 using Servers;
 using UnityEngine;
+using Valve.VR;
 using VRAvatar;
 using VRAvatar.AvatarData;
 using VRAvatar.Networking;
@@ -32,7 +36,10 @@ namespace Player
         {
             T component = go.AddComponent<T>();
             foreach (var (field, value) in fields)
-                typeof(T).GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(component, value);
+            {
+                FieldInfo f = typeof(T).GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                f.SetValue(component, value is string path && typeof(Object).IsAssignableFrom(f.FieldType) ? Resources.Load(path, f.FieldType) : value);
+            }
             return component;
         }
 
@@ -95,9 +102,23 @@ namespace Player
             }
         }
 
-        /// <summary>The meeting scene.</summary>
+        /// <summary>The meeting scene, with the stand-in headset (a Vive Pro on lighthouse) or none.</summary>
         public static Func<string, bool> Meeting(StandInServer server, bool headset)
         {
+            if (headset)
+            {
+                OpenVRRuntime.StartHeadset("VIVE_Pro MV", "lighthouse");
+                OpenVRRuntime.ConnectController(ETrackedControllerRole.LeftHand, "vr_controller_vive_1_5", 1f);
+                OpenVRRuntime.ConnectController(ETrackedControllerRole.RightHand, "vr_controller_vive_1_5", 1f);
+            }
+            GameObject manager = Obj("Manager");
+            Add<MainThreadActionManager>(manager);
+            Add<LogManager>(manager);
+            Add<NetworkManager>(Obj("NetworkManager"), ("solutionForInternet", NetworkSolution.PHOTON), ("solutionForLan", NetworkSolution.PHOTON),
+                ("photonNetworkManagerPrefab", "Network/PhotonNetworkManager"));
+            Add<NetworkStatisticManager>(manager, ("dumpImmediately", false));
+            Add<VRSystem>(Obj("VRSystem"));
+            Add<LIVManager>(Obj("LIVManager"));
             Load();
             return line => false;
         }
