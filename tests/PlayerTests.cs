@@ -6,14 +6,14 @@ using System.Threading;
 using UnityEngine;
 using Xunit;
 
-/// <summary>One short run of each scene through player/, keys typed once the log shows what they wait for.</summary>
+/// <summary>One short run of each scene through player/, each key typed once the log shows (anew) what it waits for.</summary>
 public class PlayerTests
 {
     private sealed class Typist : TextReader
     {
         public readonly ConcurrentQueue<string> Log = new ConcurrentQueue<string>();
         private readonly (string after, string line)[] steps;
-        private int next;
+        private int next, mark;
 
         public Typist(params (string, string)[] steps) { this.steps = steps; }
 
@@ -21,7 +21,8 @@ public class PlayerTests
         {
             if (next == steps.Length) return null;
             var (after, line) = steps[next++];
-            SpinWait.SpinUntil(() => Log.Any(l => l.Contains(after)), 20000);
+            SpinWait.SpinUntil(() => Log.Skip(mark).Any(l => l.Contains(after)), 20000);
+            mark = Log.Count;
             return line;
         }
     }
@@ -52,6 +53,15 @@ public class PlayerTests
         Assert.Contains(log, l => l.StartsWith("[AvatarGenerator::GenerateAvatar] avatar 1 generated"));
         Assert.Contains("===UploadAvatarVRMData Success. Avatar ID: 2", log);
         Assert.Contains("=== Delete avatar 2 succeed: {\"deleted\":2}", log);
+        Assert.Equal("[Player] quit", log.Last());
+    }
+
+    [Fact]
+    public void MeetingSceneBuildsTheRigForTheHeadsetAndF4TogglesCapture()
+    {
+        string[] log = Run(new string[0], ("[CameraRig] built", "F4"), ("[LIV] capture started", "F4"), ("[LIVManager:DisableLIV]", "quit"));
+        Assert.Contains("[VRSystem::Awake] platform: SteamVR", log);
+        Assert.Contains("[LIV] capture started with Camera", log);
         Assert.Equal("[Player] quit", log.Last());
     }
 }
