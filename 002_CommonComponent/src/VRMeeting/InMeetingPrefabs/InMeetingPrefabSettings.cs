@@ -1,0 +1,20 @@
+using System;
+using UnityEngine;
+
+namespace VRMeeting.InMeetingPrefabs
+{
+    /// <summary>
+    /// Prefabs of the meeting stage.
+    /// </summary>
+    [CreateAssetMenu(menuName = "VRMeeting/InMeetingPrefabSettings")]
+    public class InMeetingPrefabSettings : ScriptableObject
+    {
+        public NotePrefabsCategory NotePrefabsCategory;
+    }
+
+    [Serializable]
+    public class NotePrefabsCategory
+    {
+        public GameObject textNotePrefab;
+    }
+}
