@@ -5,11 +5,14 @@ using System.Linq;
 using CommonComponent;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
+using UnityEngine.Events;
+using Valve.VR;
 using VRMeeting;
 using VRMeeting.CommonPrefabs;
 using VRMeeting.InitPrefabs;
 using VRMeeting.InMeetingPrefabs;
 using VRMeeting.LobbyPrefabs;
+using VRMeeting.ScreenFader3D;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -136,5 +139,150 @@ public class UiPrefabFadeTests : IDisposable
         Assert.True(policy.isLoaded(PrefabSourceType.InMeetingPrefab));
         Assert.Null(policy.GetPrefabAssets(PrefabSourceType.InMeetingPrefab));
         Assert.Throws<InvalidOperationException>(() => policy.LoadPrefabSourceCoroutine(PrefabSourceType.LobbyPrefab).MoveNext());
+    }
+}
+
+public class ScreenFadeTests
+{
+    private readonly List<string> errors = new List<string>();
+
+    private VRMeetingScreenFaderManager StartScene(bool headset)
+    {
+        EngineHost.Reset();
+        if (headset) OpenVRRuntime.StartHeadset("VIVE_Pro MV", "lighthouse");
+        new GameObject("VRSystem").AddComponent<VRSystem>();
+        return Object.Instantiate(Resources.Load<GameObject>("Managers/VRMeetingScreenFaderManager")).GetComponent<VRMeetingScreenFaderManager>();
+    }
+
+    private static GameObject[] Eyes { get { return VRSystem.instance.HmdManager.CameraEyeObjs; } }
+
+    /// <summary>The fade ratio each eye camera showed in the last frame (1 = dark).</summary>
+    private static float[] Shown()
+    {
+        return Eyes.Select(e => e.GetComponent<Camera>().renderedFrame.blitMaterial?.GetFloat("_FadeRatio") ?? 0f).ToArray();
+    }
+
+    private static bool LogoShown(VRMeetingScreenFaderManager fm)
+    {
+        return fm.transform.Find("LogoCubeBox(Clone)/CubeBox").gameObject.activeSelf;
+    }
+
+    [Fact]
+    public void J41_NestedFadesStayDarkUntilTheLastRelease()
+    {
+        var fm = StartScene(false);
+        int added = 0;
+        fm.AddScreenFader(fm, 0.1f, 0.1f, false, () => added++);
+        fm.AddScreenFader(fm, 0.1f, 0.1f, false, () => added++);
+        Assert.Equal((2, SleepTimeout.NeverSleep), (added, Screen.sleepTimeout));
+        EngineHost.Frames(10);
+        Assert.All(Shown(), r => Assert.Equal(1f, r));
+
+        fm.FadeFromTextureToScreen(fm);
+        EngineHost.Frames(20);
+        Assert.All(Shown(), r => Assert.Equal(1f, r));
+        fm.FadeFromTextureToScreen(fm);
+        Assert.Equal(SleepTimeout.SystemSetting, Screen.sleepTimeout);
+        EngineHost.Frames(10);
+        Assert.All(Shown(), r => Assert.Equal(0f, r));
+        EngineHost.Frames(70);
+        Assert.All(Eyes, e => Assert.Null(e.GetComponent<ScreenFader>()));
+    }
+
+    [Fact]
+    public void J41_LogoRequestsShowAndHideTheCube()
+    {
+        var fm = StartScene(false);
+        fm.StartCoroutine(fm.AddScreenFaderCoroutine(fm, 0.1f, 0.1f, true));
+        Assert.True(LogoShown(fm));
+        fm.AddScreenFader(fm, 0.1f, 0.1f);
+        EngineHost.Frames(10);
+        Assert.Equal(VRSystem.instance.HmdManager.CameraHeadObj.transform.position, fm.GetComponentInChildren<ScreenFaderCubeBox>().transform.position);
+
+        fm.FadeFromTextureToScreen(fm);
+        EngineHost.Frames(10);
+        Assert.All(Shown(), r => Assert.Equal(0f, r));
+        Assert.True(LogoShown(fm));
+        fm.FadeFromTextureToScreen(fm);
+        Assert.False(LogoShown(fm));
+        Assert.Equal(0, fm.ScreenFaderCount);
+    }
+
+    [Fact]
+    public void J41_ExtraReleaseResetsTheCounts()
+    {
+        var fm = StartScene(false);
+        Application.logMessageReceived += OnLog;
+        try { fm.FadeFromTextureToScreen(fm); }
+        finally { Application.logMessageReceived -= OnLog; }
+        Assert.Equal(0, fm.ScreenFaderCount);
+        Assert.Contains(errors, e => e.Contains("screenFaderCount number is incorrect: -1"));
+        fm.AddScreenFader(fm, 0f, 0.1f);
+        EngineHost.Frame();
+        Assert.Equal(1, fm.ScreenFaderCount);
+        Assert.All(Shown(), r => Assert.Equal(1f, r));
+    }
+
+    private void OnLog(string message, string stack, LogType type) { if (type == LogType.Error) errors.Add(message); }
+
+    [Fact]
+    public void J41_RigRebuiltWhileDarkGetsNewFaders()
+    {
+        var fm = StartScene(true);
+        fm.AddScreenFader(fm, 0.1f, 0.1f);
+        EngineHost.Frames(10);
+        GameObject[] before = Eyes;
+        VRSystem.instance.BuildCameraRig();
+        EngineHost.Frame();
+        Assert.True(before.All(e => e == null) && Eyes.All(e => e != null));
+        Assert.All(Shown(), r => Assert.Equal(1f, r));
+    }
+
+    [Fact]
+    public void J42_CompositorFadeOutAndIn()
+    {
+        var vr = StartScene(true);
+        var ctl = VRMeetingSteamVRCompositorController.instance;
+        float fadeIn = -1f;
+        UnityAction<float> onFadeIn = s => fadeIn = s;
+        SteamVR_Events.LoadingFadeIn.Listen(onFadeIn);
+        try
+        {
+            vr.StartCoroutine(ctl.FadeOutToCompositor(0.5f, true));
+            Assert.True(EngineHost.RunUntil(() => SteamVR_Skybox.Override != null, 10));
+            Assert.Equal("LoadingScreen LoadingScreen LoadingSkyboxBlack LoadingSkyboxBlack LoadingSkyboxBlack LoadingSkyboxBlack",
+                string.Join(" ", SteamVR_Skybox.Override.Select(t => t.name)));
+            ulong handle = 0;
+            Assert.Equal(EVROverlayError.None, OpenVR.Overlay.FindOverlay(SteamVR_Overlay.key + ".loadingScreen", ref handle));
+            Assert.True(OpenVR.Overlay.IsOverlayVisible(handle) && OpenVR.Compositor.GridFadedIn && ctl.IsFading);
+            Assert.False(SteamVR_Render.pauseRendering);
+            EngineHost.Frames(31);
+            Assert.True(SteamVR_Render.pauseRendering);
+
+            vr.StartCoroutine(ctl.FadeInFromCompositor(1f));
+            Assert.False(SteamVR_Render.pauseRendering || OpenVR.Compositor.GridFadedIn);
+            Assert.Equal(1f, fadeIn);
+            EngineHost.Frames(61);
+            Assert.Null(SteamVR_Skybox.Override);
+            Assert.False(OpenVR.Overlay.IsOverlayVisible(handle) || ctl.IsFading);
+
+            vr.StartCoroutine(ctl.FadeOutToCompositor(0.1f, false));
+            Assert.All(SteamVR_Skybox.Override, t => Assert.Equal("LoadingSkyboxBlack", t.name));
+            EngineHost.Frames(7);
+            Assert.True(SteamVR_Render.pauseRendering && OpenVR.Overlay.IsOverlayVisible(handle));
+        }
+        finally { SteamVR_Events.LoadingFadeIn.Remove(onFadeIn); }
+    }
+
+    [Fact]
+    public void J42_NoVRDeviceReturnsAtOnce()
+    {
+        StartScene(false);
+        var ctl = VRMeetingSteamVRCompositorController.instance;
+        bool fading = ctl.IsFading;
+        Assert.False(ctl.FadeOutToCompositor().MoveNext());
+        Assert.False(ctl.FadeInFromCompositor().MoveNext());
+        Assert.Equal(fading, ctl.IsFading);
+        Assert.Null(SteamVR_Skybox.Override);
     }
 }
