@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using UnityEngine.UI;
 using VRAvatar.Npc;
 using CommonComponent;
 using VRMeeting.Npc.Event;

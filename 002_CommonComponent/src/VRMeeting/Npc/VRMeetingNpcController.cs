@@ -2,8 +2,6 @@ using UnityEngine;
 using CommonComponent;
 using VRAvatar;
 using VRAvatar.Npc;
-using VRMeeting.Events.Room;
-using VRMeeting.Env;
 using VRMeeting.Multiplayer;
 using VRMeeting.Npc.Event;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using VRMeeting.Events.Room;
 using VRMeeting.Multiplayer;
 
 namespace VRMeeting.Npc

@@ -1,5 +1,4 @@
 using UnityEngine;
-using VRMeeting.Room;
 
 namespace VRMeeting.Npc.Event
 {

@@ -1,6 +1,3 @@
-using UnityEngine;
-using VRMeeting.Room;
-
 namespace VRMeeting.Npc.Event
 {
     /// <summary>
