@@ -1,20 +1,112 @@
+using System;
+using System.Text.Json;
 using CommonComponent;
 using UnityEngine;
+using VRAvatar.Npc;
+using VRMeeting.Assistant;
 using VRMeeting.Npc;
 using VRMeeting.Npc.Event;
 using Xunit;
 
 public class NpcTests
 {
+    static GameObject Spawn(string json) { return UnityEngine.Object.Instantiate(AssetFiles.ReadPrefab(JsonDocument.Parse(json.Replace('\'', '"')).RootElement)); }
+
+    /// <summary>An NPC avatar as the scene holds it: head bone with eyes, a face renderer, audio.</summary>
+    static GameObject Npc(string eyes, string face)
+    {
+        return Spawn("{'name':'Npc','components':[{'type':'VRAvatar.AvatarCreator.AvatarBase','fields':{'headBone':'#Head'}},"
+            + "{'type':'UnityEngine.AudioSource'},{'type':'VRAvatar.Npc.NpcAvatarController','fields':{'eyeTrackingType':'" + eyes
+            + "','facialExpressionType':'" + face + "'}},{'type':'VRMeeting.Npc.VRMeetingNpcController'}],'children':["
+            + "{'name':'Head','position':[0,1.6,0],'children':[{'name':'LeftEye'},{'name':'RightEye'}]},"
+            + "{'name':'Face','components':[{'type':'UnityEngine.SkinnedMeshRenderer'}]}]}");
+    }
+
+    /// <summary>A sine clip whose spectrum peak (one bin of 256) is amplitude / 2.</summary>
+    static AudioClip Clip(string name, float amplitude, float seconds = 1f)
+    {
+        int n = (int)(44100 * seconds);
+        var data = new float[n];
+        for (int i = 0; i < n; i++) data[i] = amplitude * (float)Math.Sin(2 * Math.PI * 10 * i / 512);
+        AudioClip clip = AudioClip.Create(name, n, 1, 44100, false);
+        clip.SetData(data, 0);
+        return clip;
+    }
+
+    [Fact]
+    public void J34_NpcPlaysAnswerAndVirtualMicClipsAndStopsOnReset()
+    {
+        EngineHost.Reset();
+        GameObject npc = Npc("None", "BlendShape");
+        var source = npc.GetComponent<AudioSource>();
+        var mouth = npc.GetComponentInChildren<SkinnedMeshRenderer>();
+        Assert.Null(npc.GetComponent<VRMeetingNpcEyeFocusController>());
+        Assert.NotNull(npc.GetComponent<VRMeetingNpcBlendshapeFollowController>());
+
+        AudioClip answer = Clip("answer", 0.4f, 0.5f), mic = Clip("mic", 0.2f);
+        EventBus.TriggerEvent(new NpcReceiveAudioClipEvent(answer));
+        EventBus.TriggerEvent(new NpcReceiveVirtualMicEvent(mic));
+        EngineHost.Frames(5);
+        Assert.Same(answer, source.clip);
+        Assert.True(source.isPlaying);
+        Assert.Equal(100f, mouth.GetBlendShapeWeight(0), 1);
+        // The virtual-mic clip waits for the answer to end.
+        Assert.True(EngineHost.RunUntil(() => source.clip == mic, 40));
+        EngineHost.Frames(5);
+        Assert.Equal(50f, mouth.GetBlendShapeWeight(0), 1);
+
+        EventBus.TriggerEvent(new NpcResetToStartEvent());
+        EngineHost.Frame();
+        Assert.False(source.isPlaying);
+        Assert.Equal(0f, mouth.GetBlendShapeWeight(0));
+
+        // Both eye tracking types get the eye focus helper; no blendshapes, no blendshape helper.
+        foreach (string eyes in new[] { "Auto", "Manual" })
+        {
+            GameObject other = Npc(eyes, "None");
+            Assert.NotNull(other.GetComponent<VRMeetingNpcEyeFocusController>());
+            Assert.Null(other.GetComponent<VRMeetingNpcBlendshapeFollowController>());
+        }
+    }
+
+    [Fact]
+    public void J36_AssistantPodThinksAnswersAndGlowsWithLoudness()
+    {
+        EngineHost.Reset();
+        GameObject pod = Spawn("{'name':'AltatroPod','components':[{'type':'UnityEngine.Animator'},{'type':'UnityEngine.AudioSource'},"
+            + "{'type':'VRMeeting.Npc.VRMeetingAltatroPodNpcController','fields':{'speakVisualRenderer':'#Glow'}}],"
+            + "'children':[{'name':'Glow','components':[{'type':'UnityEngine.MeshRenderer'}]}]}");
+        var animator = pod.GetComponent<Animator>();
+        Material glow = pod.GetComponentInChildren<MeshRenderer>().material;
+        Color silent = new Color(0.5647059f, 0.9098039f, 1f, 0.23529412f), loud = new Color(1f, 0.38039216f, 0.38039216f, 0.7058824f);
+
+        EventBus.TriggerEvent(new VoiceSentToServerEvent());
+        EngineHost.Frame();
+        Assert.True(animator.GetBool("Think"));
+        Assert.False(animator.GetBool("Answer"));
+        Assert.Equal(silent, glow.GetColor("_Color"));
+
+        EventBus.TriggerEvent(new NpcReceiveAudioClipEvent(Clip("answer", 0.2f)));
+        EngineHost.Frames(20);
+        Assert.True(animator.GetBool("Answer"));
+        Assert.False(animator.GetBool("Think"));
+        Assert.Equal(silent * 0.5f + loud * 0.5f, glow.GetColor("_Color"));
+
+        // Once the clip has ended, the glow fades back over the averaged frames.
+        EngineHost.Frames(60);
+        Assert.False(animator.GetBool("Answer"));
+        Assert.False(animator.GetBool("Think"));
+        Assert.Equal(silent, glow.GetColor("_Color"));
+    }
+
     [Fact]
     public void J37_SpawnPositionRequestIsAnsweredWithTheSpawnPointsTransform()
     {
         EngineHost.Reset();
         var spawnPoint = new GameObject("NpcSpawnPos");
-        spawnPoint.transform.position = new Vector3(1, 0, 3);
         spawnPoint.AddComponent<VRMeetingNpcSpawnPosController>();
         Transform answer = null;
-        System.Action<ResponseNpcSpawnPosEvent> onResponse = e => answer = e.spawnTransform;
+        Action<ResponseNpcSpawnPosEvent> onResponse = e => answer = e.spawnTransform;
         EventBus.StartListeningEvent(onResponse);
         try
         {

@@ -1,6 +1,7 @@
 // Stand-ins for Unity's audio and animation components (Unity engine): AudioClip (samples in
 // memory), AudioSource (plays a clip against Time; the spectrum is computed from the clip's samples
-// around the play position) and Animator (keeps its parameters).
+// before the play position), Animator (keeps its parameters) and SkinnedMeshRenderer (keeps its
+// blendshape weights; no mesh is deformed).
 using System;
 using System.Collections.Generic;
 
@@ -92,5 +93,14 @@ namespace UnityEngine
         public void SetBool(string name, bool value) { bools[name] = value; }
 
         public bool GetBool(string name) { return bools.TryGetValue(name, out bool v) && v; }
+    }
+
+    public class SkinnedMeshRenderer : Renderer
+    {
+        private readonly Dictionary<int, float> blendShapeWeights = new Dictionary<int, float>();
+
+        public void SetBlendShapeWeight(int index, float value) { blendShapeWeights[index] = value; }
+
+        public float GetBlendShapeWeight(int index) { return blendShapeWeights.TryGetValue(index, out float w) ? w : 0f; }
     }
 }
