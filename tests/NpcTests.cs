@@ -4,6 +4,7 @@ using CommonComponent;
 using UnityEngine;
 using VRAvatar.Npc;
 using VRMeeting.Assistant;
+using VRMeeting.Multiplayer;
 using VRMeeting.Npc;
 using VRMeeting.Npc.Event;
 using Xunit;
@@ -67,6 +68,57 @@ public class NpcTests
             Assert.NotNull(other.GetComponent<VRMeetingNpcEyeFocusController>());
             Assert.Null(other.GetComponent<VRMeetingNpcBlendshapeFollowController>());
         }
+    }
+
+    [Fact]
+    public void J35_NpcEyesFollowTheNearestAvatarInFrontWithin5m()
+    {
+        EngineHost.Reset();
+        NetworkManager[] c = NetworkTests.Connected(2);
+        c[0].SetPlayerInfo(new PlayerInfo { playerId = "me" });
+        c[1].SetPlayerInfo(new PlayerInfo { playerId = "bob" });
+        Transform hmd = new GameObject("VRSystem").AddComponent<VRSystem>().HmdManager.CameraHeadObj.transform;
+        var avatars = new GameObject("VRMeetingAvatarManager").AddComponent<VRMeetingAvatarManager>();
+        NetworkTests.Set(avatars, "{\"avatarModel\":\"VRMeeting/Avatars/MeetingAvatar\"}");
+        GameObject npc = Npc("Auto", "None");
+        var npcController = npc.GetComponent<VRMeetingNpcController>();
+        Transform eye = npc.transform.Find("Head/LeftEye");
+        EngineHost.Frame();
+
+        // The local player joins: its avatar follows the head camera, which the NPC looks at.
+        hmd.position = new Vector3(0.5f, 1.6f, 3f);
+        c[0].CreateGame(new GameOptions { roomName = "r", maxPlayers = 4 });
+        Assert.True(EngineHost.RunUntil(() => avatars.SelfAvatar != null));
+        EngineHost.Frame();
+        float rising = npcController.EyeFocusWeight;
+        Assert.InRange(rising, 0.01f, 0.2f);
+        EngineHost.Frames(60);
+        Assert.Equal(1f, npcController.EyeFocusWeight);
+        Assert.Equal(hmd.position, npcController.EyeFocusPosition);
+        Assert.True(hmd.position == avatars.SelfAvatar.avatarController.Head.position);
+        Assert.InRange(Vector3.Angle(hmd.position - eye.position, eye.forward), 0f, 0.1f);
+
+        // A nearer remote player is looked at instead.
+        c[1].JoinGame("r");
+        Assert.True(EngineHost.RunUntil(() => avatars.OtherPlayersAvatars.ContainsKey("bob")));
+        Transform bob = avatars.OtherPlayersAvatars["bob"].avatarController.transform;
+        bob.position = new Vector3(0f, 0f, 1.5f);
+        EngineHost.Frame();
+        Assert.True(new Vector3(0f, 1.6f, 1.5f) == npcController.EyeFocusPosition);
+
+        // Behind the NPC, the weight falls and the focus stays.
+        bob.position = new Vector3(0f, 0f, -1.5f);
+        EngineHost.Frames(60);
+        Assert.InRange(npcController.EyeFocusWeight, 0.02f, 0.1f);
+        Assert.True(new Vector3(0f, 1.6f, 1.5f) == npcController.EyeFocusPosition);
+
+        // Bob leaves; the local player, in front but 6 m away, is out of range.
+        c[1].LeaveGame();
+        hmd.position = new Vector3(0f, 1.6f, 6f);
+        Assert.True(EngineHost.RunUntil(() => avatars.OtherPlayersAvatars.Count == 0));
+        EngineHost.Frames(60);
+        Assert.True(bob == null);
+        Assert.Equal(0f, npcController.EyeFocusWeight);
     }
 
     [Fact]
