@@ -9,26 +9,17 @@ using Unity.Jobs;
 using Unity.Burst;
 using Newtonsoft.Json;
 using CommonComponent;
-using VRMeeting.Env;
 using VRMeeting.Events;
 using VRMeeting.Events.Multiplayer;
-using VRMeeting.Events.Notification;
 using VRMeeting.Events.RoomDataEvents;
 using VRMeeting.Events.ScreenCapture;
 using VRMeeting.Events.SpeechToText;
 using VRMeeting.Events.UI;
 using VRMeeting.Events.Note;
-using VRMeeting.Events.Room;
-using VRMeeting.Operation;
-using VRMeeting.Room;
 using VRMeeting.Multiplayer;
 using VRMeeting.Users;
-using VRMeeting.Events.Video;
-using VRMeeting.Events.Image;
 using VRMeeting.Dialog;
 using VRMeeting.ScreenCapture;
-using VRMeeting.Session;
-using VRMeeting.Utilities;
 
 namespace VRMeeting.Note
 {

@@ -1,7 +1,6 @@
 using CommonComponent;
 using VRMeeting.Events.UI;
 using VRMeeting.Events.Annotation;
-using VRMeeting.Menu;
 using UnityEngine;
 
 namespace VRMeeting.Note {

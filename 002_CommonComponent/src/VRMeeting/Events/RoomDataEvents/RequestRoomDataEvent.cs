@@ -1,0 +1,6 @@
+namespace VRMeeting.Events.RoomDataEvents
+{
+    public class RequestRoomDataEvent
+    {
+    }
+}

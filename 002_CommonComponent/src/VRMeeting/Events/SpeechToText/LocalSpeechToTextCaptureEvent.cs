@@ -1,0 +1,6 @@
+namespace VRMeeting.Events.SpeechToText
+{
+    public class LocalSpeechToTextCaptureEvent
+    {
+    }
+}
