@@ -60,7 +60,7 @@ namespace VRMeeting
 
     public class CurrentData
     {
-        public Setting setting = new Setting();
+        public Setting setting { get; set; } = new Setting();
     }
 
     public class Setting
@@ -68,7 +68,7 @@ namespace VRMeeting
         /// <summary>
         /// True while the user is to be asked to enable facial tracking.
         /// </summary>
-        public bool facialTracking = true;
+        public bool facialTracking { get; set; } = true;
     }
 
     public class SessionData

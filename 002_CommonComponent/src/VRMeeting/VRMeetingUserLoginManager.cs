@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using VRAvatar.Networking;
 
 namespace VRMeeting
 {
@@ -27,8 +28,32 @@ namespace VRMeeting
         [SerializeField]
         private string webServiceUrl;
 
+        [SerializeField]
+        private LoginHandler loginHandler;
+
         public string WebServiceUrl { get { return webServiceUrl; } }
 
-        public string AccessToken { get; private set; }
+        public AccountProfile Profile { get; private set; }
+
+        public string AccessToken { get { return null == Profile ? string.Empty : Profile.AccessToken; } }
+
+        /// <summary>
+        /// Signs in, then loads the user's saved data; onDone tells whether sign-in succeeded.
+        /// </summary>
+        public void SignIn(string email, string password, Action<bool> onDone)
+        {
+            loginHandler.DoLogin(email, password, profile =>
+            {
+                if (string.IsNullOrEmpty(profile.AccessToken))
+                {
+                    Debug.LogError("[VRMeetingUserLoginManager::SignIn] Failed: " + email);
+                    onDone?.Invoke(false);
+                    return;
+                }
+                Debug.Log("[VRMeetingUserLoginManager::SignIn] Signed in: " + email);
+                Profile = profile;
+                VRMeetingDataManager.instance.PersonalSavedData.LoadDataFromServer(() => onDone?.Invoke(true));
+            });
+        }
     }
 }

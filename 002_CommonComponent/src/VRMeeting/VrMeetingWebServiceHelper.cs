@@ -1,13 +1,13 @@
 using System;
-using Newtonsoft.Json;
-using UnityEngine;
+using System.Text.Json;
+using VRAvatar.Networking;
 
 namespace VRMeeting
 {
     public class GetUploadedSizeResponseData
     {
-        public long UploadedSize;
-        public long SizeLimit;
+        public long UploadedSize { get; set; }
+        public long SizeLimit { get; set; }
     }
 
     /// <summary>
@@ -17,22 +17,22 @@ namespace VRMeeting
     {
         public void GetUploadedSize(Action<GetUploadedSizeResponseData> onSuccess, Action<string> onFailure)
         {
-            Send("GET", "/storage", null, text => onSuccess(JsonConvert.DeserializeObject<GetUploadedSizeResponseData>(text)), onFailure);
+            Send("GET", "/storage", null, text => onSuccess(JsonSerializer.Deserialize<GetUploadedSizeResponseData>(text, WebRequestUtility.JsonOptions)), onFailure);
         }
 
         public void UploadNote(byte[] pngData, int width, int height, bool isPublic, Action onSuccess, Action<string> onFailure)
         {
-            Send("POST", "/notes?width=" + width + "&height=" + height + "&isPublic=" + isPublic, pngData, text => onSuccess(), onFailure);
+            Send("POST", "/notes?width=" + width + "&height=" + height + "&isPublic=" + isPublic, pngData, text => onSuccess(), onFailure, "image/png");
         }
 
         public void GetPersonalData(Action<CurrentData> onSuccess, Action<string> onFailure)
         {
-            Send("GET", "/personal-data", null, text => onSuccess(JsonConvert.DeserializeObject<CurrentData>(text)), onFailure);
+            Send("GET", "/personal-data", null, text => onSuccess(JsonSerializer.Deserialize<CurrentData>(text, WebRequestUtility.JsonOptions)), onFailure);
         }
 
         public void SavePersonalData(CurrentData data, Action onSuccess, Action<string> onFailure)
         {
-            Send("PUT", "/personal-data", System.Text.Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(data)), text => onSuccess(), onFailure);
+            Send("PUT", "/personal-data", WebRequestUtility.Json(data), text => onSuccess(), onFailure);
         }
 
         public void Logout(Action onSuccess, Action<string> onFailure)
@@ -40,11 +40,14 @@ namespace VRMeeting
             Send("POST", "/logout", new byte[0], text => onSuccess(), onFailure);
         }
 
-        private void Send(string method, string path, byte[] body, Action<string> onSuccess, Action<string> onFailure)
+        /// <summary>
+        /// Sends the request with the signed-in user's token, on the login manager's coroutines.
+        /// </summary>
+        private void Send(string method, string path, byte[] body, Action<string> onSuccess, Action<string> onFailure, string contentType = "application/json")
         {
-            // MILESTONE: the HTTP part comes with UnityWebRequest.
-            Debug.LogError("[VrMeetingWebServiceHelper::Send] " + method + " " + path + ": not connected");
-            onFailure("not connected");
+            VRMeetingUserLoginManager login = VRMeetingUserLoginManager.instance;
+            var request = WebRequestUtility.Create(method, login.WebServiceUrl + path, login.AccessToken, body, contentType);
+            login.StartCoroutine(WebRequestUtility.Send(request, "VrMeetingWebServiceHelper::Send", r => onSuccess(r.Text()), onFailure));
         }
     }
 }

@@ -7,7 +7,6 @@ using UnityEngine.Experimental.Rendering;
 using Unity.Collections;
 using Unity.Jobs;
 using Unity.Burst;
-using Newtonsoft.Json;
 using CommonComponent;
 using VRMeeting.Events;
 using VRMeeting.Events.Multiplayer;
