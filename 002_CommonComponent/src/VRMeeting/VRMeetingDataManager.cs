@@ -1,5 +1,7 @@
 using System;
+using CommonComponent;
 using UnityEngine;
+using VRMeeting.Users;
 
 namespace VRMeeting
 {
@@ -28,6 +30,20 @@ namespace VRMeeting
 
     public class UsersData
     {
+        /// <summary>
+        /// The user among the players of the current room, or null.
+        /// </summary>
+        public User GetOnlineUser(string playerId)
+        {
+            foreach (PlayerInfo player in NetworkManager.instance.GetCurrentPlayerInfoListInGame())
+            {
+                if (player.playerId == playerId)
+                {
+                    return new User(player);
+                }
+            }
+            return null;
+        }
     }
 
     /// <summary>

@@ -38,7 +38,7 @@ namespace VRMeeting.Dialog
         public void OpenDialog(string dialogName, DialogPriority priority, DialogType type, string titleKey, string messageKey, string confirmKey, string cancelKey, Action onConfirm)
         {
             Debug.Log("[VRMeetingDialogManager::OpenDialog] " + dialogName + " " + priority + " " + messageKey);
-            VRMeetingDialog dialog = null; // MILESTONE: opened through UiManager once it builds
+            VRMeetingDialog dialog = UiManager.Instance.ShowUiOnGenericLocation<VRMeetingDialog>(dialogName);
             if (null != dialog)
             {
                 dialog.Init(dialogName, priority, type, titleKey, messageKey, confirmKey, cancelKey, onConfirm);
@@ -78,13 +78,13 @@ namespace VRMeeting.Dialog
         /// </summary>
         public void OnConfirmButton()
         {
-            Destroy(gameObject);
+            UiManager.Instance.CloseUi(DialogName);
             m_onConfirm?.Invoke();
         }
 
         public void OnCancelButton()
         {
-            Destroy(gameObject);
+            UiManager.Instance.CloseUi(DialogName);
         }
     }
 }

@@ -35,6 +35,7 @@ namespace VRMeeting.Note {
             if (btnId == "BtnPersonalNote" || btnId == "BtnTeamNote") {
                 if (geneiButtonPressEvent.btnState == BtnState.Clicked) {
                     noteModeCount++;
+                    VRMeetingControllerModelManager.instance.SwitchModelMode(ControllerModel.Mode.Note, true);
                 } else if (geneiButtonPressEvent.btnState == BtnState.Up) {
                     noteModeCount--;
                     if (noteModeCount == 0) {

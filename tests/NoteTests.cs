@@ -1,0 +1,186 @@
+using System;
+using System.Linq;
+using CommonComponent;
+using UnityEngine;
+using VRMeeting;
+using VRMeeting.Dialog;
+using VRMeeting.Events.Annotation;
+using VRMeeting.Events.Multiplayer;
+using VRMeeting.Events.Note;
+using VRMeeting.Events.UI;
+using VRMeeting.Multiplayer;
+using VRMeeting.Note;
+using VRMeeting.ScreenCapture;
+using Xunit;
+using static AvatarScene;
+using static NoteScene;
+using Object = UnityEngine.Object;
+
+public class NoteTests
+{
+    static readonly Color32[] Pixels = Enumerable.Range(0, 6).Select(i => new Color32((byte)(40 * i), (byte)(255 - i), (byte)(i * 7), (byte)(200 + i))).ToArray();
+
+    [Fact]
+    public void J30_CaptureBecomesPngNoteThatIsUploaded_SelfieMirrored()
+    {
+        EngineHost.Reset();
+        using var s = new NoteScene();
+        s.SignIn();
+        Capture(Pixels, 3, ScreenCaptureMode.NormalMode);
+        Assert.True(Pump(() => s.Server.Notes.Count == 1));
+        Servers.MeetingNote note = s.Server.Notes[0];
+        Assert.Equal(Pixels, Decode(note.Png));
+        Assert.True(note.Width == 3 && note.Height == 2 && !note.IsPublic);
+        Assert.Equal(note.Png.Length, s.Server.UploadedSizes[Email]);
+
+        Capture(Pixels, 3, ScreenCaptureMode.SelfieMode);
+        Assert.True(Pump(() => s.Server.Notes.Count == 2));
+        Color32[] mirrored = Decode(s.Server.Notes[1].Png);
+        for (int i = 0; i < 6; i++) Assert.Equal(Pixels[i / 3 * 3 + 2 - i % 3], mirrored[i]);
+        Assert.Equal(note.Png.Length + s.Server.Notes[1].Png.Length, s.Server.UploadedSizes[Email]);
+        Assert.True(s.Logged("[NoteUploadHelper::OnScreenCaptureNoteSave] Uploaded"));
+    }
+
+    [Fact]
+    public void J30_NoteOverTheLimitOpensTheStorageDialogOfTheTier()
+    {
+        EngineHost.Reset();
+        using var s = new NoteScene();
+        s.SignIn();
+        foreach (var (limit, tier) in new[] { (1000L, "Lite"), (1L << 30, "Pro"), (5L << 30, "Enterprise") })
+        {
+            s.Server.MeetingSizeLimit = limit;
+            s.Server.UploadedSizes[Email] = limit - 10;
+            Capture(Pixels, 3, ScreenCaptureMode.NormalMode);
+            VRMeetingDialog dialog = null;
+            Assert.True(Pump(() => (dialog = Object.FindObjectOfType<VRMeetingDialog>()) != null));
+            Assert.Equal("STRING_MessageMenu_Message_exceed_storage_limitation_" + tier, dialog.MessageKey);
+            Assert.Equal(VRMeetingDialogManager.DialogPriority.Error, dialog.Priority);
+            Assert.Equal("STRING_MessageMenu_Btn_OK", dialog.ConfirmKey);
+            dialog.OnConfirmButton();
+            EngineHost.Frame();
+            Assert.Null(Object.FindObjectOfType<VRMeetingDialog>());
+        }
+        Assert.Equal(3, s.Log.Count(l => l == "[NoteDevice::OnErrorDialogConfirmed]"));
+        Assert.Empty(s.Server.Notes);
+    }
+
+    [Fact]
+    public void J30_FailingStorageServiceIsAskedFiveTimesThenTheNoteIsUploaded()
+    {
+        EngineHost.Reset();
+        using var s = new NoteScene();
+        s.SignIn();
+        s.Server.MeetingStorageFails = true;
+        Capture(Pixels, 3, ScreenCaptureMode.NormalMode);
+        Assert.True(Pump(() => s.Server.Notes.Count == 1));
+        Assert.Equal(5, s.Server.Requests.Count(r => r == "GET /meeting/storage"));
+        Assert.True(s.Logged("[NoteDevice::OnGetUploadedSizeFailed] Give up! Directly try uploading."));
+    }
+
+    [Fact]
+    public void J31_OneNoteWindow_CloseParksItKeepingTheRigOffset_StopRecording()
+    {
+        EngineHost.Reset();
+        using var s = new NoteScene();
+        EventBus.TriggerEvent(new CreateNoteMenuEvent());
+        EventBus.TriggerEvent(new CreateNoteMenuEvent());
+        SpeechToTextNoteController note = Assert.Single(Object.FindObjectsOfType<SpeechToTextNoteController>());
+        Assert.Same(note, s.Device.LayoutHandler.NoteController);
+        Assert.True(note.IsOpen && note.IsRecognizing);
+
+        EventBus.TriggerEvent(new NoteStopRecordingEvent());
+        Assert.False(note.IsRecognizing);
+
+        s.VR.CameraRigRoot.transform.position = new Vector3(2f, 0f, 1f);
+        note.transform.position = new Vector3(3f, 1f, 1f);
+        EventBus.TriggerEvent(new CloseNoteMenuEvent(null));
+        Assert.True(s.Logged("Input data is null, no note will be closed.") && note.IsOpen);
+        EventBus.TriggerEvent(new CloseCurrentNoteEvent());
+        Assert.Equal(new Vector3(-10000f, -10000f, -10000f), note.transform.position);
+        Assert.Equal(new Vector3(1f, 1f, 0f), note.offsetWithCameraRig);
+        Assert.False(note.IsOpen || note.canFollowGenie);
+        EventBus.TriggerEvent(new CreateNoteMenuEvent());
+        Assert.Same(note, Assert.Single(Object.FindObjectsOfType<SpeechToTextNoteController>()));
+    }
+
+    static void Press(string button, BtnState state) { EventBus.TriggerEvent(new GeneiButtonPressEvent(button, state)); }
+
+    static void Hover(Hand hand, bool enter, bool published = false) { EventBus.TriggerEvent(new AnnotationHoverEvent(hand, enter, published)); }
+
+    [Fact]
+    public void J32_NoteModeWhileANoteButtonIsHeld_HoverOnlyInNoteModeAndNotPublished()
+    {
+        EngineHost.Reset();
+        using var s = new NoteScene();
+        VRMeetingControllerModelManager models = VRMeetingControllerModelManager.instance;
+        ControllerModel left = models.GetModel(false), right = models.GetModel(true);
+        Press("BtnMenu", BtnState.Clicked);
+        Hover(Hand.RIGHT, true);
+        Assert.True(right.CurrentMode == ControllerModel.Mode.Default && !right.IsHovered);
+
+        Press("BtnPersonalNote", BtnState.Clicked);
+        Assert.True(left.CurrentMode == ControllerModel.Mode.Note && right.CurrentMode == ControllerModel.Mode.Note);
+        Hover(Hand.RIGHT, true);
+        Assert.True(right.IsHovered && !left.IsHovered);
+        Hover(Hand.RIGHT, true, true);
+        Assert.False(right.IsHovered);
+        Hover(Hand.LEFT, true);
+        Hover(Hand.LEFT, false);
+        Assert.False(left.IsHovered);
+
+        Press("BtnTeamNote", BtnState.Clicked);
+        Press("BtnPersonalNote", BtnState.Up);
+        Assert.Equal(ControllerModel.Mode.Note, left.CurrentMode);
+        Press("BtnTeamNote", BtnState.Up);
+        Assert.True(left.CurrentMode == ControllerModel.Mode.Default && right.CurrentMode == ControllerModel.Mode.Default && !right.IsHovered);
+    }
+
+    [Fact]
+    public void J33_PublicNoteMessageFromASecondClientReachesNoteDevice()
+    {
+        EngineHost.Reset();
+        NetworkManager[] clients = NetworkTests.InRoom(2);
+        clients[0].SetPlayerInfo(new PlayerInfo { playerId = "u1", playerName = "Ann" });
+        clients[1].SetPlayerInfo(new PlayerInfo { playerId = "u2", playerName = "Bob" });
+        using var s = new NoteScene(clients[0]);
+        string sender = null;
+        Action<VRMeetingMultiplayerPublicNoteEvent> onNote = e => sender = VRMeetingDataManager.instance.UsersData.GetOnlineUser(e.senderPlayerId)?.Profile.playerName;
+        EventBus.StartListeningEvent(onNote);
+        try
+        {
+            clients[1].SendMessage(new MessageInfo(VRMeetingMultiplayerManager.PublicNoteMessageId, ""), false);
+            Assert.True(Pump(() => sender != null));
+        }
+        finally
+        {
+            EventBus.StopListeningEvent(onNote);
+        }
+        Assert.Equal("Bob", sender);
+        Assert.Null(VRMeetingDataManager.instance.UsersData.GetOnlineUser("u9"));
+        Assert.DoesNotContain(s.Log, l => l.Contains("Exception"));
+    }
+
+    [Fact]
+    public void SignInLoadsTheSavedPersonalData_SaveStoresIt_LogoutEndsTheSession()
+    {
+        EngineHost.Reset();
+        using var s = new NoteScene();
+        s.Server.PersonalData[Email] = "{\"setting\":{\"facialTracking\":false}}";
+        s.SignIn();
+        PersonalSavedData data = VRMeetingDataManager.instance.PersonalSavedData;
+        Assert.False(data.CurrentData.setting.facialTracking);
+        data.CurrentData.setting.facialTracking = true;
+        data.SaveDataToServer();
+        Assert.True(Pump(() => s.Logged("[PersonalSavedData::SaveDataToServer] Saved")));
+        Assert.Equal("{\"setting\":{\"facialTracking\":true}}", s.Server.PersonalData[Email]);
+
+        bool loggedOut = false;
+        string failure = null;
+        new VrMeetingWebServiceHelper().Logout(() => loggedOut = true, Assert.Fail);
+        Assert.True(Pump(() => loggedOut));
+        new VrMeetingWebServiceHelper().GetUploadedSize(d => Assert.Fail("signed out"), e => failure = e);
+        Assert.True(Pump(() => failure != null));
+        Assert.Contains("401", failure);
+    }
+}
