@@ -1,5 +1,6 @@
 using System;
-using System.Text.Json;
+using System.Text;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using VRAvatar.AvatarData;
 
@@ -46,7 +47,7 @@ namespace VRAvatar.AvatarCreator
     {
         public AvatarBase GenerateAvatar(VRAvatarData avatarData, AvatarGenerateLod lod, Transform parent, Action<AvatarBase> onGenerated, AvatarControlType controlType)
         {
-            JsonElement gltf;
+            JToken gltf;
             try
             {
                 gltf = ReadGlb(avatarData.ModelData.ModelBytes);
@@ -58,12 +59,11 @@ namespace VRAvatar.AvatarCreator
             }
             var root = new GameObject("Avatar_" + avatarData.Id);
             root.transform.SetParent(parent, false);
-            JsonElement nodes = gltf.GetProperty("nodes");
-            var built = new Transform[nodes.GetArrayLength()];
-            int scene = gltf.TryGetProperty("scene", out JsonElement s) ? s.GetInt32() : 0;
-            foreach (JsonElement node in gltf.GetProperty("scenes")[scene].GetProperty("nodes").EnumerateArray())
+            var nodes = (JArray)gltf["nodes"];
+            var built = new Transform[nodes.Count];
+            foreach (JToken node in gltf["scenes"][(int?)gltf["scene"] ?? 0]["nodes"])
             {
-                Build(nodes, node.GetInt32(), root.transform, built);
+                Build(nodes, (int)node, root.transform, built);
             }
             var avatar = root.AddComponent<AvatarBase>();
             int head = HeadNode(gltf);
@@ -73,61 +73,55 @@ namespace VRAvatar.AvatarCreator
             return avatar;
         }
 
-        private static JsonElement ReadGlb(byte[] glb)
+        private static JToken ReadGlb(byte[] glb)
         {
             if (BitConverter.ToUInt32(glb, 0) != 0x46546C67 || BitConverter.ToUInt32(glb, 16) != 0x4E4F534A)
             {
                 throw new FormatException("no glTF binary header");
             }
-            return JsonDocument.Parse(new ReadOnlyMemory<byte>(glb, 20, BitConverter.ToInt32(glb, 12))).RootElement;
+            return JToken.Parse(Encoding.UTF8.GetString(glb, 20, BitConverter.ToInt32(glb, 12)));
         }
 
         /// <summary>glTF is right-handed and Unity left-handed: X is mirrored.</summary>
-        private static void Build(JsonElement nodes, int index, Transform parent, Transform[] built)
+        private static void Build(JArray nodes, int index, Transform parent, Transform[] built)
         {
-            JsonElement node = nodes[index];
-            var t = new GameObject(node.TryGetProperty("name", out JsonElement name) ? name.GetString() : "node" + index).transform;
+            JToken node = nodes[index];
+            var t = new GameObject((string)node["name"] ?? "node" + index).transform;
             t.SetParent(parent, false);
-            if (node.TryGetProperty("translation", out JsonElement p))
+            if (node["translation"] is JToken p)
             {
-                t.localPosition = new Vector3(-p[0].GetSingle(), p[1].GetSingle(), p[2].GetSingle());
+                t.localPosition = new Vector3(-(float)p[0], (float)p[1], (float)p[2]);
             }
-            if (node.TryGetProperty("rotation", out JsonElement r))
+            if (node["rotation"] is JToken r)
             {
-                t.localRotation = new Quaternion(r[0].GetSingle(), -r[1].GetSingle(), -r[2].GetSingle(), r[3].GetSingle());
+                t.localRotation = new Quaternion((float)r[0], -(float)r[1], -(float)r[2], (float)r[3]);
             }
-            if (node.TryGetProperty("scale", out JsonElement sc))
+            if (node["scale"] is JToken sc)
             {
-                t.localScale = new Vector3(sc[0].GetSingle(), sc[1].GetSingle(), sc[2].GetSingle());
+                t.localScale = new Vector3((float)sc[0], (float)sc[1], (float)sc[2]);
             }
             built[index] = t;
-            if (node.TryGetProperty("children", out JsonElement children))
+            foreach (JToken child in node["children"] ?? new JArray())
             {
-                foreach (JsonElement child in children.EnumerateArray())
-                {
-                    Build(nodes, child.GetInt32(), t, built);
-                }
+                Build(nodes, (int)child, t, built);
             }
         }
 
         /// <summary>The head node of the VRM humanoid (VRM 1.0 or 0.x), or -1.</summary>
-        private static int HeadNode(JsonElement gltf)
+        private static int HeadNode(JToken gltf)
         {
-            if (!gltf.TryGetProperty("extensions", out JsonElement ext))
+            JToken ext = gltf["extensions"];
+            if (ext?["VRMC_vrm"] is JToken vrm1)
             {
-                return -1;
+                return vrm1["humanoid"]["humanBones"]["head"] is JToken h ? (int)h["node"] : -1;
             }
-            if (ext.TryGetProperty("VRMC_vrm", out JsonElement vrm1))
+            if (ext?["VRM"] is JToken vrm0)
             {
-                return vrm1.GetProperty("humanoid").GetProperty("humanBones").TryGetProperty("head", out JsonElement h) ? h.GetProperty("node").GetInt32() : -1;
-            }
-            if (ext.TryGetProperty("VRM", out JsonElement vrm0))
-            {
-                foreach (JsonElement bone in vrm0.GetProperty("humanoid").GetProperty("humanBones").EnumerateArray())
+                foreach (JToken bone in vrm0["humanoid"]["humanBones"])
                 {
-                    if (bone.GetProperty("bone").GetString() == "head")
+                    if ((string)bone["bone"] == "head")
                     {
-                        return bone.GetProperty("node").GetInt32();
+                        return (int)bone["node"];
                     }
                 }
             }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.Json.Nodes;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using VRAvatar.Networking;
 
@@ -34,8 +34,8 @@ namespace VRAvatar.AvatarData
         {
             service.Send(service.Create("GET", $"/avatars?snapshots={withSnapshots}&headIcons={withHeadIcons}", accessToken), r =>
             {
-                JsonNode answer = JsonNode.Parse(r.Text());
-                var avatars = answer["avatars"].AsArray().Select(ViveServerAvatarService.ReadAvatar).ToList();
+                JToken answer = JToken.Parse(r.Text());
+                var avatars = answer["avatars"].Select(ViveServerAvatarService.ReadAvatar).ToList();
                 long? activatedId = (long?)answer["activatedId"];
                 CurrentAvatarData = avatars.FirstOrDefault(a => a.Id == activatedId) ?? avatars.LastOrDefault();
                 if (CurrentAvatarData == null)

@@ -1,6 +1,6 @@
 using System;
-using System.Text.Json;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -21,7 +21,7 @@ namespace VRAvatar.Networking
         {
             var request = WebRequestUtility.Create("POST", serverUrl + "/account/login", null, WebRequestUtility.Json(new { email, password }));
             StartCoroutine(WebRequestUtility.Send(request, "LoginHandler::DoLogin",
-                r => onLoggedIn(JsonSerializer.Deserialize<AccountProfile>(r.Text(), WebRequestUtility.JsonOptions)),
+                r => onLoggedIn(JsonConvert.DeserializeObject<AccountProfile>(r.Text())),
                 msg => onLoggedIn(new AccountProfile())));
         }
 

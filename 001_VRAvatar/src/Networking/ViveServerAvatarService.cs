@@ -1,7 +1,7 @@
 using System;
 using System.Text;
-using System.Text.Json;
-using System.Text.Json.Nodes;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
 using VRAvatar.AvatarData;
@@ -27,7 +27,7 @@ namespace VRAvatar.Networking
         /// <summary>The record as the service takes it; its images travel as base64 PNG.</summary>
         internal static byte[] ToJson(VRAvatarData data)
         {
-            JsonNode json = JsonSerializer.SerializeToNode(data, WebRequestUtility.JsonOptions);
+            JObject json = JObject.FromObject(data, JsonSerializer.Create(WebRequestUtility.JsonOptions));
             if (data.Snapshot != null)
             {
                 json["snapshot"] = Convert.ToBase64String(data.Snapshot.EncodeToPNG());
@@ -36,12 +36,12 @@ namespace VRAvatar.Networking
             {
                 json["headIcon"] = Convert.ToBase64String(data.HeadIcon.EncodeToPNG());
             }
-            return Encoding.UTF8.GetBytes(json.ToJsonString());
+            return Encoding.UTF8.GetBytes(json.ToString(Formatting.None));
         }
 
-        internal static VRAvatarData ReadAvatar(JsonNode json)
+        internal static VRAvatarData ReadAvatar(JToken json)
         {
-            var data = json.Deserialize<VRAvatarData>(WebRequestUtility.JsonOptions);
+            var data = json.ToObject<VRAvatarData>();
             data.Snapshot = ToTexture((string)json["snapshot"]);
             data.HeadIcon = ToTexture((string)json["headIcon"]);
             return data;
@@ -49,7 +49,7 @@ namespace VRAvatar.Networking
 
         internal static VRAvatarData ReadAvatar(UnityWebRequest request)
         {
-            return ReadAvatar(JsonNode.Parse(request.Text()));
+            return ReadAvatar(JToken.Parse(request.Text()));
         }
 
         internal static Texture2D ToTexture(string base64Png)

@@ -1,7 +1,8 @@
 using System;
 using System.Collections;
 using System.Text;
-using System.Text.Json;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -10,11 +11,11 @@ namespace VRAvatar.Networking
     /// <summary>Builds and sends the requests of the avatar clients.</summary>
     internal static class WebRequestUtility
     {
-        internal static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions(JsonSerializerDefaults.Web);
+        internal static readonly JsonSerializerSettings JsonOptions = new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() };
 
         internal static byte[] Json(object value)
         {
-            return Encoding.UTF8.GetBytes(JsonSerializer.Serialize(value, JsonOptions));
+            return Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(value, JsonOptions));
         }
 
         internal static UnityWebRequest Create(string method, string url, string accessToken, byte[] body = null, string contentType = "application/json")

@@ -1,5 +1,5 @@
 using System;
-using System.Text.Json;
+using Newtonsoft.Json;
 using VRAvatar.Networking;
 
 namespace VRMeeting
@@ -17,7 +17,7 @@ namespace VRMeeting
     {
         public void GetUploadedSize(Action<GetUploadedSizeResponseData> onSuccess, Action<string> onFailure)
         {
-            Send("GET", "/storage", null, text => onSuccess(JsonSerializer.Deserialize<GetUploadedSizeResponseData>(text, WebRequestUtility.JsonOptions)), onFailure);
+            Send("GET", "/storage", null, text => onSuccess(JsonConvert.DeserializeObject<GetUploadedSizeResponseData>(text)), onFailure);
         }
 
         public void UploadNote(byte[] pngData, int width, int height, bool isPublic, Action onSuccess, Action<string> onFailure)
@@ -27,7 +27,7 @@ namespace VRMeeting
 
         public void GetPersonalData(Action<CurrentData> onSuccess, Action<string> onFailure)
         {
-            Send("GET", "/personal-data", null, text => onSuccess(JsonSerializer.Deserialize<CurrentData>(text, WebRequestUtility.JsonOptions)), onFailure);
+            Send("GET", "/personal-data", null, text => onSuccess(JsonConvert.DeserializeObject<CurrentData>(text)), onFailure);
         }
 
         public void SavePersonalData(CurrentData data, Action onSuccess, Action<string> onFailure)

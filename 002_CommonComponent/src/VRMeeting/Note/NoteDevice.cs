@@ -7,6 +7,7 @@ using UnityEngine.Experimental.Rendering;
 using Unity.Collections;
 using Unity.Jobs;
 using Unity.Burst;
+using Newtonsoft.Json;
 using CommonComponent;
 using VRMeeting.Events;
 using VRMeeting.Events.Multiplayer;
