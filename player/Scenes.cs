@@ -14,8 +14,15 @@ using Servers;
 using UnityEngine;
 using Valve.VR;
 using VRAvatar;
+using VRAvatar.AvatarCreator;
+using VRAvatar.Npc;
 using VRAvatar.AvatarData;
 using VRAvatar.Networking;
+using VRMeeting;
+using VRMeeting.Dialog;
+using VRMeeting.Multiplayer;
+using VRMeeting.Note;
+using VRMeeting.Npc;
 
 namespace Player
 {
@@ -41,6 +48,14 @@ namespace Player
                 f.SetValue(component, value is string path && typeof(Object).IsAssignableFrom(f.FieldType) ? Resources.Load(path, f.FieldType) : value);
             }
             return component;
+        }
+
+        private static Transform Child(Transform parent, string name, Vector3 localPosition)
+        {
+            Transform child = new GameObject(name).transform;
+            child.SetParent(parent, false);
+            child.localPosition = localPosition;
+            return child;
         }
 
         private static void Load()
@@ -111,14 +126,40 @@ namespace Player
                 OpenVRRuntime.ConnectController(ETrackedControllerRole.LeftHand, "vr_controller_vive_1_5", 1f);
                 OpenVRRuntime.ConnectController(ETrackedControllerRole.RightHand, "vr_controller_vive_1_5", 1f);
             }
-            GameObject manager = Obj("Manager");
-            Add<MainThreadActionManager>(manager);
-            Add<LogManager>(manager);
+            GameObject managers = Obj("Managers");
+            Add<MainThreadActionManager>(managers);
+            Add<LogManager>(managers);
+            Add<NetworkStatisticManager>(managers, ("dumpImmediately", false));
+            var login = Add<LoginHandler>(managers, ("serverUrl", server.BaseUrl));
+            Add<VRMeetingUserLoginManager>(managers, ("webServiceUrl", server.BaseUrl + "/meeting"), ("loginHandler", login));
+            Add<VRMeetingAppLifeCycleManager>(managers);
+            Add<VRMeetingDialogManager>(managers);
+            Add<VRMeetingControllerModelManager>(managers);
+            Add<VRMeetingDataManager>(managers);
+            Add<VRMeetingMultiplayerManager>(managers);
             Add<NetworkManager>(Obj("NetworkManager"), ("solutionForInternet", NetworkSolution.PHOTON), ("solutionForLan", NetworkSolution.PHOTON),
                 ("photonNetworkManagerPrefab", "Network/PhotonNetworkManager"));
-            Add<NetworkStatisticManager>(manager, ("dumpImmediately", false));
             Add<VRSystem>(Obj("VRSystem"));
             Add<LIVManager>(Obj("LIVManager"));
+            foreach (string prefab in new[] { "UiManager", "VRMeetingPrefabManager", "VRMeetingScreenFaderManager" })
+                roots.Add(Object.Instantiate(Resources.Load<GameObject>("Managers/" + prefab)));
+            GameObject note = Obj("NoteDevice");
+            note.transform.position = new Vector3(1f, 1.5f, 2f);
+            Add<NoteDevice>(note);
+            Add<NoteDeviceControllerModelHelper>(note);
+            Add<VRMeetingAvatarManager>(Obj("VRMeetingAvatarManager"), ("avatarModel", "VRMeeting/Avatars/MeetingAvatar"));
+            GameObject spawn = Obj("NpcSpawnPos"), npc = Obj("Npc");
+            spawn.transform.position = npc.transform.position = new Vector3(0f, 0f, 2.5f);
+            spawn.transform.rotation = npc.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+            Add<VRMeetingNpcSpawnPosController>(spawn);
+            Transform head = Child(npc.transform, "Head", new Vector3(0f, 1.6f, 0f));
+            Child(head, "LeftEye", new Vector3(-0.03f, 0.05f, 0.08f));
+            Child(head, "RightEye", new Vector3(0.03f, 0.05f, 0.08f));
+            Add<SkinnedMeshRenderer>(Child(npc.transform, "Face", Vector3.zero).gameObject);
+            Add<AvatarBase>(npc, ("headBone", head));
+            Add<AudioSource>(npc);
+            Add<NpcAvatarController>(npc, ("eyeTrackingType", EyeTrackingType.Auto), ("facialExpressionType", FacialExpressionType.BlendShape));
+            Add<VRMeetingNpcController>(npc);
             Load();
             return line => false;
         }
