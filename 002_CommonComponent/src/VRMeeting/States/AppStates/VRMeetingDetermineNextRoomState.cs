@@ -4,8 +4,6 @@ using CommonComponent.Networking;
 using VRMeeting.Events.Multiplayer;
 using VRMeeting.Events.AppEvents;
 using VRMeeting.Multiplayer;
-using RestAPI;
-using AssetPackage;
 
 namespace VRMeeting.States.AppStates
 {

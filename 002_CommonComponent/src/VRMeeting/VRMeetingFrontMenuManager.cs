@@ -1,0 +1,57 @@
+using System.Collections;
+using UnityEngine;
+using CommonComponent;
+
+namespace VRMeeting
+{
+    /// <summary>Places menus in front of the player's head camera, level with it and facing it.</summary>
+    public class VRMeetingFrontMenuManager : MonoBehaviour
+    {
+        public static VRMeetingFrontMenuManager instance
+        {
+            get
+            {
+                if (!frontMenuManager)
+                {
+                    frontMenuManager = FindObjectOfType(typeof(VRMeetingFrontMenuManager)) as VRMeetingFrontMenuManager;
+
+                    if (!frontMenuManager)
+                    {
+                        Debug.LogError("There need to be one active VRMeetingFrontMenuManager script on a GameObject in your scene.");
+                    }
+                }
+                return frontMenuManager;
+            }
+        }
+
+        private static VRMeetingFrontMenuManager frontMenuManager;
+
+        [SerializeField] private float distance = 1.5f;
+
+        public void MoveInFrontOfPlayerWithDelay(Transform menu, float delaySeconds)
+        {
+            StartCoroutine(MoveInFrontOfPlayer(menu, delaySeconds));
+        }
+
+        private IEnumerator MoveInFrontOfPlayer(Transform menu, float delaySeconds)
+        {
+            if (delaySeconds > 0f)
+            {
+                yield return new WaitForSeconds(delaySeconds);
+            }
+
+            // The menu may have been closed and destroyed during the delay.
+            if (menu == null)
+            {
+                yield break;
+            }
+
+            Transform head = VRSystem.instance.HmdManager.CameraHeadObj.transform;
+            Vector3 forward = head.forward;
+            forward.y = 0f;
+            forward = forward.normalized;
+            menu.position = head.position + forward * distance;
+            menu.rotation = Quaternion.LookRotation(forward);
+        }
+    }
+}

@@ -1,0 +1,79 @@
+// Stand-in for the ViveSR anipal SDK (eye and lip tracking frameworks): a framework started on a
+// component reports STOP until the tracker device answers, then WORKING, ERROR or NOT_SUPPORT.
+// The device is state the host sets (AnipalDevice).
+using System.Collections;
+using UnityEngine;
+
+namespace ViveSR.anipal
+{
+    /// <summary>The host's facial tracking device: whether each tracker is there and works, and how long start-up takes.</summary>
+    public static class AnipalDevice
+    {
+        public enum State { Absent, Ready, Failing }
+
+        public static State Eye;
+        public static State Lip;
+        public static float StartSeconds;
+
+        static AnipalDevice()
+        {
+            EngineHost.OnReset += Clear;
+            Clear();
+        }
+
+        public static void Clear()
+        {
+            Eye = State.Absent;
+            Lip = State.Absent;
+            StartSeconds = 1f;
+        }
+    }
+
+    /// <summary>Shared start-up of a tracking framework; status 0 is STOP, then 1 WORKING, 2 ERROR, 3 NOT_SUPPORT.</summary>
+    public abstract class AnipalFramework : MonoBehaviour
+    {
+        protected int status;
+        private bool starting;
+
+        protected abstract AnipalDevice.State Device { get; }
+
+        public void StartFramework()
+        {
+            if (starting || status != 0) return;
+            starting = true;
+            StartCoroutine(Starting());
+        }
+
+        private IEnumerator Starting()
+        {
+            yield return new WaitForSeconds(AnipalDevice.StartSeconds);
+            AnipalDevice.State device = Device;
+            status = device == AnipalDevice.State.Ready ? 1 : device == AnipalDevice.State.Failing ? 2 : 3;
+            starting = false;
+        }
+    }
+}
+
+namespace ViveSR.anipal.Eye
+{
+    public class SRanipal_Eye_Framework : AnipalFramework
+    {
+        public enum FrameworkStatus { STOP, WORKING, ERROR, NOT_SUPPORT }
+
+        public FrameworkStatus Status { get { return (FrameworkStatus)status; } }
+
+        protected override AnipalDevice.State Device { get { return AnipalDevice.Eye; } }
+    }
+}
+
+namespace ViveSR.anipal.Lip
+{
+    public class SRanipal_Lip_Framework : AnipalFramework
+    {
+        public enum FrameworkStatus { STOP, WORKING, ERROR, NOT_SUPPORT }
+
+        public FrameworkStatus Status { get { return (FrameworkStatus)status; } }
+
+        protected override AnipalDevice.State Device { get { return AnipalDevice.Lip; } }
+    }
+}
