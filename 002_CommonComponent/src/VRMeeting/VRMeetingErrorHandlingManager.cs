@@ -1,28 +1,15 @@
 using UnityEngine;
+using CommonComponent;
 
 namespace VRMeeting
 {
     /// <summary>Handles errors the app cannot go on from.</summary>
-    public class VRMeetingErrorHandlingManager : MonoBehaviour
+    public class VRMeetingErrorHandlingManager : ManagerComponent<VRMeetingErrorHandlingManager>
     {
         public static VRMeetingErrorHandlingManager instance
         {
-            get
-            {
-                if (!errorHandlingManager)
-                {
-                    errorHandlingManager = FindObjectOfType(typeof(VRMeetingErrorHandlingManager)) as VRMeetingErrorHandlingManager;
-
-                    if (!errorHandlingManager)
-                    {
-                        Debug.LogError("There need to be one active VRMeetingErrorHandlingManager script on a GameObject in your scene.");
-                    }
-                }
-                return errorHandlingManager;
-            }
+            get { return Instance; }
         }
-
-        private static VRMeetingErrorHandlingManager errorHandlingManager;
 
         public void StopApplication()
         {

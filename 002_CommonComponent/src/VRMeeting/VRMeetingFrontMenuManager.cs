@@ -5,26 +5,12 @@ using CommonComponent;
 namespace VRMeeting
 {
     /// <summary>Places menus in front of the player's head camera, level with it and facing it.</summary>
-    public class VRMeetingFrontMenuManager : MonoBehaviour
+    public class VRMeetingFrontMenuManager : ManagerComponent<VRMeetingFrontMenuManager>
     {
         public static VRMeetingFrontMenuManager instance
         {
-            get
-            {
-                if (!frontMenuManager)
-                {
-                    frontMenuManager = FindObjectOfType(typeof(VRMeetingFrontMenuManager)) as VRMeetingFrontMenuManager;
-
-                    if (!frontMenuManager)
-                    {
-                        Debug.LogError("There need to be one active VRMeetingFrontMenuManager script on a GameObject in your scene.");
-                    }
-                }
-                return frontMenuManager;
-            }
+            get { return Instance; }
         }
-
-        private static VRMeetingFrontMenuManager frontMenuManager;
 
         [SerializeField] private float distance = 1.5f;
 

@@ -1,30 +1,17 @@
 using UnityEngine;
+using CommonComponent;
 using ViveSR.anipal.Eye;
 using ViveSR.anipal.Lip;
 
 namespace VRMeeting
 {
     /// <summary>Starts the SRanipal eye and lip tracking frameworks and reports their status (STOP until started and decided).</summary>
-    public class VRMeetingSRanipalInitializer : MonoBehaviour
+    public class VRMeetingSRanipalInitializer : ManagerComponent<VRMeetingSRanipalInitializer>
     {
         public static VRMeetingSRanipalInitializer instance
         {
-            get
-            {
-                if (!sranipalInitializer)
-                {
-                    sranipalInitializer = FindObjectOfType(typeof(VRMeetingSRanipalInitializer)) as VRMeetingSRanipalInitializer;
-
-                    if (!sranipalInitializer)
-                    {
-                        Debug.LogError("There need to be one active VRMeetingSRanipalInitializer script on a GameObject in your scene.");
-                    }
-                }
-                return sranipalInitializer;
-            }
+            get { return Instance; }
         }
-
-        private static VRMeetingSRanipalInitializer sranipalInitializer;
 
         private SRanipal_Eye_Framework eyeFramework;
         private SRanipal_Lip_Framework lipFramework;

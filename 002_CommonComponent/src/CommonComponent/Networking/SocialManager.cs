@@ -11,26 +11,12 @@ namespace CommonComponent.Networking
     }
 
     /// <summary>Keeps how the current user signed in; the sign-in records it.</summary>
-    public class SocialManager : MonoBehaviour
+    public class SocialManager : ManagerComponent<SocialManager>
     {
         public static SocialManager instance
         {
-            get
-            {
-                if (!socialManager)
-                {
-                    socialManager = FindObjectOfType(typeof(SocialManager)) as SocialManager;
-
-                    if (!socialManager)
-                    {
-                        Debug.LogError("There need to be one active SocialManager script on a GameObject in your scene.");
-                    }
-                }
-                return socialManager;
-            }
+            get { return Instance; }
         }
-
-        private static SocialManager socialManager;
 
         private eLoginType loggedType = eLoginType.None;
 
