@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using UnityEngine;
 using CommonComponent;
 using VRMeeting.Events.AppEvents;
@@ -33,8 +34,16 @@ namespace VRMeeting.States
             EventBus.StopListeningEvent<StateToChangeEvent>(OnStateToChange);
         }
 
-        void Start()
+        /// <summary>
+        /// The first state starts once the start-up (Init) prefabs that the prefab manager loads
+        /// are there, since the first states open menus made from them.
+        /// </summary>
+        IEnumerator Start()
         {
+            while (!VRMeetingPrefabManager.instance.IsLoaded(PrefabSourceType.InitPrefab))
+            {
+                yield return null;
+            }
             OnStateToChange(new StateToChangeEvent(startState));
         }
 
