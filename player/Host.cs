@@ -12,7 +12,7 @@ namespace Player
 {
     public static class Host
     {
-        /// <summary>Arguments: "avatar" for the avatar network test scene (default: the meeting scene); "--no-headset".</summary>
+        /// <summary>Arguments: "avatar" for the avatar network test scene (default: the meeting scene); "--headset=MODEL[,TRACKING]" or "--headset=none" (or PLAYER_HEADSET).</summary>
         public static void Main(string[] args)
         {
             if (Environment.GetEnvironmentVariable("AVATAR_AES_KEY") == null)
@@ -20,8 +20,8 @@ namespace Player
             using StandInServer server = new StandInServer().Start();
             Debug.Log("[Player] stand-in servers on " + server.BaseUrl);
             EngineHost.Attach();
-            Func<string, bool> command = args.Contains("avatar") ? Scenes.Avatar(server)
-                : Scenes.Meeting(server, !args.Contains("--no-headset") && Environment.GetEnvironmentVariable("PLAYER_HEADSET") != "none");
+            string headset = args.FirstOrDefault(a => a.StartsWith("--headset="))?.Substring(10) ?? Environment.GetEnvironmentVariable("PLAYER_HEADSET");
+            Func<string, bool> command = args.Contains("avatar") ? Scenes.Avatar(server) : Scenes.Meeting(server, headset ?? "VIVE_Pro MV,lighthouse");
             var lines = new BlockingCollection<string>();
             new Thread(() => { string l; while ((l = Console.In.ReadLine()) != null) lines.Add(l.Trim()); lines.Add("quit"); }) { IsBackground = true }.Start();
             var clock = System.Diagnostics.Stopwatch.StartNew();

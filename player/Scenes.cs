@@ -117,12 +117,13 @@ namespace Player
             }
         }
 
-        /// <summary>The meeting scene, with the stand-in headset (a Vive Pro on lighthouse) or none.</summary>
-        public static Func<string, bool> Meeting(StandInServer server, bool headset)
+        /// <summary>The meeting scene, with the stand-in headset "MODEL NUMBER[,TRACKING SYSTEM]" (and two controllers) or "none".</summary>
+        public static Func<string, bool> Meeting(StandInServer server, string headset)
         {
-            if (headset)
+            if (headset != "none")
             {
-                OpenVRRuntime.StartHeadset("VIVE_Pro MV", "lighthouse");
+                string[] hmd = headset.Split(',');
+                OpenVRRuntime.StartHeadset(hmd[0], hmd.Length > 1 ? hmd[1] : "lighthouse");
                 OpenVRRuntime.ConnectController(ETrackedControllerRole.LeftHand, "vr_controller_vive_1_5", 1f);
                 OpenVRRuntime.ConnectController(ETrackedControllerRole.RightHand, "vr_controller_vive_1_5", 1f);
             }
@@ -161,6 +162,18 @@ namespace Player
             Add<NpcAvatarController>(npc, ("eyeTrackingType", EyeTrackingType.Auto), ("facialExpressionType", FacialExpressionType.BlendShape));
             Add<VRMeetingNpcController>(npc);
             Load();
+            // What the application's earlier states (not in this program) do: the UI bundle, sign-in, the network; then the state machine.
+            UiManager.Instance.LoadUiAssetBundle();
+            Account account = server.Accounts.Values.First();
+            VRMeetingUserLoginManager.instance.SignIn(account.Email, account.Password, signedIn =>
+            {
+                NetworkManager.instance.StartListenOnConnectedToNetworkEvent((NetworkConnectionErrorCode code) =>
+                {
+                    Debug.Log("[Player] network connected, error code: " + code);
+                    Object.Instantiate(Resources.Load<GameObject>("Managers/VRMeetingAppStateMachine"));
+                });
+                NetworkManager.instance.ConnectToNetwork();
+            });
             return line => false;
         }
     }

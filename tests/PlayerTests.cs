@@ -57,11 +57,20 @@ public class PlayerTests
     }
 
     [Fact]
-    public void MeetingSceneBuildsTheRigForTheHeadsetAndF4TogglesCapture()
+    public void MeetingSceneConnectsPromptsForFacialTrackingAndF4TogglesCapture()
     {
-        string[] log = Run(new string[0], ("[CameraRig] built", "F4"), ("[LIV] capture started", "F4"), ("[LIVManager:DisableLIV]", "quit"));
-        Assert.Contains("[VRSystem::Awake] platform: SteamVR", log);
+        string[] log = Run(new string[0], ("Facial tracking:", "F4"), ("[LIV] capture started", "F4"), ("[LIVManager:DisableLIV]", "quit"));
+        Assert.Contains("[SteamVR2HmdManager] Device model number: vive_pro mv", log);
+        Assert.Contains("[Player] network connected, error code: None", log);
         Assert.Contains("[LIV] capture started with Camera", log);
-        Assert.Equal("[Player] quit", log.Last());
+        Assert.Equal(new[] { "[VRMeetingAppLifeCycleManager::OnApplicationQuit]", "[Player] quit" }, log.TakeLast(2));
+    }
+
+    [Fact]
+    public void MeetingSceneWithoutHeadsetSkipsTheFacialTrackingCheck()
+    {
+        string[] log = Run(new[] { "--headset=none" }, ("has no state in this program", "quit"));
+        Assert.Contains("[VRSystem::Awake] platform: PC", log);
+        Assert.Contains("[VRMeetingCheckFacialTrackingState::EnterState] IsNonVRMode. Skip enabling facial tracking.", log);
     }
 }
