@@ -27,12 +27,6 @@ namespace UnityEngine
             return co;
         }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            MethodInfo m = World.Message(GetType(), methodName);
-            return StartCoroutine((IEnumerator)m.Invoke(this, null));
-        }
-
         public void StopCoroutine(Coroutine routine)
         {
             if (routine == null) return;
@@ -69,8 +63,6 @@ namespace UnityEngine
 
         public void CancelInvoke(string methodName) { invocations.RemoveAll(i => i.method.Name == methodName); }
 
-        public bool IsInvoking(string methodName) { return invocations.Any(i => i.method.Name == methodName); }
-
         internal void RunInvocations()
         {
             foreach (Invocation inv in invocations.Where(i => i.due <= Time.time + 1e-5f).ToList())
@@ -82,8 +74,6 @@ namespace UnityEngine
                 if (destroyed) return;
             }
         }
-
-        public static void print(object message) { Debug.Log(message); }
 
         internal class Invocation
         {
@@ -120,7 +110,6 @@ namespace UnityEngine
             {
                 case null: return true;
                 case WaitForSeconds w: return Time.time + 1e-5f >= resumeAt;
-                case WaitForSecondsRealtime w: return Time.time + 1e-5f >= resumeAt;
                 case AsyncOperation op: return op.isDone;
                 case Coroutine co: return co.finished;
                 case WaitForEndOfFrame _: return true;
@@ -158,7 +147,6 @@ namespace UnityEngine
                 }
                 waitingFor = y;
                 if (y is WaitForSeconds ws) resumeAt = Time.time + ws.seconds;
-                if (y is WaitForSecondsRealtime wr) resumeAt = Time.time + wr.waitTime;
                 return;
             }
             Finish();
@@ -177,59 +165,18 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        public float waitTime { get; set; }
-        private float until = -1f;
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (until < 0f) until = Time.time + waitTime;
-                return Time.time + 1e-5f < until;
-            }
-        }
-    }
-
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current { get { return null; } }
-        public bool MoveNext() { return keepWaiting; }
-        public virtual void Reset() { }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting { get { return !predicate(); } }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting { get { return predicate(); } }
-    }
 
     public class AsyncOperation : YieldInstruction
     {
         private bool done;
         public bool isDone { get { return done; } }
-        public float progress { get { return done ? 1f : 0f; } }
-        public bool allowSceneActivation { get; set; } = true;
-        public event Action<AsyncOperation> completed;
 
         /// <summary>Marks the operation done (the stand-in's own code and the host call this).</summary>
         public void Complete()
         {
             if (done) return;
             done = true;
-            completed?.Invoke(this);
         }
     }
 }

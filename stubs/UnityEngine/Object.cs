@@ -50,8 +50,6 @@ namespace UnityEngine
             World.DestroyNow(obj);
         }
 
-        public static void DontDestroyOnLoad(Object target) { }
-
         public static Object FindObjectOfType(Type type) { return FindObjectOfType(type, false); }
 
         public static Object FindObjectOfType(Type type, bool includeInactive)

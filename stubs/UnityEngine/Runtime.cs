@@ -10,13 +10,8 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; } = 1f / 60f;
-        public static float unscaledTime { get { return time; } }
-        public static float unscaledDeltaTime { get { return deltaTime; } }
         public static float realtimeSinceStartup { get { return time; } }
-        public static float timeSinceLevelLoad { get { return time; } }
-        public static float fixedDeltaTime { get { return EngineHost.FixedStep; } }
         public static int frameCount { get; internal set; }
-        public static float timeScale { get; set; } = 1f;
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
@@ -33,11 +28,8 @@ namespace UnityEngine
         }
 
         public static void Log(object message) { Write(LogType.Log, Convert.ToString(message), ""); }
-        public static void Log(object message, Object context) { Log(message); }
         public static void LogWarning(object message) { Write(LogType.Warning, Convert.ToString(message), ""); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Write(LogType.Error, Convert.ToString(message), Environment.StackTrace); }
-        public static void LogError(object message, Object context) { LogError(message); }
         public static void LogException(Exception e) { Write(LogType.Exception, e.GetType().Name + ": " + e.Message, e.StackTrace ?? ""); }
         public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
@@ -58,13 +50,10 @@ namespace UnityEngine
         public static string dataPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Assets");
         public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
         public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "Program", "persistent");
-        public static string temporaryCachePath { get { return Path.Combine(Path.GetTempPath(), "Program", "cache"); } }
         public static RuntimePlatform platform { get { return RuntimePlatform.WindowsPlayer; } }
-        public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
         public static bool isMobilePlatform { get { return false; } }
         public static string productName { get; set; } = "Program";
-        public static string version { get; set; } = "1.0";
 
         public static void Quit() { EngineHost.quitRequested = true; }
 
@@ -101,7 +90,6 @@ namespace UnityEngine
         private static readonly bool[] mouseBefore = new bool[3];
         private static readonly bool[] mouseFrame = new bool[3];
 
-        public static Vector3 mousePosition { get; set; }
         public static Vector2 mouseScrollDelta { get; set; }
 
         internal static void Press(KeyCode key) { lock (pendingKeys) pendingKeys.Add(key); }
@@ -136,8 +124,6 @@ namespace UnityEngine
         }
 
         public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
-        public static bool GetKey(KeyCode key) { return keysDown.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return false; }
         public static bool GetMouseButton(int button) { return mouseFrame[button]; }
         public static bool GetMouseButtonDown(int button) { return mouseFrame[button] && !mouseBefore[button]; }
         public static bool GetMouseButtonUp(int button) { return !mouseFrame[button] && mouseBefore[button]; }
@@ -157,15 +143,6 @@ namespace UnityEngine
     public sealed class SerializeField : Attribute { }
 
     [AttributeUsage(AttributeTargets.Field)]
-    public sealed class HideInInspector : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-
-    [AttributeUsage(AttributeTargets.Field)]
     public sealed class RangeAttribute : Attribute
     {
         public readonly float min, max;
@@ -179,10 +156,4 @@ namespace UnityEngine
         public string fileName { get; set; }
         public int order { get; set; }
     }
-
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class RequireComponent : Attribute { public RequireComponent(Type type) { } }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class DisallowMultipleComponent : Attribute { }
 }
