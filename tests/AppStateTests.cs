@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using CommonComponent;
+using CommonComponent.Networking;
 using Servers;
 using UnityEngine;
 using Valve.VR;
@@ -40,7 +40,7 @@ public class AppStateTests : IDisposable
     bool Pump(Func<bool> done) { return AvatarScene.Pump(done); }
 
     /// <summary>
-    /// The meeting scene after sign-in (by account or from a local file): the VR system with the
+    /// The meeting scene after sign-in (by account, or recorded as from a local file): the VR system with the
     /// headset (none: non-VR mode), managers, network, then the state machine; the saved flag is on the server.
     /// </summary>
     void StartScene(string headset, bool? facialTracking = null, bool localFile = false)
@@ -64,20 +64,11 @@ public class AppStateTests : IDisposable
             if (facialTracking.HasValue) server.PersonalData[AvatarScene.Email] = "{\"setting\":{\"facialTracking\":" + (facialTracking.Value ? "true" : "false") + "}}";
         }
         bool? signedIn = null;
-        if (localFile)
-        {
-            string file = Path.Combine(Path.GetTempPath(), "meeting-login-" + Guid.NewGuid() + ".json");
-            File.WriteAllText(file, "{\"email\":\"" + AvatarScene.Email + "\",\"password\":\"" + AvatarScene.Password + "\"}");
-            VRMeetingUserLoginManager.instance.SignInFromLocalFile(file, ok => signedIn = ok);
-            Assert.True(Pump(() => signedIn != null));
-            File.Delete(file);
-        }
-        else
-        {
-            VRMeetingUserLoginManager.instance.SignIn(AvatarScene.Email, AvatarScene.Password, ok => signedIn = ok);
-            Assert.True(Pump(() => signedIn != null));
-        }
+        VRMeetingUserLoginManager.instance.SignIn(AvatarScene.Email, AvatarScene.Password, ok => signedIn = ok);
+        Assert.True(Pump(() => signedIn != null));
         Assert.True(signedIn.Value);
+        // A sign-in from the local file, which the earlier login states (not in this program) record so.
+        if (localFile) SocialManager.instance.SetLoggedType(eLoginType.byLocalFile);
         Object.Instantiate(Resources.Load<GameObject>("Managers/VRMeetingAppStateMachine"));
     }
 

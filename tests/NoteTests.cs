@@ -54,9 +54,8 @@ public class NoteTests
             Capture(Pixels, 3, ScreenCaptureMode.NormalMode);
             VRMeetingDialog dialog = null;
             Assert.True(Pump(() => (dialog = Object.FindObjectOfType<VRMeetingDialog>()) != null));
-            Assert.Equal("STRING_MessageMenu_Message_exceed_storage_limitation_" + tier, dialog.MessageKey);
-            Assert.Equal(VRMeetingDialogManager.DialogPriority.Error, dialog.Priority);
-            Assert.Equal("STRING_MessageMenu_Btn_OK", dialog.ConfirmKey);
+            Assert.Contains("[VRMeetingDialogManager::OpenDialog] DialogOptionOk Error AltatroConfirm", s.Log);
+            Assert.Contains("[VRMeetingDialog::Init] STRING_MessageMenu_Title_exceed_storage_limitation: STRING_MessageMenu_Message_exceed_storage_limitation_" + tier + " [STRING_MessageMenu_Btn_OK]", s.Log);
             dialog.OnConfirmButton();
             EngineHost.Frame();
             Assert.Null(Object.FindObjectOfType<VRMeetingDialog>());
@@ -113,13 +112,14 @@ public class NoteTests
     {
         EngineHost.Reset();
         using var s = new NoteScene();
-        VRMeetingControllerModelManager models = VRMeetingControllerModelManager.instance;
-        ControllerModel left = models.GetModel(false), right = models.GetModel(true);
         Press("BtnMenu", BtnState.Clicked);
         Hover(Hand.RIGHT, true);
-        Assert.True(right.CurrentMode == ControllerModel.Mode.Default && !right.IsHovered);
+        Assert.Empty(Object.FindObjectsOfType<ControllerModel>());
 
         Press("BtnPersonalNote", BtnState.Clicked);
+        Transform rig = s.VR.CameraRigRoot.transform;
+        ControllerModel left = rig.Find("HeightAdjuster/Controller (left)").GetComponent<ControllerModel>();
+        ControllerModel right = rig.Find("HeightAdjuster/Controller (right)").GetComponent<ControllerModel>();
         Assert.True(left.CurrentMode == ControllerModel.Mode.Note && right.CurrentMode == ControllerModel.Mode.Note);
         Hover(Hand.RIGHT, true);
         Assert.True(right.IsHovered && !left.IsHovered);

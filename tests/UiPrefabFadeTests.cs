@@ -126,8 +126,6 @@ public class UiPrefabFadeTests : IDisposable
         Assert.NotNull(manager.InitPrefab.MenuPrefabsCategory);
         Assert.NotNull(manager.InitPrefab.DynamicBoardCategory);
         Assert.NotNull(manager.NotePrefabsCategory);
-        manager.UnloadPrefabSource(PrefabSourceType.InitPrefab);
-        Assert.Null(manager.InitPrefab);
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using CommonComponent;
 using UnityEngine;
+using VRMeeting.Events.UI;
 
 namespace VRMeeting
 {
@@ -37,7 +38,8 @@ namespace VRMeeting
     }
 
     /// <summary>
-    /// Switches the modes of the camera rig's controller models.
+    /// Switches the modes of the camera rig's controller models. A note button pressed puts both
+    /// in note mode; NoteDeviceControllerModelHelper switches it off once no note button is held.
     /// </summary>
     public class VRMeetingControllerModelManager : MonoBehaviour
     {
@@ -51,6 +53,25 @@ namespace VRMeeting
                     m_instance = FindObjectOfType<VRMeetingControllerModelManager>();
                 }
                 return m_instance;
+            }
+        }
+
+        void OnEnable()
+        {
+            EventBus.StartListeningEvent<GeneiButtonPressEvent>(OnGeneiButtonPress);
+        }
+
+        void OnDisable()
+        {
+            EventBus.StopListeningEvent<GeneiButtonPressEvent>(OnGeneiButtonPress);
+        }
+
+        private void OnGeneiButtonPress(GeneiButtonPressEvent geneiButtonPressEvent)
+        {
+            string btnId = geneiButtonPressEvent.buttonId;
+            if ((btnId == "BtnPersonalNote" || btnId == "BtnTeamNote") && geneiButtonPressEvent.btnState == BtnState.Clicked)
+            {
+                SwitchModelMode(ControllerModel.Mode.Note, true);
             }
         }
 
@@ -69,7 +90,7 @@ namespace VRMeeting
         /// <summary>
         /// The model of a controller of the current rig, added to the controller on first use.
         /// </summary>
-        public ControllerModel GetModel(bool rightHand)
+        private ControllerModel GetModel(bool rightHand)
         {
             string controllerName = rightHand ? "Controller (right)" : "Controller (left)";
             foreach (Transform t in VRSystem.instance.CameraRigRoot.GetComponentsInChildren<Transform>(true))

@@ -12,7 +12,7 @@ namespace VRMeeting
             get { return Instance; }
         }
 
-        [SerializeField] private float distance = 1.5f;
+        private static readonly float Distance = 1.5f;
 
         public void MoveInFrontOfPlayerWithDelay(Transform menu, float delaySeconds)
         {
@@ -36,7 +36,7 @@ namespace VRMeeting
             Vector3 forward = head.forward;
             forward.y = 0f;
             forward = forward.normalized;
-            menu.position = head.position + forward * distance;
+            menu.position = head.position + forward * Distance;
             menu.rotation = Quaternion.LookRotation(forward);
         }
     }

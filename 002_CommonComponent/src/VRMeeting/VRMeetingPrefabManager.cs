@@ -56,15 +56,10 @@ namespace VRMeeting
             return loaderPolicy.isLoaded(type);
         }
 
-        public IEnumerator LoadPrefabSource(PrefabSourceType type)
+        private IEnumerator LoadPrefabSource(PrefabSourceType type)
         {
             yield return loaderPolicy.LoadPrefabSourceCoroutine(type);
             Debug.Log("[VRMeetingPrefabManager::LoadPrefabSource] " + type + " loaded");
-        }
-
-        public void UnloadPrefabSource(PrefabSourceType type)
-        {
-            loaderPolicy.UnloadPrefabSource(type);
         }
     }
 }

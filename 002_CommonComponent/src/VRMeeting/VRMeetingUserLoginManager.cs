@@ -1,8 +1,5 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using CommonComponent.Networking;
-using Newtonsoft.Json;
 using UnityEngine;
 using VRAvatar.Networking;
 
@@ -37,9 +34,9 @@ namespace VRMeeting
 
         public string WebServiceUrl { get { return webServiceUrl; } }
 
-        public AccountProfile Profile { get; private set; }
+        private AccountProfile profile;
 
-        public string AccessToken { get { return null == Profile ? string.Empty : Profile.AccessToken; } }
+        public string AccessToken { get { return null == profile ? string.Empty : profile.AccessToken; } }
 
         /// <summary>
         /// Signs in, then loads the user's saved data; onDone tells whether sign-in succeeded.
@@ -55,25 +52,9 @@ namespace VRMeeting
                     return;
                 }
                 Debug.Log("[VRMeetingUserLoginManager::SignIn] Signed in: " + email);
-                Profile = profile;
+                this.profile = profile;
                 SocialManager.instance.SetLoggedType(eLoginType.byAccount);
                 VRMeetingDataManager.instance.PersonalSavedData.LoadDataFromServer(() => onDone?.Invoke(true));
-            });
-        }
-
-        /// <summary>
-        /// Signs in with the e-mail and password kept in a local JSON file; recorded as byLocalFile.
-        /// </summary>
-        public void SignInFromLocalFile(string path, Action<bool> onDone)
-        {
-            var credentials = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(path));
-            SignIn(credentials["email"], credentials["password"], succeeded =>
-            {
-                if (succeeded)
-                {
-                    SocialManager.instance.SetLoggedType(eLoginType.byLocalFile);
-                }
-                onDone?.Invoke(succeeded);
             });
         }
 
@@ -108,7 +89,7 @@ namespace VRMeeting
         private void OnLoggedOut()
         {
             Debug.Log("[VRMeetingUserLoginManager::LogoutUser] Logged out");
-            Profile = null;
+            profile = null;
             ConfirmedLogoutCallback?.Invoke();
         }
 

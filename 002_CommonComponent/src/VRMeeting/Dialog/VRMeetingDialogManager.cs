@@ -37,40 +37,31 @@ namespace VRMeeting.Dialog
 
         public void OpenDialog(string dialogName, DialogPriority priority, DialogType type, string titleKey, string messageKey, string confirmKey, string cancelKey, Action onConfirm)
         {
-            Debug.Log("[VRMeetingDialogManager::OpenDialog] " + dialogName + " " + priority + " " + messageKey);
+            Debug.Log("[VRMeetingDialogManager::OpenDialog] " + dialogName + " " + priority + " " + type);
             VRMeetingDialog dialog = UiManager.Instance.ShowUiOnGenericLocation<VRMeetingDialog>(dialogName);
             if (null != dialog)
             {
-                dialog.Init(dialogName, priority, type, titleKey, messageKey, confirmKey, cancelKey, onConfirm);
+                dialog.Init(dialogName, titleKey, messageKey, confirmKey, onConfirm);
             }
         }
     }
 
     /// <summary>
-    /// A dialog on screen: its texts by localization key and its confirm and cancel buttons.
+    /// A dialog on screen: its texts by localization key and its confirm button.
     /// </summary>
     public class VRMeetingDialog : MonoBehaviour
     {
-        public string DialogName { get; private set; }
-        public VRMeetingDialogManager.DialogPriority Priority { get; private set; }
-        public VRMeetingDialogManager.DialogType Type { get; private set; }
-        public string TitleKey { get; private set; }
-        public string MessageKey { get; private set; }
-        public string ConfirmKey { get; private set; }
-        public string CancelKey { get; private set; }
+        private string dialogName;
+        private Action onConfirm;
 
-        private Action m_onConfirm;
-
-        public void Init(string dialogName, VRMeetingDialogManager.DialogPriority priority, VRMeetingDialogManager.DialogType type, string titleKey, string messageKey, string confirmKey, string cancelKey, Action onConfirm)
+        /// <summary>
+        /// Shows the texts of the keys (a key with no text shows as itself).
+        /// </summary>
+        public void Init(string dialogName, string titleKey, string messageKey, string confirmKey, Action onConfirm)
         {
-            DialogName = dialogName;
-            Priority = priority;
-            Type = type;
-            TitleKey = titleKey;
-            MessageKey = messageKey;
-            ConfirmKey = confirmKey;
-            CancelKey = cancelKey;
-            m_onConfirm = onConfirm;
+            this.dialogName = dialogName;
+            this.onConfirm = onConfirm;
+            Debug.Log($"[VRMeetingDialog::Init] {Localize(titleKey)}: {Localize(messageKey)} [{Localize(confirmKey)}]");
         }
 
         /// <summary>
@@ -78,13 +69,13 @@ namespace VRMeeting.Dialog
         /// </summary>
         public void OnConfirmButton()
         {
-            UiManager.Instance.CloseUi(DialogName);
-            m_onConfirm?.Invoke();
+            UiManager.Instance.CloseUi(dialogName);
+            onConfirm?.Invoke();
         }
 
-        public void OnCancelButton()
+        private static string Localize(string key)
         {
-            UiManager.Instance.CloseUi(DialogName);
+            return SmartLocalization.LanguageManager.Instance.GetTextValue(key) ?? key;
         }
     }
 }

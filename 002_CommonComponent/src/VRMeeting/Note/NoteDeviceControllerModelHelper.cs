@@ -1,6 +1,7 @@
 using CommonComponent;
 using VRMeeting.Events.UI;
 using VRMeeting.Events.Annotation;
+using VRMeeting.Menu;
 using UnityEngine;
 
 namespace VRMeeting.Note {
@@ -35,7 +36,6 @@ namespace VRMeeting.Note {
             if (btnId == "BtnPersonalNote" || btnId == "BtnTeamNote") {
                 if (geneiButtonPressEvent.btnState == BtnState.Clicked) {
                     noteModeCount++;
-                    VRMeetingControllerModelManager.instance.SwitchModelMode(ControllerModel.Mode.Note, true);
                 } else if (geneiButtonPressEvent.btnState == BtnState.Up) {
                     noteModeCount--;
                     if (noteModeCount == 0) {

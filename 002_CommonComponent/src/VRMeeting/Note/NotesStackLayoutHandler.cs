@@ -2,6 +2,7 @@ using UnityEngine;
 using CommonComponent;
 using VRMeeting.Events.UI;
 using VRMeeting.Events.Note;
+using VRMeeting.Menu;
 
 namespace VRMeeting.Note
 {

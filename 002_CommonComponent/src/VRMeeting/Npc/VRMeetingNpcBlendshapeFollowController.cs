@@ -7,11 +7,11 @@ namespace VRMeeting.Npc
     /// </summary>
     public class VRMeetingNpcBlendshapeFollowController : MonoBehaviour
     {
-        [SerializeField] private int mouthBlendShapeIndex = 0;
+        private static readonly int MouthBlendShapeIndex = 0;
         /// <summary>
-        /// A spectrum peak at maxVolume or above opens the mouth fully (weight 100).
+        /// A spectrum peak at MaxVolume or above opens the mouth fully (weight 100).
         /// </summary>
-        [SerializeField] private float maxVolume = 0.2f;
+        private static readonly float MaxVolume = 0.2f;
 
         private AudioSource npcAudioSource;
         private SkinnedMeshRenderer faceRenderer;
@@ -31,7 +31,7 @@ namespace VRMeeting.Npc
             {
                 value = Mathf.Max(value, spectrumSamples[i]);
             }
-            faceRenderer.SetBlendShapeWeight(mouthBlendShapeIndex, Mathf.Min(value / maxVolume, 1) * 100);
+            faceRenderer.SetBlendShapeWeight(MouthBlendShapeIndex, Mathf.Min(value / MaxVolume, 1) * 100);
         }
     }
 }

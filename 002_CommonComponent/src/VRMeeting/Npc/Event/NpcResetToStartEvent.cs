@@ -1,3 +1,5 @@
+using UnityEngine;
+
 namespace VRMeeting.Npc.Event
 {
     /// <summary>
