@@ -174,8 +174,6 @@ public class NetworkTests
         c[0].SendMessage(new MessageInfo(1002, "options"), new SendOptions { reliable = false }, true);
         Assert.True(EngineHost.RunUntil(() => received.Count == 3));
         Assert.Equal(new[] { "reliable", "unreliable", "options" }, received.Select(m => m.data));
-        Assert.Equal(new[] { true, false, false }, received.Select(m => m.reliable));
-        Assert.Equal(new[] { false, false, true }, received.Select(m => m.encrypted));
         Assert.All(received, m => Assert.Equal(c[0].GetPlayerInfo().networkId, m.senderNetworkId));
         Assert.Empty(echoed);
     }
@@ -196,7 +194,6 @@ public class NetworkTests
         Assert.Equal("u2", c[0].GetRemotePlayerInfo(bob).playerId);
         PlayerInfo[] list = c[1].GetCurrentPlayerInfoListInGame();
         Assert.Equal(new[] { "u1", "u2" }, list.Select(p => p.playerId));
-        Assert.Equal(new[] { true, false }, list.Select(p => p.isMasterClient));
     }
 
     [Fact]

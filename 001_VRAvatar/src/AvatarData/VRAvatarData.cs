@@ -49,7 +49,6 @@ namespace VRAvatar.AvatarData
 
         public int Index { get; set; }
         public string ModelUrl { get; set; }
-        public string FileName { get; set; }
         public string Format { get; set; }
         /// <summary>The decrypted model file, once downloaded.</summary>
         [JsonIgnore] public byte[] ModelBytes { get; set; }

@@ -22,8 +22,7 @@ namespace CommonComponent
         public abstract void FindVRObjects(out GameObject mainCameraHead, out GameObject[] mainCameraEyes, out GameObject leftController, out GameObject rightController);
 
         /// <summary>
-        /// Instantiates the rig prefab; the height adjuster is the rig's child of that name, or the
-        /// rig itself.
+        /// Instantiates the rig prefab and finds its height adjuster child.
         /// </summary>
         protected void SetCameraRigSpawnerObj()
         {
@@ -35,8 +34,7 @@ namespace CommonComponent
             }
             cameraRigSpawnerObj = Object.Instantiate(prefab);
             cameraRigSpawnerObj.name = prefab.name;
-            Transform heightAdjuster = cameraRigSpawnerObj.transform.Find(HeightAdjusterObjectName);
-            heightAdjusterObj = heightAdjuster != null ? heightAdjuster.gameObject : cameraRigSpawnerObj;
+            heightAdjusterObj = cameraRigSpawnerObj.transform.Find(HeightAdjusterObjectName).gameObject;
         }
     }
 }

@@ -33,7 +33,7 @@ namespace CommonComponent
         public void SetCameraObjects(GameObject head, GameObject[] eyes)
         {
             cameraHeadObj = head;
-            cameraEyeObjs = eyes ?? new GameObject[0];
+            cameraEyeObjs = eyes;
         }
 
         public abstract bool IsWearingHeadset();

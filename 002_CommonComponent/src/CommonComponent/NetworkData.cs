@@ -75,15 +75,13 @@ namespace CommonComponent
     }
 
     /// <summary>
-    /// A message between players; the sender and the way it came are set on receipt.
+    /// A message between players; the sender is set on receipt.
     /// </summary>
     public class MessageInfo
     {
         public int messageId;
         public string data;
         public int senderNetworkId = -1;
-        public bool reliable;
-        public bool encrypted;
 
         public MessageInfo(int messageId, string data)
         {
@@ -108,6 +106,5 @@ namespace CommonComponent
         public int networkId = -1;
         public string playerId;
         public string playerName;
-        public bool isMasterClient;
     }
 }

@@ -117,9 +117,9 @@ namespace CommonComponent
             return (NetworkConnectionErrorCode)Enum.Parse(typeof(NetworkConnectionErrorCode), error.ToString());
         }
 
-        private PlayerInfo Info(Player p)
+        private static PlayerInfo Info(Player p)
         {
-            return new PlayerInfo { networkId = p.ActorNumber, playerId = p.UserId, playerName = p.NickName, isMasterClient = client.InRoom && client.Room.MasterActor == p.ActorNumber };
+            return new PlayerInfo { networkId = p.ActorNumber, playerId = p.UserId, playerName = p.NickName };
         }
 
         private void OnEventReceived(EventData e)
@@ -129,7 +129,7 @@ namespace CommonComponent
                 Spawn(e.Content);
                 return;
             }
-            receivedMessage?.Invoke(new MessageInfo(e.Code, e.Content) { senderNetworkId = e.Sender.ActorNumber, reliable = e.Reliable, encrypted = e.Encrypted });
+            receivedMessage?.Invoke(new MessageInfo(e.Code, e.Content) { senderNetworkId = e.Sender.ActorNumber });
         }
 
         public bool JoinLobby(string lobbyName) { return client.JoinLobby(lobbyName); }
