@@ -1,14 +1,9 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using CommonComponent;
-using Servers;
 using UnityEngine;
 using Valve.VR;
 using ViveSR.anipal;
-using VRAvatar.Networking;
 using VRMeeting;
 using VRMeeting.Events.AppEvents;
 using VRMeeting.Menu;
@@ -18,26 +13,10 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>The app states through the state machine as the meeting scene holds it, against an in-process stand-in server.</summary>
-public class AppStateTests : IDisposable
+public class AppStateTests : ServerScene
 {
     const string Change = "[VRMeetingAppStateMachine::OnStateToChange] ", VivePro = "VIVE_Pro MV";
     const string JoinRole = Change + "VRMeeting_JoinRole has no state in this program.";
-    readonly StandInServer server = new StandInServer().Start();
-    readonly List<string> log = new List<string>();
-
-    public AppStateTests() { Application.logMessageReceived += OnLog; }
-
-    void OnLog(string message, string stack, LogType type) { log.Add(message); }
-
-    public void Dispose()
-    {
-        Application.logMessageReceived -= OnLog;
-        server.Dispose();
-    }
-
-    bool Logged(string text) { return log.Any(l => l.Contains(text)); }
-
-    bool Pump(Func<bool> done) { return AvatarScene.Pump(done); }
 
     /// <summary>
     /// The meeting scene after sign-in (by account or from a local file): the VR system with the
@@ -45,47 +24,19 @@ public class AppStateTests : IDisposable
     /// </summary>
     void StartScene(string headset, bool? facialTracking = null, bool localFile = false)
     {
-        log.Clear();
+        Clear();
         if (headset != null) OpenVRRuntime.StartHeadset(headset, "lighthouse");
         new GameObject("VRSystem").AddComponent<VRSystem>();
         NetworkTests.Client();
-        Object.Instantiate(Resources.Load<GameObject>("Managers/VRMeetingPrefabManager"));
-        var managers = new GameObject("Managers");
-        managers.SetActive(false);
-        var login = Wire(managers.AddComponent<LoginHandler>(), ("serverUrl", server.BaseUrl));
-        Wire(managers.AddComponent<VRMeetingUserLoginManager>(), ("webServiceUrl", server.BaseUrl + "/meeting"), ("loginHandler", login),
-            ("msSignOutUrl", server.BaseUrl + "/signout"));
-        managers.AddComponent<VRMeetingDataManager>();
-        managers.AddComponent<VRMeetingMultiplayerManager>();
-        managers.SetActive(true);
-        lock (server.Gate)
+        Kit.Spawn("Managers/VRMeetingPrefabManager");
+        Managers();
+        lock (Server.Gate)
         {
-            server.PersonalData.Remove(AvatarScene.Email);
-            if (facialTracking.HasValue) server.PersonalData[AvatarScene.Email] = "{\"setting\":{\"facialTracking\":" + (facialTracking.Value ? "true" : "false") + "}}";
+            Server.PersonalData.Remove(Email);
+            if (facialTracking.HasValue) Server.PersonalData[Email] = "{\"setting\":{\"facialTracking\":" + (facialTracking.Value ? "true" : "false") + "}}";
         }
-        bool? signedIn = null;
-        if (localFile)
-        {
-            string file = Path.Combine(Path.GetTempPath(), "meeting-login-" + Guid.NewGuid() + ".json");
-            File.WriteAllText(file, "{\"email\":\"" + AvatarScene.Email + "\",\"password\":\"" + AvatarScene.Password + "\"}");
-            VRMeetingUserLoginManager.instance.SignInFromLocalFile(file, ok => signedIn = ok);
-            Assert.True(Pump(() => signedIn != null));
-            File.Delete(file);
-        }
-        else
-        {
-            VRMeetingUserLoginManager.instance.SignIn(AvatarScene.Email, AvatarScene.Password, ok => signedIn = ok);
-            Assert.True(Pump(() => signedIn != null));
-        }
-        Assert.True(signedIn.Value);
-        Object.Instantiate(Resources.Load<GameObject>("Managers/VRMeetingAppStateMachine"));
-    }
-
-    static T Wire<T>(T component, params (string field, object value)[] fields)
-    {
-        foreach (var (field, value) in fields)
-            typeof(T).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(component, value);
-        return component;
+        SignIn(localFile);
+        Kit.Spawn("Managers/VRMeetingAppStateMachine");
     }
 
     /// <summary>Waits for the facial tracking prompt of a Vive Pro with the saved flag on.</summary>
@@ -93,8 +44,8 @@ public class AppStateTests : IDisposable
     {
         StartScene(VivePro, true);
         NewLobbyCommonDailogController prompt = null;
-        Assert.True(Pump(() => (prompt = Object.FindObjectOfType<NewLobbyCommonDailogController>()) != null));
-        Assert.Contains("[NewLobbyCommonDailogController::InitCommonDialog] Facial tracking: A headset with facial tracking was found. Start eye and lip tracking now? [Continue | Cancel]", log);
+        Assert.True(Kit.Pump(() => (prompt = Object.FindObjectOfType<NewLobbyCommonDailogController>()) != null));
+        Assert.Contains("[NewLobbyCommonDailogController::InitCommonDialog] Facial tracking: A headset with facial tracking was found. Start eye and lip tracking now? [Continue | Cancel]", Log);
         Assert.False(Logged(JoinRole));
         return prompt;
     }
@@ -106,7 +57,7 @@ public class AppStateTests : IDisposable
         AnipalDevice.Lip = lip;
         NewLobbyCommonDailogController prompt = Prompt();
         prompt.OnConfirmButtonClicked();
-        Assert.Contains("[VRMeetingSRanipalInitializer::StartSRanipal]", log);
+        Assert.Contains("[VRMeetingSRanipalInitializer::StartSRanipal]", Log);
         EngineHost.Frame();
         Assert.True(prompt == null);
         SRanipalConfirmMessageMenuController menu = null;
@@ -123,7 +74,7 @@ public class AppStateTests : IDisposable
         {
             EngineHost.Reset();
             StartScene(headset, flag);
-            Assert.True(Pump(() => Logged(JoinRole)));
+            Assert.True(Kit.Pump(() => Logged(JoinRole)));
             Assert.Null(Object.FindObjectOfType<NewLobbyCommonDailogController>());
         }
     }
@@ -134,7 +85,7 @@ public class AppStateTests : IDisposable
         EngineHost.Reset();
         SRanipalConfirmMessageMenuController menu = ResultMenu(AnipalDevice.State.Ready, AnipalDevice.State.Ready);
         Assert.Equal("SRanipalConfirmMessageMenu(Clone)", menu.name);
-        Assert.Contains("[SRanipalConfirmMessageMenuController::Open] Facial tracking status: Eye and lip tracking are working. Eye tracking - Working, Lip tracking - Working [Continue]", log);
+        Assert.Contains("[SRanipalConfirmMessageMenuController::Open] Facial tracking status: Eye and lip tracking are working. Eye tracking - Working, Lip tracking - Working [Continue]", Log);
 
         // Placed 1.5 m in front of the head camera after 2.5 s.
         EngineHost.Frames(160);
@@ -156,7 +107,7 @@ public class AppStateTests : IDisposable
         // No eye tracker (NOT_SUPPORT), a working lip tracker: the confirm-or-cancel menu.
         SRanipalConfirmMessageMenuController menu = ResultMenu(AnipalDevice.State.Absent, AnipalDevice.State.Ready);
         Assert.Equal("SRanipalConfirmOrCancelMessageMenu(Clone)", menu.name);
-        Assert.Contains("[SRanipalConfirmMessageMenuController::Open] Facial tracking status: Facial tracking could not be started. Continue without it, or quit. Eye tracking - Not detected, Lip tracking - Working [Continue | Quit]", log);
+        Assert.Contains("[SRanipalConfirmMessageMenuController::Open] Facial tracking status: Facial tracking could not be started. Continue without it, or quit. Eye tracking - Not detected, Lip tracking - Working [Continue | Quit]", Log);
         menu.OnCancelButtonClicked();
         EngineHost.Frame();
         Assert.True(EngineHost.QuitRequested);
@@ -171,11 +122,13 @@ public class AppStateTests : IDisposable
         NewLobbyCommonDailogController prompt = Prompt();
         prompt.OnCancelButtonClicked();
         Assert.True(Logged(JoinRole));
-        Assert.DoesNotContain("[VRMeetingSRanipalInitializer::StartSRanipal]", log);
-        Assert.True(Pump(() => { lock (server.Gate) return server.PersonalData[AvatarScene.Email].Contains("\"facialTracking\":false"); }));
+        Assert.DoesNotContain("[VRMeetingSRanipalInitializer::StartSRanipal]", Log);
+        Assert.True(Kit.Pump(() => { lock (Server.Gate) return Server.PersonalData[Email].Contains("\"facialTracking\":false"); }));
         EngineHost.Frame();
         Assert.True(prompt == null);
     }
+
+    string LastChange() { return Log.Last(l => l.StartsWith(Change) && !l.EndsWith(".")); }
 
     /// <summary>Changes to the next-room state, as leaving a personal office does.</summary>
     static void EnterNextRoomState()
@@ -188,7 +141,7 @@ public class AppStateTests : IDisposable
     {
         EngineHost.Reset();
         StartScene(null, localFile: true);
-        Assert.True(Pump(() => Logged(JoinRole)));
+        Assert.True(Kit.Pump(() => Logged(JoinRole)));
         VRMeetingDataManager.instance.SessionData.SetFileRoomData(new FileRoomData { customScene = "PersonalOffice" });
         VRMeetingUserLoginManager.instance.SignOutFromSelfPersonalOffice = true;
         EnterNextRoomState();
@@ -196,15 +149,15 @@ public class AppStateTests : IDisposable
         Assert.Null(VRMeetingDataManager.instance.SessionData.FileRoomData);
 
         const string cleared = "[VRMeetingDetermineNextRoomState][OnLogoutUserComplete] MS cookie clear complete.";
-        Assert.True(Pump(() => Logged(cleared)));
-        lock (server.Gate) Assert.Contains("POST /meeting/logout", server.Requests);
+        Assert.True(Kit.Pump(() => Logged(cleared)));
+        lock (Server.Gate) Assert.Contains("POST /meeting/logout", Server.Requests);
         Assert.Equal("", VRMeetingUserLoginManager.instance.AccessToken);
-        Assert.True(log.IndexOf("OpenURL: " + server.BaseUrl + "/signout") < log.IndexOf(cleared));
+        Assert.True(Array.IndexOf(Log, "OpenURL: " + Server.BaseUrl + "/signout") < Array.IndexOf(Log, cleared));
         Assert.False(Logged(Change + "RedirectSceneToUserLogin"));
         EngineHost.Frame();
-        Assert.Contains(Change + "RedirectSceneToUserLogin has no state in this program.", log);
+        Assert.Contains(Change + "RedirectSceneToUserLogin has no state in this program.", Log);
         EngineHost.Frames(2);
-        Assert.Single(log, Change + "RedirectSceneToUserLogin");
+        Assert.Single(Log, Change + "RedirectSceneToUserLogin");
     }
 
     [Fact]
@@ -212,7 +165,7 @@ public class AppStateTests : IDisposable
     {
         EngineHost.Reset();
         StartScene(null);
-        Assert.True(Pump(() => Logged(JoinRole)));
+        Assert.True(Kit.Pump(() => Logged(JoinRole)));
         var rooms = ManagerComponent<VRMeetingRoomToRoomManager>.Instance;
         var session = VRMeetingDataManager.instance.SessionData;
         var multiplayer = VRMeetingMultiplayerManager.instance;
@@ -226,7 +179,7 @@ public class AppStateTests : IDisposable
         rooms.NextFileRoomData = other;
         EnterNextRoomState();
         Assert.Same(other, session.FileRoomData);
-        Assert.Equal(Change + "ChangePlace", log.Last(l => l.StartsWith(Change) && !l.EndsWith(".")));
+        Assert.Equal(Change + "ChangePlace", LastChange());
 
         // To an AR room: room user roles on, the next room data used up.
         VRMeetingAppFlowSupportingData.IsDirectlyPersonalOffice = false;
@@ -234,20 +187,20 @@ public class AppStateTests : IDisposable
         EnterNextRoomState();
         Assert.True(multiplayer.EnableRoomUserRole);
         Assert.Null(rooms.NextFileRoomData);
-        Assert.Equal(Change + "FromPersonalOfficeToNormalMeetingRoom", log.Last(l => l.StartsWith(Change) && !l.EndsWith(".")));
+        Assert.Equal(Change + "FromPersonalOfficeToNormalMeetingRoom", LastChange());
 
         // To a normal meeting room: room user roles off, the next room data kept.
         rooms.NextFileRoomData = normal;
         EnterNextRoomState();
         Assert.False(multiplayer.EnableRoomUserRole);
         Assert.Same(normal, rooms.NextFileRoomData);
-        Assert.Equal(Change + "FromPersonalOfficeToNormalMeetingRoom", log.Last(l => l.StartsWith(Change) && !l.EndsWith(".")));
+        Assert.Equal(Change + "FromPersonalOfficeToNormalMeetingRoom", LastChange());
         Assert.Same(other, session.FileRoomData);
 
         // Not room-to-room: back to the own office.
         rooms.IsRoomToRoom = false;
         EnterNextRoomState();
         Assert.Same(own, session.FileRoomData);
-        Assert.Equal(Change + "ChangePlace", log.Last(l => l.StartsWith(Change) && !l.EndsWith(".")));
+        Assert.Equal(Change + "ChangePlace", LastChange());
     }
 }

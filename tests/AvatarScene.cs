@@ -1,11 +1,8 @@
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text.Json.Nodes;
-using System.Threading;
 using Servers;
 using UnityEngine;
 using VRAvatar;
@@ -13,12 +10,9 @@ using VRAvatar.AvatarData;
 using VRAvatar.Networking;
 
 /// <summary>The avatar network scene's objects against an in-process stand-in server; the AES key is generated per run.</summary>
-internal sealed class AvatarScene : IDisposable
+internal sealed class AvatarScene : ServerScene
 {
-    public const string Email = "tester@example.com", Password = "stand-in-password";
     public static readonly string VrmPath = Path.Combine(AppContext.BaseDirectory, "VRM", "ViveSyncAvatar.vrm");
-    public readonly StandInServer Server = new StandInServer().Start();
-    public readonly List<string> Log = new List<string>();
     public readonly LoginHandler Login;
     public readonly AvatarDataManager Data;
     public readonly ViveServerAvatarService Service;
@@ -35,12 +29,11 @@ internal sealed class AvatarScene : IDisposable
     public AvatarScene()
     {
         Key();
-        Application.logMessageReceived += OnLog;
         new GameObject("VRAvatarManager").AddComponent<VRAvatarManager>();
         var network = new GameObject("AvatarNetwork");
         network.SetActive(false);
-        Login = Wire(network.AddComponent<LoginHandler>(), ("serverUrl", Server.BaseUrl));
-        Service = Wire(network.AddComponent<ViveServerAvatarService>(), ("serverUrl", Server.BaseUrl));
+        Login = Kit.Wire(network.AddComponent<LoginHandler>(), ("serverUrl", Server.BaseUrl));
+        Service = Kit.Wire(network.AddComponent<ViveServerAvatarService>(), ("serverUrl", Server.BaseUrl));
         Download = network.AddComponent<ViveDownloadService>();
         Data = network.AddComponent<AvatarDataManager>();
         network.SetActive(true);
@@ -51,17 +44,10 @@ internal sealed class AvatarScene : IDisposable
     {
         var go = new GameObject(typeof(T).Name);
         go.SetActive(false);
-        T tool = Wire(go.AddComponent<T>(), ("loginHandler", Login), ("avatarDataManager", Data), ("serverAvatarService", Service),
+        T tool = Kit.Wire(go.AddComponent<T>(), ("loginHandler", Login), ("avatarDataManager", Data), ("serverAvatarService", Service),
             ("downloadService", Download), ("email", Email), ("password", password));
         go.SetActive(true);
         return tool;
-    }
-
-    private static T Wire<T>(T component, params (string field, object value)[] fields)
-    {
-        foreach (var (field, value) in fields)
-            typeof(T).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(component, value);
-        return component;
     }
 
     /// <summary>Stores an avatar with the model encrypted as the clients do (.NET's AES-GCM, tag after the ciphertext).</summary>
@@ -74,28 +60,5 @@ internal sealed class AvatarScene : IDisposable
         avatar.ModelIv = Convert.ToBase64String(iv);
         if (activate) Server.ActivatedAvatars[Email] = avatar.Id;
         return avatar;
-    }
-
-    /// <summary>Runs frames until done (HTTP answers come from another thread).</summary>
-    public static bool Pump(Func<bool> done, int seconds = 20)
-    {
-        var watch = Stopwatch.StartNew();
-        while (!done())
-        {
-            if (watch.Elapsed.TotalSeconds > seconds) return false;
-            EngineHost.Frame();
-            Thread.Sleep(1);
-        }
-        return true;
-    }
-
-    public bool Logged(string text) { return Log.Any(l => l.Contains(text)); }
-
-    private void OnLog(string message, string stack, LogType type) { Log.Add(message); }
-
-    public void Dispose()
-    {
-        Application.logMessageReceived -= OnLog;
-        Server.Dispose();
     }
 }

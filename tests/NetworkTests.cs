@@ -2,17 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.Json;
 using System.Threading;
 using CommonComponent;
 using Photon;
 using UnityEngine;
 using Xunit;
+using static Kit;
 
 public class NetworkTests
 {
-    public static void Set(object target, string json) { AssetFiles.SetFields(target, JsonDocument.Parse(json).RootElement, null); }
-
     /// <summary>A NetworkManager as a scene holds it (one client); the next frame runs its Start.</summary>
     public static NetworkManager Client()
     {
@@ -42,25 +40,11 @@ public class NetworkTests
         return c;
     }
 
-    static void RealTime(Func<bool> done)
-    {
-        for (DateTime end = DateTime.Now.AddSeconds(5); !done() && DateTime.Now < end; Thread.Sleep(2)) EngineHost.Frame();
-    }
-
-    sealed class Log : IDisposable
-    {
-        private readonly List<string> lines = new List<string>();
-        public Log() { Application.logMessageReceivedThreaded += Add; }
-        private void Add(string message, string stack, LogType type) { lock (lines) lines.Add(message); }
-        public int Count(string part) { lock (lines) return lines.Count(l => l.Contains(part)); }
-        public void Dispose() { Application.logMessageReceivedThreaded -= Add; }
-    }
-
     [Fact]
     public void J6_OneSharedBackEndAndFallbacksWithoutOne()
     {
         EngineHost.Reset();
-        using var log = new Log();
+        using var log = new LogCapture();
         NetworkManager m = Connected(1)[0];
         Assert.Single(m.GetComponentsInChildren<PhotonNetworkManager>());
         m.SetNetworkType(NetworkType.Lan);
@@ -78,7 +62,7 @@ public class NetworkTests
     public void J7_RefusedCustomOptionsFallBackToTheDefaultConnect()
     {
         EngineHost.Reset();
-        using var log = new Log();
+        using var log = new LogCapture();
         NetworkManager a = Client(), b = Client();
         EngineHost.Frame();
         Assert.Equal(PlayerStatus.PLAYER_STATUS_Disconnected, a.GetPlayerStatus());
@@ -269,7 +253,7 @@ public class NetworkTests
     public void J12_SettingFilesGuideAppIdsAndQuit()
     {
         EngineHost.Reset();
-        using var log = new Log();
+        using var log = new LogCapture();
         NetworkManager a = Client(), b = Client();
         EngineHost.Frame();
         Assert.True(a.IsNetworkSettingFilesValid());
@@ -304,7 +288,7 @@ public class NetworkTests
     public void J13_RttLoggedEverySecondQueueCappedOrDumpedPeriodically()
     {
         EngineHost.Reset();
-        using var log = new Log();
+        using var log = new LogCapture();
         NetworkManager m = Client();
         m.gameObject.AddComponent<CommonComponent.LogManager.LogManager>();
         var statistics = m.gameObject.AddComponent<NetworkStatisticManager>();
@@ -328,16 +312,16 @@ public class NetworkTests
     public void J15_DroppedConnectionRetriesOnTheTimerUpToItsCountThenStops()
     {
         EngineHost.Reset();
-        using var log = new Log();
+        using var log = new LogCapture();
         NetworkManager m = Connected(1)[0];
         Set(m.GetComponentInChildren<PhotonNetworkManager>(), "{\"reconnectRetryInterval\":60}");
         PhotonCloud.Online = false;
         EngineHost.Frame();
         PhotonCloud.Online = true;
-        RealTime(m.IsConnected);
+        Pump(m.IsConnected);
         Assert.Equal(1, log.Count("[PhotonNetworkManager::Reconnect]"));
         PhotonCloud.Online = false;
-        RealTime(() => log.Count("Reach max retry count") > 0);
+        Pump(() => log.Count("Reach max retry count") > 0);
         Thread.Sleep(150);
         EngineHost.Frames(2);
         Assert.Equal(4, log.Count("[PhotonNetworkManager::Reconnect]"));

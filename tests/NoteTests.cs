@@ -12,8 +12,9 @@ using VRMeeting.Multiplayer;
 using VRMeeting.Note;
 using VRMeeting.ScreenCapture;
 using Xunit;
-using static AvatarScene;
+using static Kit;
 using static NoteScene;
+using static ServerScene;
 using Object = UnityEngine.Object;
 
 public class NoteTests
@@ -159,28 +160,5 @@ public class NoteTests
         Assert.Equal("Bob", sender);
         Assert.Null(VRMeetingDataManager.instance.UsersData.GetOnlineUser("u9"));
         Assert.DoesNotContain(s.Log, l => l.Contains("Exception"));
-    }
-
-    [Fact]
-    public void SignInLoadsTheSavedPersonalData_SaveStoresIt_LogoutEndsTheSession()
-    {
-        EngineHost.Reset();
-        using var s = new NoteScene();
-        s.Server.PersonalData[Email] = "{\"setting\":{\"facialTracking\":false}}";
-        s.SignIn();
-        PersonalSavedData data = VRMeetingDataManager.instance.PersonalSavedData;
-        Assert.False(data.CurrentData.setting.facialTracking);
-        data.CurrentData.setting.facialTracking = true;
-        data.SaveDataToServer();
-        Assert.True(Pump(() => s.Logged("[PersonalSavedData::SaveDataToServer] Saved")));
-        Assert.Equal("{\"setting\":{\"facialTracking\":true}}", s.Server.PersonalData[Email]);
-
-        bool loggedOut = false;
-        string failure = null;
-        new VrMeetingWebServiceHelper().Logout(() => loggedOut = true, Assert.Fail);
-        Assert.True(Pump(() => loggedOut));
-        new VrMeetingWebServiceHelper().GetUploadedSize(d => Assert.Fail("signed out"), e => failure = e);
-        Assert.True(Pump(() => failure != null));
-        Assert.Contains("401", failure);
     }
 }

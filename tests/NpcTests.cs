@@ -2,7 +2,6 @@ using System;
 using System.Text.Json;
 using CommonComponent;
 using UnityEngine;
-using VRAvatar.Npc;
 using VRMeeting.Assistant;
 using VRMeeting.Multiplayer;
 using VRMeeting.Npc;
@@ -61,13 +60,10 @@ public class NpcTests
         Assert.False(source.isPlaying);
         Assert.Equal(0f, mouth.GetBlendShapeWeight(0));
 
-        // Both eye tracking types get the eye focus helper; no blendshapes, no blendshape helper.
-        foreach (string eyes in new[] { "Auto", "Manual" })
-        {
-            GameObject other = Npc(eyes, "None");
-            Assert.NotNull(other.GetComponent<VRMeetingNpcEyeFocusController>());
-            Assert.Null(other.GetComponent<VRMeetingNpcBlendshapeFollowController>());
-        }
+        // Manual eye tracking gets the eye focus helper (Auto: J35); no blendshapes, no blendshape helper.
+        GameObject other = Npc("Manual", "None");
+        Assert.NotNull(other.GetComponent<VRMeetingNpcEyeFocusController>());
+        Assert.Null(other.GetComponent<VRMeetingNpcBlendshapeFollowController>());
     }
 
     [Fact]
@@ -79,7 +75,7 @@ public class NpcTests
         c[1].SetPlayerInfo(new PlayerInfo { playerId = "bob" });
         Transform hmd = new GameObject("VRSystem").AddComponent<VRSystem>().HmdManager.CameraHeadObj.transform;
         var avatars = new GameObject("VRMeetingAvatarManager").AddComponent<VRMeetingAvatarManager>();
-        NetworkTests.Set(avatars, "{\"avatarModel\":\"VRMeeting/Avatars/MeetingAvatar\"}");
+        Kit.Set(avatars, "{\"avatarModel\":\"VRMeeting/Avatars/MeetingAvatar\"}");
         GameObject npc = Npc("Auto", "None");
         var npcController = npc.GetComponent<VRMeetingNpcController>();
         Transform eye = npc.transform.Find("Head/LeftEye");

@@ -65,12 +65,4 @@ public class PlayerTests
         Assert.Contains("[LIV] capture started with Camera", log);
         Assert.Equal(new[] { "[VRMeetingAppLifeCycleManager::OnApplicationQuit]", "[Player] quit" }, log.TakeLast(2));
     }
-
-    [Fact]
-    public void MeetingSceneWithoutHeadsetSkipsTheFacialTrackingCheck()
-    {
-        string[] log = Run(new[] { "--headset=none" }, ("has no state in this program", "quit"));
-        Assert.Contains("[VRSystem::Awake] platform: PC", log);
-        Assert.Contains("[VRMeetingCheckFacialTrackingState::EnterState] IsNonVRMode. Skip enabling facial tracking.", log);
-    }
 }

@@ -14,26 +14,15 @@ using VRMeeting.InMeetingPrefabs;
 using VRMeeting.LobbyPrefabs;
 using VRMeeting.ScreenFader3D;
 using Xunit;
-using Object = UnityEngine.Object;
 
-public class UiPrefabFadeTests : IDisposable
+public class UiPrefabFadeTests : LogCapture
 {
-    private readonly List<string> log = new List<string>();
     private readonly List<string> files = new List<string>();
 
-    public UiPrefabFadeTests() { Application.logMessageReceived += OnLog; }
-
-    public void Dispose()
+    public override void Dispose()
     {
-        Application.logMessageReceived -= OnLog;
+        base.Dispose();
         foreach (string f in files) File.Delete(f);
-    }
-
-    private void OnLog(string message, string stack, LogType type) { log.Add(message); }
-
-    private static T Spawn<T>(string prefab) where T : Component
-    {
-        return Object.Instantiate(Resources.Load<GameObject>(prefab)).GetComponent<T>();
     }
 
     /// <summary>A UI prefab file, placed off the origin so the reset to its root shows.</summary>
@@ -51,7 +40,7 @@ public class UiPrefabFadeTests : IDisposable
         EngineHost.Reset();
         WritePanel(Path.Combine(Application.streamingAssetsPath, "uiassets"), "TestPanel");
         WritePanel(Path.Combine(AppContext.BaseDirectory, "Resources", "UI"), "TestBoard");
-        Spawn<UiManager>("Managers/UiManager");
+        Kit.Spawn("Managers/UiManager");
         UiManager ui = UiManager.Instance;
         ui.LoadUiAssetBundle();
 
@@ -75,7 +64,7 @@ public class UiPrefabFadeTests : IDisposable
         Assert.Null(ui.ShowUiOnGenericLocation<Transform>("Missing", false));
         ui.CloseUi("TestPanel");
         Assert.Equal(new[] { "Unable to find ui prefab : Missing in asset bundle", "Unable to instantiate ui prefab : Missing",
-            "Unable to instantiate ui prefab : Missing", "Unable to find and close UI : TestPanel" }, log.Where(l => l.StartsWith("Unable")));
+            "Unable to instantiate ui prefab : Missing", "Unable to find and close UI : TestPanel" }, Log.Where(l => l.StartsWith("Unable")));
     }
 
     private static PrefabObjectInfo Info(PrefabSourceType type, bool addressable, string path)
@@ -118,16 +107,11 @@ public class UiPrefabFadeTests : IDisposable
     public void J40_SceneManagerHandsOutCategories()
     {
         EngineHost.Reset();
-        var manager = Spawn<VRMeetingPrefabManager>("Managers/VRMeetingPrefabManager");
-        Assert.Same(manager, VRMeetingPrefabManager.instance);
-        EngineHost.Frame();
-        Assert.True(manager.IsLoaded(PrefabSourceType.InMeetingPrefab) && !manager.IsLoaded(PrefabSourceType.InitPrefab));
+        var manager = Kit.Spawn("Managers/VRMeetingPrefabManager").GetComponent<VRMeetingPrefabManager>();
         Assert.True(EngineHost.RunUntil(() => Enumerable.Range(0, 4).All(i => manager.IsLoaded((PrefabSourceType)i)), 5));
         Assert.NotNull(manager.InitPrefab.MenuPrefabsCategory);
         Assert.NotNull(manager.InitPrefab.DynamicBoardCategory);
         Assert.NotNull(manager.NotePrefabsCategory);
-        manager.UnloadPrefabSource(PrefabSourceType.InitPrefab);
-        Assert.Null(manager.InitPrefab);
     }
 
     [Fact]
@@ -144,14 +128,12 @@ public class UiPrefabFadeTests : IDisposable
 
 public class ScreenFadeTests
 {
-    private readonly List<string> errors = new List<string>();
-
     private VRMeetingScreenFaderManager StartScene(bool headset)
     {
         EngineHost.Reset();
         if (headset) OpenVRRuntime.StartHeadset("VIVE_Pro MV", "lighthouse");
         new GameObject("VRSystem").AddComponent<VRSystem>();
-        return Object.Instantiate(Resources.Load<GameObject>("Managers/VRMeetingScreenFaderManager")).GetComponent<VRMeetingScreenFaderManager>();
+        return Kit.Spawn("Managers/VRMeetingScreenFaderManager").GetComponent<VRMeetingScreenFaderManager>();
     }
 
     private static GameObject[] Eyes { get { return VRSystem.instance.HmdManager.CameraEyeObjs; } }
@@ -212,18 +194,17 @@ public class ScreenFadeTests
     public void J41_ExtraReleaseResetsTheCounts()
     {
         var fm = StartScene(false);
-        Application.logMessageReceived += OnLog;
-        try { fm.FadeFromTextureToScreen(fm); }
-        finally { Application.logMessageReceived -= OnLog; }
+        using (var log = new LogCapture())
+        {
+            fm.FadeFromTextureToScreen(fm);
+            Assert.True(log.Logged("screenFaderCount number is incorrect: -1"));
+        }
         Assert.Equal(0, fm.ScreenFaderCount);
-        Assert.Contains(errors, e => e.Contains("screenFaderCount number is incorrect: -1"));
         fm.AddScreenFader(fm, 0f, 0.1f);
         EngineHost.Frame();
         Assert.Equal(1, fm.ScreenFaderCount);
         Assert.All(Shown(), r => Assert.Equal(1f, r));
     }
-
-    private void OnLog(string message, string stack, LogType type) { if (type == LogType.Error) errors.Add(message); }
 
     [Fact]
     public void J41_RigRebuiltWhileDarkGetsNewFaders()

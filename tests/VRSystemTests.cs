@@ -37,10 +37,6 @@ public class VRSystemTests
 
     static GameObject Rig(VRSystem vr, string path) { return vr.CameraRigRoot.transform.Find("HeightAdjuster/" + path).gameObject; }
 
-    static readonly List<string> Log = new List<string>();
-
-    static VRSystemTests() { Application.logMessageReceived += (m, s, t) => Log.Add(m); }
-
     static SteamVR2ExtCamController ExtCam(VRSystem vr) { return Rig(vr, "ExternalCamera").GetComponent<SteamVR2ExtCamController>(); }
 
     [Fact]
@@ -114,6 +110,9 @@ public class VRSystemTests
         Assert.False(head.enabled);
         OpenVRRuntime.SendEvent(EVREventType.VREvent_LeaveStandbyMode, OpenVR.k_unTrackedDeviceIndex_Hmd);
         Assert.True(head.enabled);
+        Assert.True(hmd.IsWearingHeadset());
+        OpenVRRuntime.Devices[0].ActivityLevel = EDeviceActivityLevel.k_EDeviceActivityLevel_Standby;
+        Assert.False(hmd.IsWearingHeadset());
 
         var frame = new Texture2D(4, 2);
         OpenVRRuntime.Camera = new TrackedCameraState { Frame = frame };
@@ -316,13 +315,13 @@ public class VRSystemTests
         shaders.SetValue(null, new Dictionary<string, Shader>());
         try
         {
-            Log.Clear();
+            using var log = new LogCapture();
             Camera eye = StartVRSystem().HmdManager.CameraEyeObj.GetComponent<Camera>();
             eye.gameObject.AddComponent<ScreenFader>().BeginFadeFromScreenToTexture();
             eye.hostFrame = new RenderTexture(2, 2, 0);
             eye.hostFrame.SetPixels32(new[] { new Color32(255, 0, 0, 255), default, default, default });
             EngineHost.Frames(2);
-            Assert.Contains("[ScreenFader::Start] The ScreenFade shader is not assigned", Log);
+            Assert.Contains("[ScreenFader::Start] The ScreenFade shader is not assigned", log.Log);
             Assert.Null(eye.renderedFrame.blitMaterial);
             Assert.Equal(255, eye.renderedFrame.GetPixels32()[0].r);
         }
@@ -370,7 +369,7 @@ public class VRSystemTests
     public void J29_AudioConfigurationChangeWithUnchangedCountRaisesNothing()
     {
         EngineHost.Reset();
-        Log.Clear();
+        using var log = new LogCapture();
         var raised = new List<AudioChanged>();
         Action<AudioChanged> onChanged = raised.Add;
         EventBus.StartListeningEvent(onChanged);
@@ -378,13 +377,13 @@ public class VRSystemTests
         {
             new GameObject("NativeAudio").AddComponent<WindowsNativeAudioManager>();
             EngineHost.Frame();
-            Assert.Contains("[WindowsNativeAudioManager][RegisterAudioConfigurationChanged]", Log);
+            Assert.Contains("[WindowsNativeAudioManager][RegisterAudioConfigurationChanged]", log.Log);
             AudioSettings.RaiseConfigurationChanged(true);
             // Off Windows NAudio's COM calls fail, so both reads give -1.
-            Assert.Contains(Log, l => Regex.IsMatch(l, @"Current output channel count: (-?\d+), previous: \1$"));
+            Assert.Contains(log.Log, l => Regex.IsMatch(l, @"Current output channel count: (-?\d+), previous: \1$"));
             Assert.Empty(raised);
             EngineHost.Quit();
-            Assert.Contains("[WindowsNativeAudioManager][UnregisterAudioConfigurationChanged]", Log);
+            Assert.Contains("[WindowsNativeAudioManager][UnregisterAudioConfigurationChanged]", log.Log);
         }
         finally { EventBus.StopListeningEvent(onChanged); }
     }

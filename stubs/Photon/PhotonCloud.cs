@@ -15,7 +15,7 @@ namespace Photon
     public enum ServerType { None, MasterServer, GameServer }
 
     /// <summary>Why a request failed or a connection ended.</summary>
-    public enum ErrorCode { None, ServerUnavailable, ConnectionLost, ClientDisconnect, GameDoesNotExist, GameFull, GameClosed, GameIdAlreadyExists }
+    public enum ErrorCode { None, ServerUnavailable, ConnectionLost, ClientDisconnect, GameDoesNotExist, GameFull, GameClosed }
 
     /// <summary>A player's membership of one room (a new one on every join).</summary>
     public class Player
@@ -78,7 +78,7 @@ namespace Photon
         private float pingSentAt = -1f;
 
         public ClientState State { get; private set; }
-        public string AppId { get; private set; }
+        internal string AppId { get; private set; }
         public string Lobby { get; private set; }
         public Room Room { get; private set; }
         public Player LocalPlayer { get; private set; } = new Player();

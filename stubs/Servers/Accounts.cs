@@ -21,19 +21,14 @@ namespace Servers
         /// <summary>Accounts by e-mail.</summary>
         public readonly Dictionary<string, Account> Accounts = new Dictionary<string, Account>(StringComparer.OrdinalIgnoreCase);
 
-        public Account AddAccount(string email, string password, string name = null)
-        {
-            lock (Gate) return Accounts[email] = new Account { Email = email, Password = password, Name = name ?? email };
-        }
-
         private void LoadAccounts(string file)
         {
             if (!File.Exists(file)) return;
             foreach (JsonNode a in JsonNode.Parse(File.ReadAllText(file)).AsArray())
-                AddAccount((string)a["email"], (string)a["password"], (string)a["name"]);
+                Accounts[(string)a["email"]] = new Account { Email = (string)a["email"], Password = (string)a["password"], Name = (string)a["name"] ?? (string)a["email"] };
         }
 
-        public Account AccountByToken(string token)
+        private Account AccountByToken(string token)
         {
             lock (Gate) return Accounts.Values.FirstOrDefault(a => a.Tokens.Contains(token));
         }

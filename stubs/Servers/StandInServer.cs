@@ -35,7 +35,6 @@ namespace Servers
         public Account Account;
 
         public JsonNode Json { get { return JsonNode.Parse(Body); } }
-        public string Text { get { return Encoding.UTF8.GetString(Body); } }
         public long Id(string name) { return long.Parse(Params[name]); }
         public bool Flag(string name) { return bool.TryParse(Query?[name], out bool v) && v; }
     }
@@ -71,13 +70,13 @@ namespace Servers
         /// <summary>http://127.0.0.1:port, once started.</summary>
         public string BaseUrl { get; private set; }
 
-        /// <summary>Accounts come from accounts.json beside the server, or from the given file.</summary>
-        public StandInServer(string accountsFile = null)
+        /// <summary>Accounts come from accounts.json beside the server.</summary>
+        public StandInServer()
         {
             routes = GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                 .SelectMany(m => m.GetCustomAttributes<RouteAttribute>().Select(r => (r.Route.Split(' ')[0], r.Route.Split(' ')[1].Trim('/').Split('/'), r, m)))
                 .OrderBy(r => r.Item2.Count(s => s.StartsWith("{"))).ToList();
-            LoadAccounts(accountsFile ?? Path.Combine(AppContext.BaseDirectory, "accounts.json"));
+            LoadAccounts(Path.Combine(AppContext.BaseDirectory, "accounts.json"));
         }
 
         /// <summary>Listens on 127.0.0.1 at the port (0: a free one).</summary>
@@ -141,7 +140,7 @@ namespace Servers
         }
 
         /// <summary>Finds the route of the request and runs its handler under the state lock.</summary>
-        public Response Dispatch(Request request)
+        private Response Dispatch(Request request)
         {
             lock (Gate) Requests.Add(request.Method + " " + request.Path);
             string[] path = request.Path.Trim('/').Split('/');

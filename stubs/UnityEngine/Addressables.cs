@@ -33,7 +33,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         internal AsyncOperationHandle(ResourceRequest request) { this.request = request; }
 
-        public bool IsDone { get { return request.isDone; } }
         public TObject Result { get { return request.asset is TObject t ? t : default(TObject); } }
 
         public object Current { get { return null; } }

@@ -30,12 +30,6 @@ namespace UnityEngine
             return true;
         }
 
-        public bool GetData(float[] values, int offsetSamples)
-        {
-            Array.Copy(data, offsetSamples * channels, values, 0, Math.Min(values.Length, data.Length - offsetSamples * channels));
-            return true;
-        }
-
         internal float Sample(int frame, int channel)
         {
             return frame < 0 || frame >= samples ? 0f : data[frame * channels + channel];

@@ -7,7 +7,7 @@ using UnityEngine.Experimental.Rendering;
 
 namespace UnityEngine.Experimental.Rendering
 {
-    public enum GraphicsFormat { None = 0, R8G8B8A8_SRGB = 8, R8G8B8A8_UNorm = 12 }
+    public enum GraphicsFormat { R8G8B8A8_UNorm = 12 }
 }
 
 namespace UnityEngine.Rendering

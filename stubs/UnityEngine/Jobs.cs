@@ -5,15 +5,13 @@ using System.Threading.Tasks;
 
 namespace Unity.Collections
 {
-    public enum Allocator { Invalid, None, Temp, TempJob, Persistent }
+    public enum Allocator { Persistent }
 
     public struct NativeArray<T> : IDisposable where T : struct
     {
         internal T[] array;
 
         public NativeArray(int length, Allocator allocator) { array = new T[length]; }
-
-        public int Length { get { return array.Length; } }
 
         public T this[int index] { get { return array[index]; } set { array[index] = value; } }
 

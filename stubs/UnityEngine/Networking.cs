@@ -13,7 +13,7 @@ namespace UnityEngine.Networking
 {
     public partial class UnityWebRequest
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 
         private static readonly HttpClient client = new HttpClient();
         private readonly Dictionary<string, string> requestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -23,7 +23,6 @@ namespace UnityEngine.Networking
         public string method { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
-        public long responseCode { get; private set; }
         public Result result { get; private set; }
         public string error { get; private set; }
         public bool isDone { get; private set; }
@@ -42,8 +41,6 @@ namespace UnityEngine.Networking
         {
             return responseHeaders != null && responseHeaders.TryGetValue(name, out string v) ? v : null;
         }
-
-        public Dictionary<string, string> GetResponseHeaders() { return responseHeaders; }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -81,7 +78,6 @@ namespace UnityEngine.Networking
                     int code = (int)response.StatusCode;
                     return () =>
                     {
-                        responseCode = code;
                         responseHeaders = headers;
                         if (downloadHandler != null) downloadHandler.bytes = body;
                         result = code >= 400 ? Result.ProtocolError : Result.Success;

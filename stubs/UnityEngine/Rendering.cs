@@ -13,17 +13,13 @@ namespace UnityEngine
         private readonly Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
         private readonly Dictionary<string, Vector2> scales = new Dictionary<string, Vector2>();
 
-        public Shader shader { get; set; }
-
         public Material(Shader shader)
         {
-            this.shader = shader;
             name = shader != null ? shader.name : "Default-Material";
         }
 
         public Material(Material source)
         {
-            shader = source.shader;
             name = source.name;
             colors = new Dictionary<string, Color>(source.colors);
             floats = new Dictionary<string, float>(source.floats);
@@ -32,7 +28,6 @@ namespace UnityEngine
             scales = new Dictionary<string, Vector2>(source.scales);
         }
 
-        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
         public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
@@ -72,8 +67,6 @@ namespace UnityEngine
 
         public bool enabled { get { return enabledField; } set { enabledField = value; } }
 
-        public bool isVisible { get { return enabledField && gameObject.activeInHierarchy; } }
-
         public Material sharedMaterial { get { return sharedMaterialField; } set { sharedMaterialField = value; } }
 
         /// <summary>This renderer's own copy of its material, made on first use.</summary>
@@ -101,7 +94,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool isTrigger;
-        public bool enabled = true;
     }
 
     public class SphereCollider : Collider

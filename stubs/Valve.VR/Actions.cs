@@ -36,7 +36,6 @@ namespace Valve.VR
         internal Core core;
 
         public string fullPath { get { return core.path; } }
-        public SteamVR_ActionSet actionSet { get { return core.set; } }
 
         public static T Create<T>(string path) where T : SteamVR_Action, new()
         {

@@ -24,7 +24,6 @@ namespace Valve.VR
             EngineHost.OnReset += () =>
             {
                 Runtime.GridFadedIn = false;
-                Runtime.GridFadeSeconds = 0f;
                 CVROverlay.Runtime.overlays.Clear();
                 SteamVR_Skybox.ClearOverride();
                 SteamVR_Render.pauseRendering = false;
@@ -33,11 +32,9 @@ namespace Valve.VR
 
         /// <summary>True while the compositor shows its grid instead of the application.</summary>
         public bool GridFadedIn { get; private set; }
-        public float GridFadeSeconds { get; private set; }
 
         public void FadeGrid(float fSeconds, bool bFadeIn)
         {
-            GridFadeSeconds = fSeconds;
             GridFadedIn = bFadeIn;
         }
     }
@@ -46,7 +43,7 @@ namespace Valve.VR
     {
         internal static readonly CVROverlay Runtime = new CVROverlay();
 
-        internal class Entry { public string key, name; public bool visible; }
+        internal class Entry { public string key; public bool visible; }
 
         internal readonly List<Entry> overlays = new List<Entry>();
 
@@ -63,7 +60,7 @@ namespace Valve.VR
         public EVROverlayError CreateOverlay(string pchOverlayKey, string pchOverlayName, ref ulong pOverlayHandle)
         {
             if (overlays.Exists(o => o.key == pchOverlayKey)) return EVROverlayError.KeyInUse;
-            overlays.Add(new Entry { key = pchOverlayKey, name = pchOverlayName });
+            overlays.Add(new Entry { key = pchOverlayKey });
             pOverlayHandle = (ulong)overlays.Count;
             return EVROverlayError.None;
         }

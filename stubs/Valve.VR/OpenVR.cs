@@ -122,31 +122,22 @@ namespace Valve.VR
             get { return Devices[OpenVR.k_unTrackedDeviceIndex_Hmd] != null; }
         }
 
-        public static TrackedDevice Device(uint index)
+        internal static TrackedDevice Device(uint index)
         {
             return index < OpenVR.k_unMaxTrackedDeviceCount ? Devices[index] : null;
         }
 
         /// <summary>Starts the runtime with a headset (device 0) of this model and tracking system.</summary>
-        public static TrackedDevice StartHeadset(string modelNumber, string trackingSystemName)
+        public static void StartHeadset(string modelNumber, string trackingSystemName)
         {
             Shutdown();
             Devices[OpenVR.k_unTrackedDeviceIndex_Hmd] = new TrackedDevice { ModelNumber = modelNumber, TrackingSystemName = trackingSystemName };
-            return Devices[OpenVR.k_unTrackedDeviceIndex_Hmd];
         }
 
-        /// <summary>Connects a controller in the first free device slot (IndexOf gives it).</summary>
-        public static TrackedDevice ConnectController(ETrackedControllerRole role, string renderModelName, float batteryPercentage)
+        /// <summary>Connects a controller in the first free device slot.</summary>
+        public static void ConnectController(ETrackedControllerRole role, string renderModelName, float batteryPercentage)
         {
-            int index = Array.FindIndex(Devices, 1, d => d == null);
-            Devices[index] = new TrackedDevice { Role = role, RenderModelName = renderModelName, BatteryPercentage = batteryPercentage };
-            return Devices[index];
-        }
-
-        public static uint IndexOf(TrackedDevice device)
-        {
-            int i = Array.IndexOf(Devices, device);
-            return i < 0 ? OpenVR.k_unTrackedDeviceIndexInvalid : (uint)i;
+            Devices[Array.FindIndex(Devices, 1, d => d == null)] = new TrackedDevice { Role = role, RenderModelName = renderModelName, BatteryPercentage = batteryPercentage };
         }
 
         /// <summary>Delivers a system event of the runtime to its SteamVR_Events listeners.</summary>
@@ -155,7 +146,7 @@ namespace Valve.VR
             SteamVR_Events.System(type).Send(new VREvent_t { eventType = (uint)type, trackedDeviceIndex = trackedDeviceIndex });
         }
 
-        public static void Shutdown()
+        private static void Shutdown()
         {
             Array.Clear(Devices, 0, Devices.Length);
             Camera = null;

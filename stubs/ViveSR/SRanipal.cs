@@ -6,14 +6,13 @@ using UnityEngine;
 
 namespace ViveSR.anipal
 {
-    /// <summary>The host's facial tracking device: whether each tracker is there and works, and how long start-up takes.</summary>
+    /// <summary>The host's facial tracking device: whether each tracker is there and works.</summary>
     public static class AnipalDevice
     {
         public enum State { Absent, Ready, Failing }
 
         public static State Eye;
         public static State Lip;
-        public static float StartSeconds;
 
         static AnipalDevice()
         {
@@ -21,11 +20,10 @@ namespace ViveSR.anipal
             Clear();
         }
 
-        public static void Clear()
+        private static void Clear()
         {
             Eye = State.Absent;
             Lip = State.Absent;
-            StartSeconds = 1f;
         }
     }
 
@@ -46,7 +44,8 @@ namespace ViveSR.anipal
 
         private IEnumerator Starting()
         {
-            yield return new WaitForSeconds(AnipalDevice.StartSeconds);
+            // The tracker answers after a second.
+            yield return new WaitForSeconds(1f);
             AnipalDevice.State device = Device;
             status = device == AnipalDevice.State.Ready ? 1 : device == AnipalDevice.State.Failing ? 2 : 3;
             starting = false;
