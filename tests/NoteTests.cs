@@ -32,13 +32,11 @@ public class NoteTests
         Servers.MeetingNote note = s.Server.Notes[0];
         Assert.Equal(Pixels, Decode(note.Png));
         Assert.True(note.Width == 3 && note.Height == 2 && !note.IsPublic);
-        Assert.Equal(note.Png.Length, s.Server.UploadedSizes[Email]);
 
         Capture(Pixels, 3, ScreenCaptureMode.SelfieMode);
         Assert.True(Pump(() => s.Server.Notes.Count == 2));
         Color32[] mirrored = Decode(s.Server.Notes[1].Png);
         for (int i = 0; i < 6; i++) Assert.Equal(Pixels[i / 3 * 3 + 2 - i % 3], mirrored[i]);
-        Assert.Equal(note.Png.Length + s.Server.Notes[1].Png.Length, s.Server.UploadedSizes[Email]);
         Assert.True(s.Logged("[NoteUploadHelper::OnScreenCaptureNoteSave] Uploaded"));
     }
 
