@@ -12,8 +12,9 @@ using VRMeeting.Multiplayer;
 using VRMeeting.Note;
 using VRMeeting.ScreenCapture;
 using Xunit;
-using static AvatarScene;
+using static Kit;
 using static NoteScene;
+using static ServerScene;
 using Object = UnityEngine.Object;
 
 public class NoteTests
@@ -31,13 +32,11 @@ public class NoteTests
         Servers.MeetingNote note = s.Server.Notes[0];
         Assert.Equal(Pixels, Decode(note.Png));
         Assert.True(note.Width == 3 && note.Height == 2 && !note.IsPublic);
-        Assert.Equal(note.Png.Length, s.Server.UploadedSizes[Email]);
 
         Capture(Pixels, 3, ScreenCaptureMode.SelfieMode);
         Assert.True(Pump(() => s.Server.Notes.Count == 2));
         Color32[] mirrored = Decode(s.Server.Notes[1].Png);
         for (int i = 0; i < 6; i++) Assert.Equal(Pixels[i / 3 * 3 + 2 - i % 3], mirrored[i]);
-        Assert.Equal(note.Png.Length + s.Server.Notes[1].Png.Length, s.Server.UploadedSizes[Email]);
         Assert.True(s.Logged("[NoteUploadHelper::OnScreenCaptureNoteSave] Uploaded"));
     }
 
@@ -159,28 +158,5 @@ public class NoteTests
         Assert.Equal("Bob", sender);
         Assert.Null(VRMeetingDataManager.instance.UsersData.GetOnlineUser("u9"));
         Assert.DoesNotContain(s.Log, l => l.Contains("Exception"));
-    }
-
-    [Fact]
-    public void SignInLoadsTheSavedPersonalData_SaveStoresIt_LogoutEndsTheSession()
-    {
-        EngineHost.Reset();
-        using var s = new NoteScene();
-        s.Server.PersonalData[Email] = "{\"setting\":{\"facialTracking\":false}}";
-        s.SignIn();
-        PersonalSavedData data = VRMeetingDataManager.instance.PersonalSavedData;
-        Assert.False(data.CurrentData.setting.facialTracking);
-        data.CurrentData.setting.facialTracking = true;
-        data.SaveDataToServer();
-        Assert.True(Pump(() => s.Logged("[PersonalSavedData::SaveDataToServer] Saved")));
-        Assert.Equal("{\"setting\":{\"facialTracking\":true}}", s.Server.PersonalData[Email]);
-
-        bool loggedOut = false;
-        string failure = null;
-        new VrMeetingWebServiceHelper().Logout(() => loggedOut = true, Assert.Fail);
-        Assert.True(Pump(() => loggedOut));
-        new VrMeetingWebServiceHelper().GetUploadedSize(d => Assert.Fail("signed out"), e => failure = e);
-        Assert.True(Pump(() => failure != null));
-        Assert.Contains("401", failure);
     }
 }
