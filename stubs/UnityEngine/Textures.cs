@@ -2,7 +2,6 @@
 // RGBA pixels (row 0 at the bottom, as in Unity), PNG encoding and decoding are real, and each
 // enabled camera passes a frame through its components' OnRenderImage once per frame.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
