@@ -69,11 +69,14 @@ namespace UnityEngine
         {
             Vector3 pos = position;
             Quaternion rot = rotation;
+            Vector3 scale = lossyScale;
             bool wasActive = gameObject.activeInHierarchy;
             if (wasActive && p != null && !p.gameObject.activeInHierarchy) World.Deactivate(gameObject);
             SetParentInternal(p);
             if (worldPositionStays)
             {
+                Vector3 ps = p == null ? Vector3.one : p.lossyScale;
+                localScale = new Vector3(ps.x == 0 ? 0 : scale.x / ps.x, ps.y == 0 ? 0 : scale.y / ps.y, ps.z == 0 ? 0 : scale.z / ps.z);
                 position = pos;
                 rotation = rot;
             }
