@@ -34,6 +34,7 @@ namespace Player
                     else if (!command(line)) Debug.LogWarning("[Player] unknown command: " + line);
                 }
                 EngineHost.Frame();
+                if (EngineHost.QuitRequested) break;
                 int wait = (int)((frame + 1) * EngineHost.FixedStep * 1000 - clock.ElapsedMilliseconds);
                 if (wait > 0) Thread.Sleep(wait);
             }

@@ -20,13 +20,15 @@ using VRAvatar.AvatarData;
 using VRAvatar.Networking;
 using VRMeeting;
 using VRMeeting.Dialog;
+using VRMeeting.Menu;
 using VRMeeting.Multiplayer;
+using VRMeeting.NewLobby;
 using VRMeeting.Note;
 using VRMeeting.Npc;
 
 namespace Player
 {
-    internal static class Scenes
+    public static class Scenes
     {
         private static readonly List<GameObject> roots = new List<GameObject>();
 
@@ -127,19 +129,22 @@ namespace Player
                 OpenVRRuntime.ConnectController(ETrackedControllerRole.LeftHand, "vr_controller_vive_1_5", 1f);
                 OpenVRRuntime.ConnectController(ETrackedControllerRole.RightHand, "vr_controller_vive_1_5", 1f);
             }
+            // The network manager exists before the meeting scene's managers, which listen to it on Start.
+            Add<NetworkManager>(Obj("NetworkManager"), ("solutionForInternet", NetworkSolution.PHOTON), ("solutionForLan", NetworkSolution.PHOTON),
+                ("photonNetworkManagerPrefab", "Network/PhotonNetworkManager"));
             GameObject managers = Obj("Managers");
             Add<MainThreadActionManager>(managers);
             Add<LogManager>(managers);
             Add<NetworkStatisticManager>(managers, ("dumpImmediately", false));
             var login = Add<LoginHandler>(managers, ("serverUrl", server.BaseUrl));
-            Add<VRMeetingUserLoginManager>(managers, ("webServiceUrl", server.BaseUrl + "/meeting"), ("loginHandler", login));
+            Add<VRMeetingUserLoginManager>(managers, ("webServiceUrl", server.BaseUrl + "/meeting"), ("loginHandler", login),
+                ("msSignOutUrl", server.BaseUrl + "/signout"));
             Add<VRMeetingAppLifeCycleManager>(managers);
             Add<VRMeetingDialogManager>(managers);
             Add<VRMeetingControllerModelManager>(managers);
             Add<VRMeetingDataManager>(managers);
             Add<VRMeetingMultiplayerManager>(managers);
-            Add<NetworkManager>(Obj("NetworkManager"), ("solutionForInternet", NetworkSolution.PHOTON), ("solutionForLan", NetworkSolution.PHOTON),
-                ("photonNetworkManagerPrefab", "Network/PhotonNetworkManager"));
+            Add<WindowsNativeAudioManager>(managers);
             Add<VRSystem>(Obj("VRSystem"));
             Add<LIVManager>(Obj("LIVManager"));
             foreach (string prefab in new[] { "UiManager", "VRMeetingPrefabManager", "VRMeetingScreenFaderManager" })
@@ -161,6 +166,10 @@ namespace Player
             Add<AudioSource>(npc);
             Add<NpcAvatarController>(npc, ("eyeTrackingType", EyeTrackingType.Auto), ("facialExpressionType", FacialExpressionType.BlendShape));
             Add<VRMeetingNpcController>(npc);
+            GameObject pod = Object.Instantiate(Resources.Load<GameObject>("VRMeeting/Prefabs/Npc/AltatroPod"));
+            pod.transform.position = new Vector3(1f, 0f, 2.5f);
+            pod.transform.rotation = spawn.transform.rotation;
+            roots.Add(pod);
             Load();
             // What the application's earlier states (not in this program) do: the UI bundle, sign-in, the network; then the state machine.
             UiManager.Instance.LoadUiAssetBundle();
@@ -174,7 +183,27 @@ namespace Player
                 });
                 NetworkManager.instance.ConnectToNetwork();
             });
-            return line => false;
+            // A dialog's or menu's buttons call these handlers on click.
+            var buttons = new Dictionary<string, Func<bool>>
+            {
+                ["confirm"] = () => Press<NewLobbyCommonDailogController>(d => d.OnConfirmButtonClicked()) || Press<SRanipalConfirmMessageMenuController>(m => m.OnConfirmButtonClicked())
+                    || Press<VRMeetingDialog>(d => d.OnConfirmButton()),
+                ["cancel"] = () => Press<NewLobbyCommonDailogController>(d => d.OnCancelButtonClicked()) || Press<SRanipalConfirmMessageMenuController>(m => m.OnCancelButtonClicked()),
+            };
+            return line =>
+            {
+                if (!buttons.TryGetValue(line, out Func<bool> press)) return false;
+                if (!press()) Debug.LogWarning("[Player] no dialog or menu is open");
+                return true;
+            };
+        }
+
+        /// <summary>Presses a button of the open dialog or menu of this kind; false when none is open.</summary>
+        private static bool Press<T>(Action<T> button) where T : Object
+        {
+            T open = Object.FindObjectOfType<T>();
+            if (open != null) button(open);
+            return open != null;
         }
     }
 }

@@ -270,7 +270,7 @@ public class NetworkTests
             File.WriteAllBytes(file, kept);
         }
         a.OpenNetworkSetupGuide();
-        Assert.Equal(1, log.Count("You can go to https://example.com/docs/setup-guide-for-network.md to check the setup guide."));
+        Assert.Equal(1, log.Count("OpenURL: https://example.com/docs/setup-guide-for-network.md"));
         a.ReAssignAppId("another-app");
         a.ReAssignVoiceAppId("another-voice");
         a.ConnectToNetwork();

@@ -13,9 +13,9 @@ internal sealed class NoteScene : ServerScene
     public readonly NoteDevice Device;
     public readonly VRSystem VR;
 
-    public NoteScene(NetworkManager network = null)
+    public NoteScene()
     {
-        network = network ?? NetworkTests.Client();
+        NetworkTests.Client();
         VR = new GameObject("VRSystem").AddComponent<VRSystem>();
         var device = new GameObject("NoteDevice");
         device.SetActive(false);

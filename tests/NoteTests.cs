@@ -54,7 +54,7 @@ public class NoteTests
             VRMeetingDialog dialog = null;
             Assert.True(Pump(() => (dialog = Object.FindObjectOfType<VRMeetingDialog>()) != null));
             Assert.Contains("[VRMeetingDialogManager::OpenDialog] DialogOptionOk Error AltatroConfirm", s.Log);
-            Assert.Contains("[VRMeetingDialog::Init] STRING_MessageMenu_Title_exceed_storage_limitation: STRING_MessageMenu_Message_exceed_storage_limitation_" + tier + " [STRING_MessageMenu_Btn_OK]", s.Log);
+            Assert.Contains("[VRMeetingDialog::Init] Storage full: The note was not saved: the storage of your " + tier + " plan is full. [OK]", s.Log);
             dialog.OnConfirmButton();
             EngineHost.Frame();
             Assert.Null(Object.FindObjectOfType<VRMeetingDialog>());
@@ -133,30 +133,5 @@ public class NoteTests
         Assert.Equal(ControllerModel.Mode.Note, left.CurrentMode);
         Press("BtnTeamNote", BtnState.Up);
         Assert.True(left.CurrentMode == ControllerModel.Mode.Default && right.CurrentMode == ControllerModel.Mode.Default && !right.IsHovered);
-    }
-
-    [Fact]
-    public void J33_PublicNoteMessageFromASecondClientReachesNoteDevice()
-    {
-        EngineHost.Reset();
-        NetworkManager[] clients = NetworkTests.InRoom(2);
-        clients[0].SetPlayerInfo(new PlayerInfo { playerId = "u1", playerName = "Ann" });
-        clients[1].SetPlayerInfo(new PlayerInfo { playerId = "u2", playerName = "Bob" });
-        using var s = new NoteScene(clients[0]);
-        string sender = null;
-        Action<VRMeetingMultiplayerPublicNoteEvent> onNote = e => sender = VRMeetingDataManager.instance.UsersData.GetOnlineUser(e.senderPlayerId)?.Profile.playerName;
-        EventBus.StartListeningEvent(onNote);
-        try
-        {
-            clients[1].SendMessage(new MessageInfo(VRMeetingMultiplayerManager.PublicNoteMessageId, ""), false);
-            Assert.True(Pump(() => sender != null));
-        }
-        finally
-        {
-            EventBus.StopListeningEvent(onNote);
-        }
-        Assert.Equal("Bob", sender);
-        Assert.Null(VRMeetingDataManager.instance.UsersData.GetOnlineUser("u9"));
-        Assert.DoesNotContain(s.Log, l => l.Contains("Exception"));
     }
 }

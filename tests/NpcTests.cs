@@ -120,10 +120,8 @@ public class NpcTests
     [Fact]
     public void J36_AssistantPodThinksAnswersAndGlowsWithLoudness()
     {
-        EngineHost.Reset();
-        GameObject pod = Spawn("{'name':'AltatroPod','components':[{'type':'UnityEngine.Animator'},{'type':'UnityEngine.AudioSource'},"
-            + "{'type':'VRMeeting.Npc.VRMeetingAltatroPodNpcController','fields':{'speakVisualRenderer':'#Glow'}}],"
-            + "'children':[{'name':'Glow','components':[{'type':'UnityEngine.MeshRenderer'}]}]}");
+        using var scene = new MeetingScene();
+        GameObject pod = UnityEngine.Object.FindObjectOfType<VRMeetingAltatroPodNpcController>().gameObject;
         var animator = pod.GetComponent<Animator>();
         Material glow = pod.GetComponentInChildren<MeshRenderer>().material;
         Color silent = new Color(0.5647059f, 0.9098039f, 1f, 0.23529412f), loud = new Color(1f, 0.38039216f, 0.38039216f, 0.7058824f);

@@ -57,12 +57,17 @@ public class PlayerTests
     }
 
     [Fact]
-    public void MeetingSceneConnectsPromptsForFacialTrackingAndF4TogglesCapture()
+    public void MeetingSceneConnectsF4TogglesCaptureAndTypedButtonsAnswerThePrompts()
     {
-        string[] log = Run(new string[0], ("Facial tracking:", "F4"), ("[LIV] capture started", "F4"), ("[LIVManager:DisableLIV]", "quit"));
+        // Continue on the facial tracking prompt; with no tracker the result menu offers Quit.
+        string[] log = Run(new string[0], ("Facial tracking:", "F4"), ("[LIV] capture started", "F4"), ("[LIVManager:DisableLIV]", "confirm"),
+            ("[SRanipalConfirmMessageMenuController::Open]", "cancel"));
         Assert.Contains("[SteamVR2HmdManager] Device model number: vive_pro mv", log);
         Assert.Contains("[Player] network connected, error code: None", log);
         Assert.Contains("[LIV] capture started with Camera", log);
-        Assert.Equal(new[] { "[VRMeetingAppLifeCycleManager::OnApplicationQuit]", "[Player] quit" }, log.TakeLast(2));
+        Assert.Contains("[VRMeetingSRanipalInitializer::StartSRanipal]", log);
+        Assert.Contains("[VRMeetingErrorHandlingManager::StopApplication]", log);
+        Assert.Contains("[VRMeetingAppLifeCycleManager::OnApplicationQuit]", log);
+        Assert.Equal("[Player] quit", log.Last());
     }
 }

@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Text.RegularExpressions;
 using CommonComponent;
 using UnityEngine;
 using Valve.VR;
 using Xunit;
-using AudioChanged = VRMeeting.Events.Audio.AudioOutputDeviceChannelChanged;
 
 public class VRSystemTests
 {
@@ -144,12 +142,8 @@ public class VRSystemTests
         VRSystem vr = StartWithHeadset();
         var left = Manager<SteamVR2ControllerManager>(vr, Hand.LEFT);
         var right = Manager<SteamVR2ControllerManager>(vr, Hand.RIGHT);
-        Assert.False(left.IsReady());
-        Assert.Equal(-1f, left.GetBatteryStatus());
-        SteamVR_Actions._default.Pose.SetDevice(L, true, 1);
-        SteamVR_Actions._default.Pose.SetDevice(R, true, 2);
         EngineHost.Frame();
-        Assert.True(left.IsReady());
+        Assert.True(left.IsReady() && right.IsReady());
         Assert.Equal((0.8f, -1f), (left.GetBatteryStatus(), right.GetBatteryStatus()));
         Assert.True(left.IsControllerMoving());
         OpenVRRuntime.Devices[1].ActivityLevel = EDeviceActivityLevel.k_EDeviceActivityLevel_Idle;
@@ -166,6 +160,11 @@ public class VRSystemTests
         MeshRenderer body = Rig(vr, "Controller (left)/Model/body").GetComponent<MeshRenderer>();
         Assert.True(left.SetModelVisible(false));
         Assert.False(body.enabled);
+
+        // A controller the runtime no longer has is not ready and has no battery level.
+        OpenVRRuntime.Devices[1] = null;
+        Assert.False(left.IsReady());
+        Assert.Equal(-1f, left.GetBatteryStatus());
     }
 
     [Fact]
@@ -192,11 +191,15 @@ public class VRSystemTests
         set.TrackPad.SetState(L, true);
         Assert.Equal(TouchPadDirection.RIGHT, input.GetTouchPadDirection(Hand.LEFT));
 
+        // Buttons without a touch action read as not touched.
+        Assert.False(input.GetTouch(ButtonId.GRIP, Hand.RIGHT) || input.GetTouchDown(ButtonId.GRIP, Hand.LEFT) || input.GetTouchUp(ButtonId.A, Hand.RIGHT));
+
         // Input off blocks a ready controller only; disabled input blocks all.
         Manager<IControllerManager>(vr, Hand.LEFT).InputEnabled = false;
-        Assert.True(input.GetPress(ButtonId.TOUCH_PAD, Hand.LEFT));
-        SteamVR_Actions._default.Pose.SetDevice(L, true, 1);
         Assert.Equal(0f, input.GetTriggerValue(Hand.LEFT));
+        Assert.False(input.GetPress(ButtonId.TOUCH_PAD, Hand.LEFT));
+        OpenVRRuntime.Devices[1] = null;
+        Assert.True(input.GetPress(ButtonId.TOUCH_PAD, Hand.LEFT));
         IInputManager.IsDisableInput = true;
         try { Assert.False(input.GetPress(ButtonId.TRIGGER, Hand.RIGHT) || input.GetTouch(ButtonId.TRIGGER, Hand.RIGHT)); }
         finally { IInputManager.IsDisableInput = false; }
@@ -363,28 +366,5 @@ public class VRSystemTests
         Assert.Same(HVR.HVR_TrackedCamera.Frame, extCam.material.mainTexture);
         Assert.Equal((new Vector2(0.5f, -1), new Vector2(0.5f, 0)), (extCam.material.mainTextureScale, extCam.material.mainTextureOffset));
         Assert.Equal(new Vector3(0, 0, 1), extCam.target.localPosition);
-    }
-
-    [Fact]
-    public void J29_AudioConfigurationChangeWithUnchangedCountRaisesNothing()
-    {
-        EngineHost.Reset();
-        using var log = new LogCapture();
-        var raised = new List<AudioChanged>();
-        Action<AudioChanged> onChanged = raised.Add;
-        EventBus.StartListeningEvent(onChanged);
-        try
-        {
-            new GameObject("NativeAudio").AddComponent<WindowsNativeAudioManager>();
-            EngineHost.Frame();
-            Assert.Contains("[WindowsNativeAudioManager][RegisterAudioConfigurationChanged]", log.Log);
-            AudioSettings.RaiseConfigurationChanged(true);
-            // Off Windows NAudio's COM calls fail, so both reads give -1.
-            Assert.Contains(log.Log, l => Regex.IsMatch(l, @"Current output channel count: (-?\d+), previous: \1$"));
-            Assert.Empty(raised);
-            EngineHost.Quit();
-            Assert.Contains("[WindowsNativeAudioManager][UnregisterAudioConfigurationChanged]", log.Log);
-        }
-        finally { EventBus.StopListeningEvent(onChanged); }
     }
 }

@@ -17,11 +17,10 @@ namespace Valve.VR
     {
         internal class Source
         {
-            public bool state, connected;
+            public bool state;
             public int changedFrame = -1;
             public float axis;
             public Vector2 axis2;
-            public uint deviceIndex;
             public float[] pulse;
         }
 
@@ -117,20 +116,14 @@ namespace Valve.VR
 
     public partial class SteamVR_Action_Pose : SteamVR_Action, ISteamVR_Action_In
     {
-        public bool GetDeviceIsConnected(SteamVR_Input_Sources source) { return Read(source).Any(d => d.connected); }
+        public bool GetDeviceIsConnected(SteamVR_Input_Sources source) { return GetDeviceIndex(source) != OpenVR.k_unTrackedDeviceIndexInvalid; }
 
-        /// <summary>The tracked device index of the source, or uint.MaxValue (invalid) with no device.</summary>
+        /// <summary>The runtime's controller in the source's hand role, or k_unTrackedDeviceIndexInvalid with none (or while inactive).</summary>
         public uint GetDeviceIndex(SteamVR_Input_Sources source)
         {
-            return Read(source).Where(d => d.connected).Select(d => d.deviceIndex).DefaultIfEmpty(uint.MaxValue).First();
-        }
-
-        /// <summary>Host: a tracked device comes (or goes) for the source.</summary>
-        public void SetDevice(SteamVR_Input_Sources source, bool connected, uint deviceIndex)
-        {
-            Source d = Data(source);
-            d.connected = connected;
-            d.deviceIndex = deviceIndex;
+            if (!GetActive(source) || OpenVR.System == null) return OpenVR.k_unTrackedDeviceIndexInvalid;
+            return OpenVR.System.GetTrackedDeviceIndexForControllerRole(source == SteamVR_Input_Sources.LeftHand ? ETrackedControllerRole.LeftHand
+                : source == SteamVR_Input_Sources.RightHand ? ETrackedControllerRole.RightHand : ETrackedControllerRole.Invalid);
         }
     }
 

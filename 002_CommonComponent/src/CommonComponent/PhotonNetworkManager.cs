@@ -323,9 +323,19 @@ namespace CommonComponent
         }
 
         /// <summary>
-        /// No browser is started on this platform: the address is printed.
+        /// The Windows player opens the guide; other platforms print its address.
         /// </summary>
-        public void OpenNetworkSetupGuide() { Debug.Log("You can go to " + setupGuideUrl + " to check the setup guide."); }
+        public void OpenNetworkSetupGuide()
+        {
+            if (Application.platform == RuntimePlatform.WindowsPlayer)
+            {
+                Application.OpenURL(setupGuideUrl);
+            }
+            else
+            {
+                Debug.Log("You can go to " + setupGuideUrl + " to check the setup guide.");
+            }
+        }
 
         public bool CheckIsInRoom() { return client.InRoom; }
 

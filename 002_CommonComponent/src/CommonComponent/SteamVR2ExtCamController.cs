@@ -137,7 +137,7 @@ namespace CommonComponent
                     {
                         Debug.Log("source.hasTracking is false, try to attach the external camera quad to head camera");
                         // find the head camera object
-                        headCamTrans = target.parent.Find(headCamTransformName);
+                        headCamTrans = transform.parent.Find(headCamTransformName);
                         if (null != headCamTrans) // attach the exertinal camera to head camera
                         {
                             target.transform.SetParent(headCamTrans);

@@ -104,11 +104,12 @@ namespace CommonComponent
 				return false;
 			}
 
-			// Only TOUCH_PAD and TRIGGER have touch actions. Any other button maps to null, and
-			// there is no null check here.
+			SteamVR_Action_Boolean tempTouchAction = MapButtonTouchActionBoolean(buttonId);
+			if (tempTouchAction == null)
+				return false;
 			return handId switch {
-				Hand.LEFT => MapButtonTouchActionBoolean(buttonId).GetStateUp(SteamVR_Input_Sources.LeftHand),
-				_ => MapButtonTouchActionBoolean(buttonId).GetStateUp(SteamVR_Input_Sources.RightHand),
+				Hand.LEFT => tempTouchAction.GetStateUp(SteamVR_Input_Sources.LeftHand),
+				_ => tempTouchAction.GetStateUp(SteamVR_Input_Sources.RightHand),
 			};
 		}
 
@@ -122,9 +123,12 @@ namespace CommonComponent
 				return false;
 			}
 
+			SteamVR_Action_Boolean tempTouchAction = MapButtonTouchActionBoolean(buttonId);
+			if (tempTouchAction == null)
+				return false;
 			return handId switch {
-				Hand.LEFT => MapButtonTouchActionBoolean(buttonId).GetState(SteamVR_Input_Sources.LeftHand),
-				_ => MapButtonTouchActionBoolean(buttonId).GetState(SteamVR_Input_Sources.RightHand),
+				Hand.LEFT => tempTouchAction.GetState(SteamVR_Input_Sources.LeftHand),
+				_ => tempTouchAction.GetState(SteamVR_Input_Sources.RightHand),
 			};
 		}
 
@@ -138,9 +142,12 @@ namespace CommonComponent
 				return false;
 			}
 
+			SteamVR_Action_Boolean tempTouchAction = MapButtonTouchActionBoolean(buttonId);
+			if (tempTouchAction == null)
+				return false;
 			return handId switch {
-				Hand.LEFT => MapButtonTouchActionBoolean(buttonId).GetStateDown(SteamVR_Input_Sources.LeftHand),
-				_ => MapButtonTouchActionBoolean(buttonId).GetStateDown(SteamVR_Input_Sources.RightHand),
+				Hand.LEFT => tempTouchAction.GetStateDown(SteamVR_Input_Sources.LeftHand),
+				_ => tempTouchAction.GetStateDown(SteamVR_Input_Sources.RightHand),
 			};
 		}
 

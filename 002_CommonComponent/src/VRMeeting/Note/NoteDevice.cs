@@ -323,6 +323,7 @@ namespace VRMeeting.Note
             if(onlineUserOfSender != null)
             {
                 var onlineUserProfileOfSender = onlineUserOfSender.Profile;
+                Debug.Log("[NoteDevice::OnBeingReuqestToUpdatePublicNotes] Public notes of " + onlineUserProfileOfSender.playerName + " changed.");
             }
         }
 
