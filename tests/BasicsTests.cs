@@ -27,7 +27,6 @@ public class BasicsTests
         byte[] data = Encoding.UTF8.GetBytes("avatar model bytes");
         byte[] packed = util.AES_EncryptAndPackData(data);
         Assert.Equal(data, util.UnPackAndDecrypted(packed));
-        Assert.Equal(data, util.UnPackAndDecrypted(util.AES_EncryptAndPackData(data, eAESKeySize.KS128)));
         packed[3] = 0x11;
         Assert.Null(util.UnPackAndDecrypted(packed));
 

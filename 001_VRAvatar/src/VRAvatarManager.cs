@@ -2,7 +2,9 @@ using UnityEngine;
 
 namespace VRAvatar
 {
-    /// <summary>The avatar part's scene object; the static avatar utilities run their coroutines on it.</summary>
+    /// <summary>
+    /// The avatar part's scene object; the static avatar utilities run their coroutines on it.
+    /// </summary>
     public class VRAvatarManager : MonoBehaviour
     {
         private static VRAvatarManager _instance;

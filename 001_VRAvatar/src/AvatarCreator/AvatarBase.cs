@@ -2,7 +2,9 @@ using UnityEngine;
 
 namespace VRAvatar.AvatarCreator
 {
-    /// <summary>The root of an avatar; HeadBone is its humanoid head.</summary>
+    /// <summary>
+    /// The root of an avatar; HeadBone is its humanoid head.
+    /// </summary>
     public class AvatarBase : MonoBehaviour
     {
         [SerializeField] private Transform headBone;

@@ -16,7 +16,9 @@ namespace VRAvatar.AvatarCreator
         NoVrControl
     }
 
-    /// <summary>Owns the avatar generator; made on first use when the scene holds none.</summary>
+    /// <summary>
+    /// Owns the avatar generator; made on first use when the scene holds none.
+    /// </summary>
     public class AvatarCreatorManager : MonoBehaviour
     {
         private static AvatarCreatorManager instance;
@@ -40,23 +42,16 @@ namespace VRAvatar.AvatarCreator
         public AvatarGenerator Generator { get; } = new AvatarGenerator();
     }
 
-    /// <summary>Builds an avatar from its VRM (glTF binary) file: the node tree becomes GameObjects
+    /// <summary>
+    /// Builds an avatar from its VRM (glTF binary) file: the node tree becomes GameObjects
     /// with their names and local transforms, and the humanoid head node its AvatarBase's HeadBone.
-    /// Meshes and materials are not built.</summary>
+    /// Meshes and materials are not built.
+    /// </summary>
     public class AvatarGenerator
     {
         public AvatarBase GenerateAvatar(VRAvatarData avatarData, AvatarGenerateLod lod, Transform parent, Action<AvatarBase> onGenerated, AvatarControlType controlType)
         {
-            JToken gltf;
-            try
-            {
-                gltf = ReadGlb(avatarData.ModelData.ModelBytes);
-            }
-            catch (Exception e)
-            {
-                Debug.LogError("[AvatarGenerator::GenerateAvatar] not a VRM file: " + e.Message);
-                return null;
-            }
+            JToken gltf = ReadGlb(avatarData.ModelData.ModelBytes);
             var root = new GameObject("Avatar_" + avatarData.Id);
             root.transform.SetParent(parent, false);
             var nodes = (JArray)gltf["nodes"];
@@ -82,7 +77,9 @@ namespace VRAvatar.AvatarCreator
             return JToken.Parse(Encoding.UTF8.GetString(glb, 20, BitConverter.ToInt32(glb, 12)));
         }
 
-        /// <summary>glTF is right-handed and Unity left-handed: X is mirrored.</summary>
+        /// <summary>
+        /// glTF is right-handed and Unity left-handed: X is mirrored.
+        /// </summary>
         private static void Build(JArray nodes, int index, Transform parent, Transform[] built)
         {
             JToken node = nodes[index];
@@ -107,7 +104,9 @@ namespace VRAvatar.AvatarCreator
             }
         }
 
-        /// <summary>The head node of the VRM humanoid (VRM 1.0 or 0.x), or -1.</summary>
+        /// <summary>
+        /// The head node of the VRM humanoid (VRM 1.0 or 0.x), or -1.
+        /// </summary>
         private static int HeadNode(JToken gltf)
         {
             JToken ext = gltf["extensions"];

@@ -8,7 +8,10 @@ using VRAvatar.Networking;
 
 namespace VRAvatar.AvatarData
 {
-    /// <summary>Keeps the account's current avatar and asks the avatar service for avatars, model files and images.</summary>
+    /// <summary>
+    /// Keeps the account's current avatar and asks the avatar service for avatars, model files and
+    /// images.
+    /// </summary>
     public class AvatarDataManager : MonoBehaviour
     {
         public enum RequestStatus
@@ -20,7 +23,9 @@ namespace VRAvatar.AvatarData
         private ViveServerAvatarService service;
         private ViveDownloadService downloadService;
 
-        /// <summary>The activated avatar, else the newest one.</summary>
+        /// <summary>
+        /// The activated avatar, else the newest one.
+        /// </summary>
         public VRAvatarData CurrentAvatarData { get; private set; }
 
         public void Init(ViveServerAvatarService serverAvatarService, ViveDownloadService viveDownloadService)
@@ -29,7 +34,10 @@ namespace VRAvatar.AvatarData
             downloadService = viveDownloadService;
         }
 
-        /// <summary>Loads the account's avatars, with their snapshot and head-icon images when asked, and picks the current one.</summary>
+        /// <summary>
+        /// Loads the account's avatars, with their snapshot and head-icon images when asked, and
+        /// picks the current one.
+        /// </summary>
         public void GetAvatarList(string accessToken, Action<RequestStatus, string> onFinished, bool withSnapshots, bool withHeadIcons)
         {
             service.Send(service.Create("GET", $"/avatars?snapshots={withSnapshots}&headIcons={withHeadIcons}", accessToken), r =>
@@ -47,7 +55,9 @@ namespace VRAvatar.AvatarData
             }, msg => onFinished(RequestStatus.Failed, msg));
         }
 
-        /// <summary>Downloads the avatar's record and its model file (decrypted into ModelData.ModelBytes).</summary>
+        /// <summary>
+        /// Downloads the avatar's record and its model file (decrypted into ModelData.ModelBytes).
+        /// </summary>
         public void DownloadAvatarData(string accessToken, long avatarId, Action<RequestStatus, VRAvatarData, string> onFinished, bool setAsCurrent)
         {
             service.Send(service.Create("GET", "/avatars/" + avatarId, accessToken), r =>
@@ -97,14 +107,18 @@ namespace VRAvatar.AvatarData
                 r => onSuccess(ViveServerAvatarService.ToTexture(r.downloadHandler.data)), onFailed);
         }
 
-        /// <summary>Creates the avatar's record; onSuccess gets it with the id the service gave it.</summary>
+        /// <summary>
+        /// Creates the avatar's record; onSuccess gets it with the id the service gave it.
+        /// </summary>
         public void UploadAvatarCustomData(string accessToken, VRAvatarData data, Action<VRAvatarData> onSuccess, Action<string> onFailed)
         {
             service.Send(service.Create("POST", "/avatars", accessToken, ViveServerAvatarService.ToJson(data)),
                 r => onSuccess(ViveServerAvatarService.ReadAvatar(r)), onFailed);
         }
 
-        /// <summary>Uploads the avatar's VRM file encrypted, its IV in the header the download reads back.</summary>
+        /// <summary>
+        /// Uploads the avatar's VRM file encrypted, its IV in the header the download reads back.
+        /// </summary>
         public void UploadAvatarVRMData(string accessToken, string filePath, VRAvatarData data, byte[] vrmData, Action<VRAvatarData> onSuccess, Action<string> onFailed)
         {
             byte[] encrypted = AvatarEncryptUtility.AESGCM_Encrypt(vrmData, out string iv);

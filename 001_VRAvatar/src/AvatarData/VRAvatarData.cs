@@ -8,14 +8,18 @@ namespace VRAvatar.AvatarData
         Vrm
     }
 
-    /// <summary>An avatar record of the avatar service.</summary>
+    /// <summary>
+    /// An avatar record of the avatar service.
+    /// </summary>
     public class VRAvatarData
     {
         public VRAvatarData()
         {
         }
 
-        /// <summary>An id below 0 stands for an avatar that the service does not hold yet.</summary>
+        /// <summary>
+        /// An id below 0 stands for an avatar that the service does not hold yet.
+        /// </summary>
         public VRAvatarData(long id, Texture2D snapshot, Texture2D headIcon, AvatarType avatarType, VRAvatarIndexWithModelData modelData, long updateTime)
         {
             Id = id < 0 ? (long?)null : id;
@@ -34,7 +38,9 @@ namespace VRAvatar.AvatarData
         [JsonIgnore] public Texture2D HeadIcon { get; set; }
     }
 
-    /// <summary>The model part of an avatar record: a preset index (-1 for an own model) and its model file.</summary>
+    /// <summary>
+    /// The model part of an avatar record: a preset index (-1 for an own model) and its model file.
+    /// </summary>
     public class VRAvatarIndexWithModelData
     {
         public VRAvatarIndexWithModelData()
@@ -50,10 +56,14 @@ namespace VRAvatar.AvatarData
         public int Index { get; set; }
         public string ModelUrl { get; set; }
         public string Format { get; set; }
-        /// <summary>The decrypted model file, once downloaded.</summary>
+        /// <summary>
+        /// The decrypted model file, once downloaded.
+        /// </summary>
         [JsonIgnore] public byte[] ModelBytes { get; set; }
 
-        /// <summary>Prepares the record for a model of the given type.</summary>
+        /// <summary>
+        /// Prepares the record for a model of the given type.
+        /// </summary>
         public void ConstructAvatarData(AvatarType avatarType)
         {
             Format = avatarType.ToString().ToLowerInvariant();

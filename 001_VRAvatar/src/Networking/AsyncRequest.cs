@@ -3,7 +3,9 @@ using System.Threading;
 
 namespace VRAvatar.Networking
 {
-    /// <summary>Work that a coroutine polls until it is done.</summary>
+    /// <summary>
+    /// Work that a coroutine polls until it is done.
+    /// </summary>
     public abstract class AsyncRequest
     {
         private volatile bool _isDone;
@@ -12,11 +14,15 @@ namespace VRAvatar.Networking
         public bool IsDone { get { return _isDone; } protected set { _isDone = value; } }
         public bool IsError { get { return _isError; } protected set { _isError = value; } }
         public string ErrorMessage { get; protected set; }
-        /// <summary>What the request is doing, for its error message.</summary>
+        /// <summary>
+        /// What the request is doing, for its error message.
+        /// </summary>
         public string State { get; set; }
     }
 
-    /// <summary>Runs its function on a worker thread; Result holds what it returned.</summary>
+    /// <summary>
+    /// Runs its function on a worker thread; Result holds what it returned.
+    /// </summary>
     public class AsyncRequestThreaded<T> : AsyncRequest
     {
         public T Result { get; private set; }

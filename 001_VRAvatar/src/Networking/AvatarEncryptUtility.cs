@@ -3,6 +3,7 @@ using System.Collections;
 using System.Runtime.InteropServices;
 using Org.BouncyCastle.Security;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.Networking;
 
 namespace VRAvatar.Networking

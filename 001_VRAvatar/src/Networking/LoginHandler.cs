@@ -6,13 +6,17 @@ using UnityEngine.Networking;
 
 namespace VRAvatar.Networking
 {
-    /// <summary>The signed-in account; AccessToken is empty when the sign-in failed.</summary>
+    /// <summary>
+    /// The signed-in account; AccessToken is empty when the sign-in failed.
+    /// </summary>
     public class AccountProfile
     {
         public string AccessToken { get; set; } = "";
     }
 
-    /// <summary>Signs in to the account service and registers this device there.</summary>
+    /// <summary>
+    /// Signs in to the account service and registers this device there.
+    /// </summary>
     public class LoginHandler : MonoBehaviour
     {
         [SerializeField] private string serverUrl;

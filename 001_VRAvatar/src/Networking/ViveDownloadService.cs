@@ -3,7 +3,9 @@ using UnityEngine;
 
 namespace VRAvatar.Networking
 {
-    /// <summary>Downloads avatar model files and decrypts them with the IV their answer carries.</summary>
+    /// <summary>
+    /// Downloads avatar model files and decrypts them with the IV their answer carries.
+    /// </summary>
     public class ViveDownloadService : MonoBehaviour
     {
         public void DownloadFile(string url, string accessToken, Action<byte[]> onDownloaded, Action<string> onFailed)

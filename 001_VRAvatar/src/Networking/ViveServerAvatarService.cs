@@ -8,12 +8,16 @@ using VRAvatar.AvatarData;
 
 namespace VRAvatar.Networking
 {
-    /// <summary>Client of the avatar service: avatar records, their model files and images.</summary>
+    /// <summary>
+    /// Client of the avatar service: avatar records, their model files and images.
+    /// </summary>
     public class ViveServerAvatarService : MonoBehaviour
     {
         [SerializeField] private string serverUrl;
 
-        /// <summary>A request to the avatar service; path is relative to its address.</summary>
+        /// <summary>
+        /// A request to the avatar service; path is relative to its address.
+        /// </summary>
         internal UnityWebRequest Create(string method, string path, string accessToken, byte[] body = null, string contentType = "application/json")
         {
             return WebRequestUtility.Create(method, serverUrl + path, accessToken, body, contentType);
@@ -24,7 +28,9 @@ namespace VRAvatar.Networking
             StartCoroutine(WebRequestUtility.Send(request, "ViveServerAvatarService::Send", onSuccess, onFailed));
         }
 
-        /// <summary>The record as the service takes it; its images travel as base64 PNG.</summary>
+        /// <summary>
+        /// The record as the service takes it; its images travel as base64 PNG.
+        /// </summary>
         internal static byte[] ToJson(VRAvatarData data)
         {
             JObject json = JObject.FromObject(data, JsonSerializer.Create(WebRequestUtility.JsonOptions));

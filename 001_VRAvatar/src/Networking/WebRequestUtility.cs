@@ -8,7 +8,9 @@ using UnityEngine.Networking;
 
 namespace VRAvatar.Networking
 {
-    /// <summary>Builds and sends the requests of the avatar clients.</summary>
+    /// <summary>
+    /// Builds and sends the requests of the avatar clients.
+    /// </summary>
     internal static class WebRequestUtility
     {
         internal static readonly JsonSerializerSettings JsonOptions = new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() };
@@ -29,7 +31,9 @@ namespace VRAvatar.Networking
             return request;
         }
 
-        /// <summary>Sends the request; a failed one hands its error and answer to onFailed.</summary>
+        /// <summary>
+        /// Sends the request; a failed one hands its error and answer to onFailed.
+        /// </summary>
         internal static IEnumerator Send(UnityWebRequest request, string tag, Action<UnityWebRequest> onSuccess, Action<string> onFailed)
         {
             yield return request.SendWebRequest();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using CommonComponent.LogManager;
+using UnityEngine.Networking;
 
 namespace CommonComponent
 {

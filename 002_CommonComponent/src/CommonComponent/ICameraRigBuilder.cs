@@ -27,11 +27,6 @@ namespace CommonComponent
         protected void SetCameraRigSpawnerObj()
         {
             GameObject prefab = Resources.Load<GameObject>(CameraRigPrefabPath);
-            if (prefab == null)
-            {
-                Debug.LogError("[ICameraRigBuilder::SetCameraRigSpawnerObj] Camera rig prefab not found: " + CameraRigPrefabPath);
-                return;
-            }
             cameraRigSpawnerObj = Object.Instantiate(prefab);
             cameraRigSpawnerObj.name = prefab.name;
             heightAdjusterObj = cameraRigSpawnerObj.transform.Find(HeightAdjusterObjectName).gameObject;

@@ -1,5 +1,6 @@
 #if UNITY_EDITOR || UNITY_STANDALONE
 using UnityEngine;
+using UnityEngine.Rendering;
 using Valve.VR;
 
 namespace CommonComponent

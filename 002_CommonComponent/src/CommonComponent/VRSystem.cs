@@ -108,12 +108,6 @@ namespace CommonComponent
             }
             cameraRigBuilder = new SteamVR2CameraRigBuilder();
             cameraRigBuilder.FindVRObjects(out GameObject head, out GameObject[] eyes, out GameObject leftController, out GameObject rightController);
-            if (head == null)
-            {
-                Debug.LogError("[VRSystem::BuildCameraRig] Camera rig not built");
-                return;
-            }
-
             HmdManager.SetCameraObjects(head, eyes);
             leftControllerManager.SetControllerObj(leftController);
             rightControllerManager.SetControllerObj(rightController);

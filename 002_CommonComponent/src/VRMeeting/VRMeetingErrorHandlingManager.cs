@@ -3,7 +3,9 @@ using CommonComponent;
 
 namespace VRMeeting
 {
-    /// <summary>Handles errors the app cannot go on from.</summary>
+    /// <summary>
+    /// Handles errors the app cannot go on from.
+    /// </summary>
     public class VRMeetingErrorHandlingManager : ManagerComponent<VRMeetingErrorHandlingManager>
     {
         public static VRMeetingErrorHandlingManager instance

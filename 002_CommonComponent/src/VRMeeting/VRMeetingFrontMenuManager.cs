@@ -4,7 +4,9 @@ using CommonComponent;
 
 namespace VRMeeting
 {
-    /// <summary>Places menus in front of the player's head camera, level with it and facing it.</summary>
+    /// <summary>
+    /// Places menus in front of the player's head camera, level with it and facing it.
+    /// </summary>
     public class VRMeetingFrontMenuManager : ManagerComponent<VRMeetingFrontMenuManager>
     {
         public static VRMeetingFrontMenuManager instance
@@ -24,12 +26,6 @@ namespace VRMeeting
             if (delaySeconds > 0f)
             {
                 yield return new WaitForSeconds(delaySeconds);
-            }
-
-            // The menu may have been closed and destroyed during the delay.
-            if (menu == null)
-            {
-                yield break;
             }
 
             Transform head = VRSystem.instance.HmdManager.CameraHeadObj.transform;

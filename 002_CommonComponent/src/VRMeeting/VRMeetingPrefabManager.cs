@@ -34,9 +34,15 @@ namespace VRMeeting
 
         private VRMeetingPrefabLoaderPolicy loaderPolicy;
 
-        public InitPrefabSettings InitPrefab => loaderPolicy.GetPrefabAssets(PrefabSourceType.InitPrefab) as InitPrefabSettings;
+        public InitPrefabSettings InitPrefab
+        {
+            get { return loaderPolicy.GetPrefabAssets(PrefabSourceType.InitPrefab) as InitPrefabSettings; }
+        }
 
-        public NotePrefabsCategory NotePrefabsCategory => (loaderPolicy.GetPrefabAssets(PrefabSourceType.InMeetingPrefab) as InMeetingPrefabSettings).NotePrefabsCategory;
+        public NotePrefabsCategory NotePrefabsCategory
+        {
+            get { return (loaderPolicy.GetPrefabAssets(PrefabSourceType.InMeetingPrefab) as InMeetingPrefabSettings).NotePrefabsCategory; }
+        }
 
         void Awake()
         {

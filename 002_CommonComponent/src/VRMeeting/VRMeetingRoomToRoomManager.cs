@@ -2,7 +2,10 @@ using CommonComponent;
 
 namespace VRMeeting
 {
-    /// <summary>A move from a personal office straight to another room, and the user's own office to come back to.</summary>
+    /// <summary>
+    /// A move from a personal office straight to another room, and the user's own office to come
+    /// back to.
+    /// </summary>
     public class VRMeetingRoomToRoomManager : ManagerComponent<VRMeetingRoomToRoomManager>
     {
         public bool IsRoomToRoom { get; set; }
@@ -10,10 +13,14 @@ namespace VRMeeting
         public FileRoomData SelfPersonalOfficeFileRoomData { get; set; }
     }
 
-    /// <summary>Flags of the app flow shared between scenes.</summary>
+    /// <summary>
+    /// Flags of the app flow shared between scenes.
+    /// </summary>
     public static class VRMeetingAppFlowSupportingData
     {
-        /// <summary>The room-to-room move goes straight to another user's personal office.</summary>
+        /// <summary>
+        /// The room-to-room move goes straight to another user's personal office.
+        /// </summary>
         public static bool IsDirectlyPersonalOffice { get; set; }
     }
 }

@@ -5,7 +5,10 @@ using ViveSR.anipal.Lip;
 
 namespace VRMeeting
 {
-    /// <summary>Starts the SRanipal eye and lip tracking frameworks and reports their status (STOP until started and decided).</summary>
+    /// <summary>
+    /// Starts the SRanipal eye and lip tracking frameworks and reports their status (STOP until
+    /// started and decided).
+    /// </summary>
     public class VRMeetingSRanipalInitializer : ManagerComponent<VRMeetingSRanipalInitializer>
     {
         public static VRMeetingSRanipalInitializer instance

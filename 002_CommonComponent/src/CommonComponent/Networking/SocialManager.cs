@@ -2,7 +2,9 @@ using UnityEngine;
 
 namespace CommonComponent.Networking
 {
-    /// <summary>How the current user signed in.</summary>
+    /// <summary>
+    /// How the current user signed in.
+    /// </summary>
     public enum eLoginType
     {
         None,
@@ -10,7 +12,9 @@ namespace CommonComponent.Networking
         byLocalFile
     }
 
-    /// <summary>Keeps how the current user signed in; the sign-in records it.</summary>
+    /// <summary>
+    /// Keeps how the current user signed in; the sign-in records it.
+    /// </summary>
     public class SocialManager : ManagerComponent<SocialManager>
     {
         public static SocialManager instance

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using CommonComponent;
 
 namespace VRMeeting.Menu
 {
@@ -20,35 +19,84 @@ namespace VRMeeting.Menu
 
         [SerializeField] private GameObject cancelButton;
 
-        private string title, message, confirmText, cancelText, eyeLabel, lipLabel;
+        private string title;
+        private string message;
+        private string confirmText;
+        private string cancelText;
+        private string eyeLabel;
+        private string lipLabel;
         private string[] resultTexts = new string[3];
-        private SRanipalInitResult? eyeResult, lipResult;
-        private Action confirmedCallback, canceledCallback;
-        private bool alwaysMoveInFrontOfPlayer, followUser;
-        private Vector3 followOffset;
+        private SRanipalInitResult? eyeResult;
+        private SRanipalInitResult? lipResult;
+        private Action confirmedCallback;
+        private Action canceledCallback;
+        private bool alwaysMoveInFrontOfPlayer;
 
-        public void SetTitle(string key) { title = Localize(key); }
-        public void SetMessage(string key, string extraText) { message = Localize(key) + extraText; }
-        public void SetConfirmButtonText(string key) { confirmText = Localize(key); }
-        public void SetCancelButtonText(string key) { cancelText = Localize(key); }
-        public void SetEyeLabelText(string key) { eyeLabel = Localize(key); }
-        public void SetLipLabelText(string key) { lipLabel = Localize(key); }
-        public void SetEyeTrackingResult(SRanipalInitResult result) { eyeResult = result; }
-        public void SetLipTrackingResult(SRanipalInitResult result) { lipResult = result; }
-        public void SetConfirmedCallback(Action callback) { confirmedCallback = callback; }
-        public void SetCanceledCallback(Action callback) { canceledCallback = callback; }
-        public void SetAlwaysMoveInFrontOfPlayer(bool enable) { alwaysMoveInFrontOfPlayer = enable; }
+        public void SetTitle(string key)
+        {
+            title = Localize(key);
+        }
+
+        public void SetMessage(string key, string extraText)
+        {
+            message = Localize(key) + extraText;
+        }
+
+        public void SetConfirmButtonText(string key)
+        {
+            confirmText = Localize(key);
+        }
+
+        public void SetCancelButtonText(string key)
+        {
+            cancelText = Localize(key);
+        }
+
+        public void SetEyeLabelText(string key)
+        {
+            eyeLabel = Localize(key);
+        }
+
+        public void SetLipLabelText(string key)
+        {
+            lipLabel = Localize(key);
+        }
+
+        public void SetEyeTrackingResult(SRanipalInitResult result)
+        {
+            eyeResult = result;
+        }
+
+        public void SetLipTrackingResult(SRanipalInitResult result)
+        {
+            lipResult = result;
+        }
+
+        public void SetConfirmedCallback(Action callback)
+        {
+            confirmedCallback = callback;
+        }
+
+        public void SetCanceledCallback(Action callback)
+        {
+            canceledCallback = callback;
+        }
+
+        public void SetAlwaysMoveInFrontOfPlayer(bool enable)
+        {
+            alwaysMoveInFrontOfPlayer = enable;
+        }
 
         public void SetTrackingResultText(string workingKey, string failedKey, string notSupportKey)
         {
             resultTexts = new[] { Localize(workingKey), Localize(failedKey), Localize(notSupportKey) };
         }
 
-        /// <summary>While on, the menu keeps the offset from the head every frame.</summary>
+        /// <summary>
+        /// The menu does not follow the head; its callers pass false.
+        /// </summary>
         public void AlwaysFollowUser(bool follow, Vector3 offset)
         {
-            followUser = follow;
-            followOffset = offset;
         }
 
         public void Open()
@@ -67,24 +115,20 @@ namespace VRMeeting.Menu
             gameObject.SetActive(false);
         }
 
-        /// <summary>The Continue button.</summary>
+        /// <summary>
+        /// The Continue button.
+        /// </summary>
         public void OnConfirmButtonClicked()
         {
             confirmedCallback?.Invoke();
         }
 
-        /// <summary>The Quit button of the confirm-or-cancel menu.</summary>
+        /// <summary>
+        /// The Quit button of the confirm-or-cancel menu.
+        /// </summary>
         public void OnCancelButtonClicked()
         {
             canceledCallback?.Invoke();
-        }
-
-        void LateUpdate()
-        {
-            if (!followUser) return;
-            Transform head = VRSystem.instance.HmdManager.CameraHeadObj.transform;
-            transform.position = head.position + head.rotation * followOffset;
-            transform.rotation = head.rotation;
         }
 
         private string ResultText(SRanipalInitResult? result)

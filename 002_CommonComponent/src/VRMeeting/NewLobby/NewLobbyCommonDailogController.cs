@@ -3,20 +3,32 @@ using UnityEngine;
 
 namespace VRMeeting.NewLobby
 {
-    /// <summary>The lobby's common dialog board: a title, a message and Confirm and Cancel buttons that call back.</summary>
+    /// <summary>
+    /// The lobby's common dialog board: a title, a message and Confirm and Cancel buttons that call
+    /// back.
+    /// </summary>
     public class NewLobbyCommonDailogController : MonoBehaviour
     {
-        private string title, message, confirmText, cancelText;
-        private Action confirmedCallback, canceledCallback;
+        private string title;
+        private string message;
+        private string confirmText;
+        private string cancelText;
+        private Action confirmedCallback;
+        private Action canceledCallback;
 
-        /// <summary>Shows the board, then runs onOpened.</summary>
+        /// <summary>
+        /// Shows the board, then runs onOpened.
+        /// </summary>
         public void Open(Action onOpened)
         {
             gameObject.SetActive(true);
             onOpened?.Invoke();
         }
 
-        /// <summary>Sets each text from its localization key (the default when the key has none) and the button callbacks.</summary>
+        /// <summary>
+        /// Sets each text from its localization key (the default when the key has none) and the
+        /// button callbacks.
+        /// </summary>
         public void InitCommonDialog(string titleKey, string titleDefault, string messageKey, string messageDefault,
             string confirmKey, string confirmDefault, string cancelKey, string cancelDefault, Action onConfirmed, Action onCanceled)
         {
@@ -34,13 +46,17 @@ namespace VRMeeting.NewLobby
             gameObject.SetActive(false);
         }
 
-        /// <summary>The Confirm button.</summary>
+        /// <summary>
+        /// The Confirm button.
+        /// </summary>
         public void OnConfirmButtonClicked()
         {
             confirmedCallback?.Invoke();
         }
 
-        /// <summary>The Cancel button.</summary>
+        /// <summary>
+        /// The Cancel button.
+        /// </summary>
         public void OnCancelButtonClicked()
         {
             canceledCallback?.Invoke();

@@ -1,6 +1,8 @@
 namespace VRMeeting.Events.AppEvents
 {
-    /// <summary>The app states; the state machine holds a state object for some of them.</summary>
+    /// <summary>
+    /// The app states; the state machine holds a state object for some of them.
+    /// </summary>
     public enum eAppState
     {
         VRMeeting_CheckFacialTracking,
@@ -12,7 +14,9 @@ namespace VRMeeting.Events.AppEvents
         FromPersonalOfficeToPersonalOffice
     }
 
-    /// <summary>Asks the app state machine to change to nextState.</summary>
+    /// <summary>
+    /// Asks the app state machine to change to nextState.
+    /// </summary>
     public class StateToChangeEvent
     {
         public eAppState nextState;

@@ -3,7 +3,9 @@ using VRMeeting.NoneVR.UICanvas;
 
 namespace VRMeeting.Events.UI
 {
-    /// <summary>Opens the common message menu (the view outside the headset) with texts already localized.</summary>
+    /// <summary>
+    /// Opens the common message menu (the view outside the headset) with texts already localized.
+    /// </summary>
     public class OpenCommonMessageMenuEvent
     {
         public string title;
@@ -29,7 +31,9 @@ namespace VRMeeting.Events.UI
         }
     }
 
-    /// <summary>Closes the common message menu opened for dlgGoal.</summary>
+    /// <summary>
+    /// Closes the common message menu opened for dlgGoal.
+    /// </summary>
     public class CloseCommonMessageMenuEvent
     {
         public CommonMessageDlgCanvasController.DlgGoal dlgGoal;

@@ -15,11 +15,6 @@ namespace VRMeeting.Events.UI
     public class RetrieveMainMenuEvent
     {
         public Transform mainMenuTrans;
-
-        public RetrieveMainMenuEvent(Transform mainMenuTrans)
-        {
-            this.mainMenuTrans = mainMenuTrans;
-        }
     }
 
     /// <summary>
