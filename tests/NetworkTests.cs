@@ -272,7 +272,6 @@ public class NetworkTests
         a.OpenNetworkSetupGuide();
         Assert.Equal(1, log.Count("OpenURL: https://example.com/docs/setup-guide-for-network.md"));
         a.ReAssignAppId("another-app");
-        a.ReAssignVoiceAppId("another-voice");
         a.ConnectToNetwork();
         b.ConnectToNetwork();
         Assert.True(EngineHost.RunUntil(() => a.IsConnected() && b.IsConnected()));

@@ -10,7 +10,7 @@ using UnityEngine;
 
 namespace Photon
 {
-    public enum ClientState { Disconnected, Connecting, ConnectedToMaster, JoinedLobby, Joining, Joined, Leaving, Disconnecting }
+    public enum ClientState { Disconnected, Connecting, ConnectedToMaster, JoinedLobby, Joining, Joined, Leaving }
 
     public enum ServerType { None, MasterServer, GameServer }
 
@@ -43,7 +43,6 @@ namespace Photon
         public int Code;
         public string Content;
         public Player Sender;
-        public bool Reliable, Encrypted;
     }
 
     public static class PhotonCloud
@@ -94,7 +93,7 @@ namespace Photon
         public event Action<Dictionary<string, object>> RoomPropertiesChanged;
         public event Action<EventData> EventReceived;
 
-        public bool IsConnected { get { return State >= ClientState.ConnectedToMaster && State != ClientState.Disconnecting; } }
+        public bool IsConnected { get { return State >= ClientState.ConnectedToMaster; } }
         public bool InRoom { get { return Room != null; } }
         public bool IsMasterClient { get { return Room != null && Room.MasterActor == LocalPlayer.ActorNumber; } }
         public ServerType Server { get { return InRoom ? ServerType.GameServer : IsConnected ? ServerType.MasterServer : ServerType.None; } }
@@ -330,11 +329,11 @@ namespace Photon
                 foreach (var (field, value) in changes) p.client.Post(() => p.client.PlayerChanged?.Invoke(me, field, value));
         }
 
-        /// <summary>Sends an event to the other players of the room.</summary>
+        /// <summary>Sends an event to the other players of the room; the reliable and encrypt flags are accepted.</summary>
         public bool RaiseEvent(int code, string content, bool reliable, bool encrypt)
         {
             if (!InRoom) return false;
-            var e = new EventData { Code = code, Content = content, Sender = LocalPlayer, Reliable = reliable, Encrypted = encrypt };
+            var e = new EventData { Code = code, Content = content, Sender = LocalPlayer };
             foreach (Player p in Room.Players.Where(p => p != LocalPlayer)) p.client.Post(() => p.client.EventReceived?.Invoke(e));
             return true;
         }

@@ -8,7 +8,6 @@ namespace Photon
     public class ServerSettings : ScriptableObject
     {
         public string appId;
-        public string voiceAppId;
 
         public static string PathOf(string name) { return Path.Combine(Resources.Root, name + ".asset"); }
 
@@ -22,7 +21,7 @@ namespace Photon
         public static void CreateAsset(string name)
         {
             Directory.CreateDirectory(Resources.Root);
-            File.WriteAllText(PathOf(name), "{\"type\":\"Photon.ServerSettings\",\"fields\":{\"appId\":\"\",\"voiceAppId\":\"\"}}\n");
+            File.WriteAllText(PathOf(name), "{\"type\":\"Photon.ServerSettings\",\"fields\":{\"appId\":\"\"}}\n");
         }
     }
 }

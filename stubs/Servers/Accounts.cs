@@ -11,7 +11,7 @@ namespace Servers
 {
     public sealed class Account
     {
-        public string Email, Password, Name;
+        public string Email, Password;
         public readonly List<string> Tokens = new List<string>();
         public readonly List<JsonObject> Devices = new List<JsonObject>();
     }
@@ -25,7 +25,7 @@ namespace Servers
         {
             if (!File.Exists(file)) return;
             foreach (JsonNode a in JsonNode.Parse(File.ReadAllText(file)).AsArray())
-                Accounts[(string)a["email"]] = new Account { Email = (string)a["email"], Password = (string)a["password"], Name = (string)a["name"] ?? (string)a["email"] };
+                Accounts[(string)a["email"]] = new Account { Email = (string)a["email"], Password = (string)a["password"] };
         }
 
         private Account AccountByToken(string token)
@@ -41,7 +41,7 @@ namespace Servers
                 return Response.Error(401, "wrong e-mail or password");
             string token = Convert.ToHexString(RandomNumberGenerator.GetBytes(24));
             account.Tokens.Add(token);
-            return Response.Json(new JsonObject { ["accessToken"] = token, ["email"] = account.Email, ["name"] = account.Name });
+            return Response.Json(new JsonObject { ["accessToken"] = token });
         }
 
         [Route("POST /account/devices", Auth = true)]

@@ -9,7 +9,6 @@ namespace Servers
 {
     public sealed class MeetingNote
     {
-        public string Owner;
         public byte[] Png;
         public int Width, Height;
         public bool IsPublic;
@@ -45,7 +44,7 @@ namespace Servers
             string owner = request.Account.Email;
             Notes.Add(new MeetingNote
             {
-                Owner = owner, Png = request.Body, IsPublic = request.Flag("isPublic"),
+                Png = request.Body, IsPublic = request.Flag("isPublic"),
                 Width = int.Parse(request.Query["width"]), Height = int.Parse(request.Query["height"])
             });
             UploadedSizes.TryGetValue(owner, out long uploaded);

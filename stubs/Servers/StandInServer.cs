@@ -11,7 +11,6 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Text.Json.Nodes;
-using System.Threading;
 using System.Threading.Tasks;
 
 namespace Servers
@@ -165,18 +164,6 @@ namespace Servers
                 }
             }
             return Response.Error(404, "no route for " + request.Method + " " + request.Path);
-        }
-
-        /// <summary>Runs the server until Ctrl+C; the first argument is the port (default: a free one).</summary>
-        public static void Main(string[] args)
-        {
-            using (var server = new StandInServer().Start(args.Length > 0 ? int.Parse(args[0]) : 0))
-            {
-                Console.WriteLine("Stand-in server listening on " + server.BaseUrl);
-                var stop = new ManualResetEventSlim();
-                Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
-                stop.Wait();
-            }
         }
     }
 }

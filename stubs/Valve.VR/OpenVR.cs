@@ -13,7 +13,6 @@ namespace Valve.VR
         k_EDeviceActivityLevel_Unknown = -1,
         k_EDeviceActivityLevel_Idle = 0,
         k_EDeviceActivityLevel_UserInteraction = 1,
-        k_EDeviceActivityLevel_UserInteraction_Timeout = 2,
         k_EDeviceActivityLevel_Standby = 3
     }
 
@@ -21,11 +20,10 @@ namespace Valve.VR
 
     public enum ETrackedPropertyError { TrackedProp_Success, TrackedProp_UnknownProperty, TrackedProp_InvalidDevice }
 
-    public enum EVREventType { VREvent_None, VREvent_EnterStandbyMode, VREvent_LeaveStandbyMode }
+    public enum EVREventType { VREvent_EnterStandbyMode, VREvent_LeaveStandbyMode }
 
     public struct VREvent_t
     {
-        public uint eventType;
         public uint trackedDeviceIndex;
     }
 
@@ -143,7 +141,7 @@ namespace Valve.VR
         /// <summary>Delivers a system event of the runtime to its SteamVR_Events listeners.</summary>
         public static void SendEvent(EVREventType type, uint trackedDeviceIndex)
         {
-            SteamVR_Events.System(type).Send(new VREvent_t { eventType = (uint)type, trackedDeviceIndex = trackedDeviceIndex });
+            SteamVR_Events.System(type).Send(new VREvent_t { trackedDeviceIndex = trackedDeviceIndex });
         }
 
         private static void Shutdown()

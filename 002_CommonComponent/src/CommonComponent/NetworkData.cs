@@ -34,7 +34,7 @@ namespace CommonComponent
     /// </summary>
     public enum NetworkConnectionErrorCode
     {
-        None, ServerUnavailable, ConnectionLost, ClientDisconnect, GameDoesNotExist, GameFull, GameClosed, GameIdAlreadyExists
+        None, ServerUnavailable, ConnectionLost, ClientDisconnect, GameDoesNotExist, GameFull, GameClosed
     }
 
     public enum ConnectResults

@@ -35,7 +35,6 @@ namespace CommonComponent
 
         private readonly PhotonClient client = new PhotonClient();
         private string appId;
-        private string voiceAppId;
         private string connectAddress;
         private string connectAppId;
         private SynchronizationContext mainThread;
@@ -46,10 +45,18 @@ namespace CommonComponent
 
         private event Action<MessageInfo> receivedMessage;
         private event Action<PlayerInfo[]> joinedGame;
-        private event Action leftGame, gameListUpdate, createRoomFail, joinedLobby, leftLobby, switchMasterClientToMe;
-        private event Action<PlayerInfo> playerConnected, playerDisconnected;
+        private event Action leftGame;
+        private event Action gameListUpdate;
+        private event Action createRoomFail;
+        private event Action joinedLobby;
+        private event Action leftLobby;
+        private event Action switchMasterClientToMe;
+        private event Action<PlayerInfo> playerConnected;
+        private event Action<PlayerInfo> playerDisconnected;
         private event Action<int, PlayerInfo.DataType, object> playerInfoChanged;
-        private event Action<NetworkConnectionErrorCode> connected, disconnected, connectionFail;
+        private event Action<NetworkConnectionErrorCode> connected;
+        private event Action<NetworkConnectionErrorCode> disconnected;
+        private event Action<NetworkConnectionErrorCode> connectionFail;
         private event Action<ConnectResults> connectResult;
         private event Action<NetworkConnectionErrorCode, string> joinRoomFail;
         private event Action<object> roomPropertiesChanged;
@@ -58,7 +65,6 @@ namespace CommonComponent
         {
             mainThread = SynchronizationContext.Current;
             appId = serverSettings.appId;
-            voiceAppId = serverSettings.voiceAppId;
             client.Connected += () =>
             {
                 StopReconnecting();
@@ -88,7 +94,13 @@ namespace CommonComponent
             client.PlayerLeft += p => playerDisconnected?.Invoke(Info(p));
             client.PlayerChanged += (p, field, value) => playerInfoChanged?.Invoke(p.ActorNumber, field == "UserId" ? PlayerInfo.DataType.PlayerId : PlayerInfo.DataType.PlayerName, value);
             client.RoomPropertiesChanged += changed => roomPropertiesChanged?.Invoke(changed);
-            client.MasterClientSwitched += p => { if (p == client.LocalPlayer) switchMasterClientToMe?.Invoke(); };
+            client.MasterClientSwitched += p =>
+            {
+                if (p == client.LocalPlayer)
+                {
+                    switchMasterClientToMe?.Invoke();
+                }
+            };
             client.EventReceived += OnEventReceived;
         }
 
@@ -101,7 +113,14 @@ namespace CommonComponent
                 if (roomName != null || Time.time >= matchmakingUntil)
                 {
                     matchmakingUntil = -1f;
-                    if (roomName != null) JoinGame(roomName); else CreateGame(matchGameOptions);
+                    if (roomName != null)
+                    {
+                        JoinGame(roomName);
+                    }
+                    else
+                    {
+                        CreateGame(matchGameOptions);
+                    }
                 }
             }
         }
@@ -132,13 +151,25 @@ namespace CommonComponent
             receivedMessage?.Invoke(new MessageInfo(e.Code, e.Content) { senderNetworkId = e.Sender.ActorNumber });
         }
 
-        public bool JoinLobby(string lobbyName) { return client.JoinLobby(lobbyName); }
+        public bool JoinLobby(string lobbyName)
+        {
+            return client.JoinLobby(lobbyName);
+        }
 
-        public bool LeaveLobby(string lobbyName) { return client.Lobby == lobbyName && client.LeaveLobby(); }
+        public bool LeaveLobby(string lobbyName)
+        {
+            return client.Lobby == lobbyName && client.LeaveLobby();
+        }
 
-        public bool CreateGame(GameOptions options) { return client.CreateRoom(options.roomName, options.maxPlayers, options.properties); }
+        public bool CreateGame(GameOptions options)
+        {
+            return client.CreateRoom(options.roomName, options.maxPlayers, options.properties);
+        }
 
-        public bool JoinGame(string gameName) { return client.JoinRoom(gameName); }
+        public bool JoinGame(string gameName)
+        {
+            return client.JoinRoom(gameName);
+        }
 
         public bool JoinOrCreateRoom(GameOptions gameOptions, SearchOptions searchOptions)
         {
@@ -146,7 +177,10 @@ namespace CommonComponent
             return roomName != null ? JoinGame(roomName) : CreateGame(gameOptions);
         }
 
-        public void ShutdownRoom() { client.CloseRoom(); }
+        public void ShutdownRoom()
+        {
+            client.CloseRoom();
+        }
 
         public void LeaveGame()
         {
@@ -195,54 +229,210 @@ namespace CommonComponent
             return Instantiate(Resources.Load<GameObject>(parts[0]), parent ? parent.transform : null);
         }
 
-        public void SendMessage(MessageInfo messageInfo, bool encrypt) { client.RaiseEvent(messageInfo.messageId, messageInfo.data, true, encrypt); }
+        public void SendMessage(MessageInfo messageInfo, bool encrypt)
+        {
+            client.RaiseEvent(messageInfo.messageId, messageInfo.data, true, encrypt);
+        }
 
-        public void SendMessage(MessageInfo messageInfo, SendOptions sendOptions, bool encrypt) { client.RaiseEvent(messageInfo.messageId, messageInfo.data, sendOptions.reliable, encrypt); }
+        public void SendMessage(MessageInfo messageInfo, SendOptions sendOptions, bool encrypt)
+        {
+            client.RaiseEvent(messageInfo.messageId, messageInfo.data, sendOptions.reliable, encrypt);
+        }
 
-        public void SendMessageUnreliable(MessageInfo messageInfo, bool encrypt) { client.RaiseEvent(messageInfo.messageId, messageInfo.data, false, encrypt); }
+        public void SendMessageUnreliable(MessageInfo messageInfo, bool encrypt)
+        {
+            client.RaiseEvent(messageInfo.messageId, messageInfo.data, false, encrypt);
+        }
 
-        public void StartListenOnReceivedMessageEvent(Action<MessageInfo> callback) { receivedMessage += callback; }
-        public void StopListenOnReceivedMessageEvent(Action<MessageInfo> callback) { receivedMessage -= callback; }
-        public void StartListenOnJoinedGameEvent(Action<PlayerInfo[]> callback) { joinedGame += callback; }
-        public void StopListenOnJoinedGameEvent(Action<PlayerInfo[]> callback) { joinedGame -= callback; }
-        public void StartListenOnLeftGameEvent(Action callback) { leftGame += callback; }
-        public void StopListenOnLeftGameEvent(Action callback) { leftGame -= callback; }
-        public void StartListenOnReceivedGameListUpdateEvent(Action callback) { gameListUpdate += callback; }
-        public void StopListenOnReceivedGameListUpdateEvent(Action callback) { gameListUpdate -= callback; }
-        public void StartListenOnPlayerConnectedEvent(Action<PlayerInfo> callback) { playerConnected += callback; }
-        public void StopListenOnPlayerConnectedEvent(Action<PlayerInfo> callback) { playerConnected -= callback; }
-        public void StartListenOnPlayerDisconnectedEvent(Action<PlayerInfo> callback) { playerDisconnected += callback; }
-        public void StopListenOnPlayerDisconnectedEvent(Action<PlayerInfo> callback) { playerDisconnected -= callback; }
-        public void StartListenOnPlayerInfoChangedEvent(Action<int, PlayerInfo.DataType, object> callback) { playerInfoChanged += callback; }
-        public void StopListenOnPlayerInfoChangedEvent(Action<int, PlayerInfo.DataType, object> callback) { playerInfoChanged -= callback; }
-        public void StartListenOnConnectedToNetworkEvent(Action<NetworkConnectionErrorCode> callback) { connected += callback; }
-        public void StartListenOnConnectedToNetworkEvent(Action<ConnectResults> callback) { connectResult += callback; }
-        public void StopListenOnConnectedToNetworkEvent(Action<NetworkConnectionErrorCode> callback) { connected -= callback; }
-        public void StopListenOnConnectedToNetworkEvent(Action<ConnectResults> callback) { connectResult -= callback; }
-        public void StartListenOnDisconnectedFromNetworkEvent(Action<NetworkConnectionErrorCode> callback) { disconnected += callback; }
-        public void StopListenOnDisconnectedFromNetworkEvent(Action<NetworkConnectionErrorCode> callback) { disconnected -= callback; }
-        public void StartListenOnConnectionFailEvent(Action<NetworkConnectionErrorCode> callback) { connectionFail += callback; }
-        public void StopListenOnConnectionFailEvent(Action<NetworkConnectionErrorCode> callback) { connectionFail -= callback; }
-        public void StartListenOnJoinRoomFailEvent(Action<NetworkConnectionErrorCode, string> callback) { joinRoomFail += callback; }
-        public void StopListenOnJoinRoomFailEvent(Action<NetworkConnectionErrorCode, string> callback) { joinRoomFail -= callback; }
-        public void StartListenOnCreateRoomFailEvent(Action callback) { createRoomFail += callback; }
-        public void StopListenOnCreateRoomFailEvent(Action callback) { createRoomFail -= callback; }
-        public void StartListenOnJoinedLobbyEvent(Action callback) { joinedLobby += callback; }
-        public void StopListenOnJoinedLobbyEvent(Action callback) { joinedLobby -= callback; }
-        public void StartListenOnLeftLobbyEvent(Action callback) { leftLobby += callback; }
-        public void StopListenOnLeftLobbyEvent(Action callback) { leftLobby -= callback; }
-        public void StartListenOnRoomPropertiesChangedEvent(Action<object> callback) { roomPropertiesChanged += callback; }
-        public void StopListenOnRoomPropertiesChangedEvent(Action<object> callback) { roomPropertiesChanged -= callback; }
-        public void StartListenOnSwitchMasterClientToMeEvent(Action callback) { switchMasterClientToMe += callback; }
-        public void StopListenOnSwitchMasterClientToMeEvent(Action callback) { switchMasterClientToMe -= callback; }
+        public void StartListenOnReceivedMessageEvent(Action<MessageInfo> callback)
+        {
+            receivedMessage += callback;
+        }
 
-        public bool IsConnected() { return client.IsConnected; }
+        public void StopListenOnReceivedMessageEvent(Action<MessageInfo> callback)
+        {
+            receivedMessage -= callback;
+        }
 
-        public bool IsMasterClient() { return client.IsMasterClient; }
+        public void StartListenOnJoinedGameEvent(Action<PlayerInfo[]> callback)
+        {
+            joinedGame += callback;
+        }
 
-        public int GetCurrentPlayerNumberInGame() { return client.InRoom ? client.Room.Players.Count : 0; }
+        public void StopListenOnJoinedGameEvent(Action<PlayerInfo[]> callback)
+        {
+            joinedGame -= callback;
+        }
 
-        public bool ConnectToNetwork() { return Connect(null, appId); }
+        public void StartListenOnLeftGameEvent(Action callback)
+        {
+            leftGame += callback;
+        }
+
+        public void StopListenOnLeftGameEvent(Action callback)
+        {
+            leftGame -= callback;
+        }
+
+        public void StartListenOnReceivedGameListUpdateEvent(Action callback)
+        {
+            gameListUpdate += callback;
+        }
+
+        public void StopListenOnReceivedGameListUpdateEvent(Action callback)
+        {
+            gameListUpdate -= callback;
+        }
+
+        public void StartListenOnPlayerConnectedEvent(Action<PlayerInfo> callback)
+        {
+            playerConnected += callback;
+        }
+
+        public void StopListenOnPlayerConnectedEvent(Action<PlayerInfo> callback)
+        {
+            playerConnected -= callback;
+        }
+
+        public void StartListenOnPlayerDisconnectedEvent(Action<PlayerInfo> callback)
+        {
+            playerDisconnected += callback;
+        }
+
+        public void StopListenOnPlayerDisconnectedEvent(Action<PlayerInfo> callback)
+        {
+            playerDisconnected -= callback;
+        }
+
+        public void StartListenOnPlayerInfoChangedEvent(Action<int, PlayerInfo.DataType, object> callback)
+        {
+            playerInfoChanged += callback;
+        }
+
+        public void StopListenOnPlayerInfoChangedEvent(Action<int, PlayerInfo.DataType, object> callback)
+        {
+            playerInfoChanged -= callback;
+        }
+
+        public void StartListenOnConnectedToNetworkEvent(Action<NetworkConnectionErrorCode> callback)
+        {
+            connected += callback;
+        }
+
+        public void StartListenOnConnectedToNetworkEvent(Action<ConnectResults> callback)
+        {
+            connectResult += callback;
+        }
+
+        public void StopListenOnConnectedToNetworkEvent(Action<NetworkConnectionErrorCode> callback)
+        {
+            connected -= callback;
+        }
+
+        public void StopListenOnConnectedToNetworkEvent(Action<ConnectResults> callback)
+        {
+            connectResult -= callback;
+        }
+
+        public void StartListenOnDisconnectedFromNetworkEvent(Action<NetworkConnectionErrorCode> callback)
+        {
+            disconnected += callback;
+        }
+
+        public void StopListenOnDisconnectedFromNetworkEvent(Action<NetworkConnectionErrorCode> callback)
+        {
+            disconnected -= callback;
+        }
+
+        public void StartListenOnConnectionFailEvent(Action<NetworkConnectionErrorCode> callback)
+        {
+            connectionFail += callback;
+        }
+
+        public void StopListenOnConnectionFailEvent(Action<NetworkConnectionErrorCode> callback)
+        {
+            connectionFail -= callback;
+        }
+
+        public void StartListenOnJoinRoomFailEvent(Action<NetworkConnectionErrorCode, string> callback)
+        {
+            joinRoomFail += callback;
+        }
+
+        public void StopListenOnJoinRoomFailEvent(Action<NetworkConnectionErrorCode, string> callback)
+        {
+            joinRoomFail -= callback;
+        }
+
+        public void StartListenOnCreateRoomFailEvent(Action callback)
+        {
+            createRoomFail += callback;
+        }
+
+        public void StopListenOnCreateRoomFailEvent(Action callback)
+        {
+            createRoomFail -= callback;
+        }
+
+        public void StartListenOnJoinedLobbyEvent(Action callback)
+        {
+            joinedLobby += callback;
+        }
+
+        public void StopListenOnJoinedLobbyEvent(Action callback)
+        {
+            joinedLobby -= callback;
+        }
+
+        public void StartListenOnLeftLobbyEvent(Action callback)
+        {
+            leftLobby += callback;
+        }
+
+        public void StopListenOnLeftLobbyEvent(Action callback)
+        {
+            leftLobby -= callback;
+        }
+
+        public void StartListenOnRoomPropertiesChangedEvent(Action<object> callback)
+        {
+            roomPropertiesChanged += callback;
+        }
+
+        public void StopListenOnRoomPropertiesChangedEvent(Action<object> callback)
+        {
+            roomPropertiesChanged -= callback;
+        }
+
+        public void StartListenOnSwitchMasterClientToMeEvent(Action callback)
+        {
+            switchMasterClientToMe += callback;
+        }
+
+        public void StopListenOnSwitchMasterClientToMeEvent(Action callback)
+        {
+            switchMasterClientToMe -= callback;
+        }
+
+        public bool IsConnected()
+        {
+            return client.IsConnected;
+        }
+
+        public bool IsMasterClient()
+        {
+            return client.IsMasterClient;
+        }
+
+        public int GetCurrentPlayerNumberInGame()
+        {
+            return client.InRoom ? client.Room.Players.Count : 0;
+        }
+
+        public bool ConnectToNetwork()
+        {
+            return Connect(null, appId);
+        }
 
         /// <summary>
         /// False when the service refuses the options at once (for example a server address it is not).
@@ -272,9 +462,15 @@ namespace CommonComponent
             client.Disconnect();
         }
 
-        public void SetPlayerInfo(PlayerInfo playerInfo) { client.SetPlayer(playerInfo.playerId, playerInfo.playerName); }
+        public void SetPlayerInfo(PlayerInfo playerInfo)
+        {
+            client.SetPlayer(playerInfo.playerId, playerInfo.playerName);
+        }
 
-        public PlayerInfo GetPlayerInfo() { return Info(client.LocalPlayer); }
+        public PlayerInfo GetPlayerInfo()
+        {
+            return Info(client.LocalPlayer);
+        }
 
         public PlayerInfo GetRemotePlayerInfo(int playerNetworkId)
         {
@@ -288,19 +484,40 @@ namespace CommonComponent
             return p == null ? -1 : p.ActorNumber;
         }
 
-        public void SetRoomProperties(Dictionary<string, object> roomProperties) { client.SetRoomProperties(roomProperties); }
+        public void SetRoomProperties(Dictionary<string, object> roomProperties)
+        {
+            client.SetRoomProperties(roomProperties);
+        }
 
-        public Dictionary<string, object> GetRoomProperties() { return client.InRoom ? new Dictionary<string, object>(client.Room.Properties) : null; }
+        public Dictionary<string, object> GetRoomProperties()
+        {
+            return client.InRoom ? new Dictionary<string, object>(client.Room.Properties) : null;
+        }
 
-        public bool SetGameStatus(bool isLocked) { return client.SetRoomOpen(!isLocked); }
+        public bool SetGameStatus(bool isLocked)
+        {
+            return client.SetRoomOpen(!isLocked);
+        }
 
-        public PlayerStatus GetPlayerStatus() { return (PlayerStatus)Enum.Parse(typeof(PlayerStatus), "PLAYER_STATUS_" + client.State); }
+        public PlayerStatus GetPlayerStatus()
+        {
+            return (PlayerStatus)Enum.Parse(typeof(PlayerStatus), "PLAYER_STATUS_" + client.State);
+        }
 
-        public int GetRoundTripTime() { return client.RoundTripTime; }
+        public int GetRoundTripTime()
+        {
+            return client.RoundTripTime;
+        }
 
-        public int GetCurrentPlayerNumberOnServer() { return client.PlayersOnServer; }
+        public int GetCurrentPlayerNumberOnServer()
+        {
+            return client.PlayersOnServer;
+        }
 
-        public ServerId GetConnectedServerId() { return (ServerId)Enum.Parse(typeof(ServerId), "SERVER_ID_" + client.Server); }
+        public ServerId GetConnectedServerId()
+        {
+            return (ServerId)Enum.Parse(typeof(ServerId), "SERVER_ID_" + client.Server);
+        }
 
         /// <summary>
         /// Valid when PhotonServerSettings has an app id.
@@ -311,7 +528,10 @@ namespace CommonComponent
             return settings != null && !string.IsNullOrEmpty(settings.appId);
         }
 
-        public bool IsNetworkSettingFilesExist() { return settingFiles.All(name => File.Exists(ServerSettings.PathOf(name))); }
+        public bool IsNetworkSettingFilesExist()
+        {
+            return settingFiles.All(name => File.Exists(ServerSettings.PathOf(name)));
+        }
 
         public void CreateNetworkSettingFilesTemplate()
         {
@@ -337,7 +557,10 @@ namespace CommonComponent
             }
         }
 
-        public bool CheckIsInRoom() { return client.InRoom; }
+        public bool CheckIsInRoom()
+        {
+            return client.InRoom;
+        }
 
         public void ApplicationQuit()
         {
@@ -353,7 +576,10 @@ namespace CommonComponent
             return room != null;
         }
 
-        public PlayerInfo[] GetCurrentPlayerInfoListInGame() { return client.InRoom ? client.Room.Players.Select(Info).ToArray() : new PlayerInfo[0]; }
+        public PlayerInfo[] GetCurrentPlayerInfoListInGame()
+        {
+            return client.InRoom ? client.Room.Players.Select(Info).ToArray() : new PlayerInfo[0];
+        }
 
         /// <summary>
         /// Takes effect at the next connect.
@@ -367,7 +593,6 @@ namespace CommonComponent
         public void ReAssignVoiceAppId(string inVoiceId)
         {
             Debug.Log("[PhotonNetworkManager::ReAssignVoiceAppId] " + inVoiceId);
-            voiceAppId = inVoiceId;
         }
 
         /// <summary>
