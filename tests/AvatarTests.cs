@@ -71,7 +71,8 @@ public class AvatarTests
         var avatar = UnityEngine.Object.FindObjectOfType<AvatarBase>();
         Assert.Equal("Avatar_" + activated.Id, avatar.name);
         Assert.Equal("Head", avatar.HeadBone.name);
-        Assert.Equal(avatar.transform, avatar.HeadBone.root);
+        Assert.Null(avatar.transform.parent);
+        Assert.Contains(avatar.HeadBone, avatar.GetComponentsInChildren<Transform>(true));
         Assert.Equal(1.4f, avatar.HeadBone.position.y, 3);
     }
 

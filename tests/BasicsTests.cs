@@ -105,7 +105,7 @@ public class BasicsTests
         Assert.True(second == null);
         Assert.Equal(2, RecordedTask.Started.Count);
         Assert.Equal(GameTaskState.Complete, third.m_State);
-        Assert.False(third.gameObject.activeSelf);
+        Assert.False(third.gameObject.activeInHierarchy);
     }
 
     [Fact]

@@ -46,7 +46,7 @@ public class NetworkTests
         EngineHost.Reset();
         using var log = new LogCapture();
         NetworkManager m = Connected(1)[0];
-        Assert.Single(m.GetComponentsInChildren<PhotonNetworkManager>());
+        Assert.Single(m.GetComponentsInChildren<PhotonNetworkManager>(true));
         m.SetNetworkType(NetworkType.Lan);
         Assert.True(m.IsConnected());
         m.SetNetworkType(NetworkType.None);

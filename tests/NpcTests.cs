@@ -91,7 +91,10 @@ public class NpcTests
         EngineHost.Frames(60);
         Assert.Equal(1f, npcController.EyeFocusWeight);
         Assert.Equal(hmd.position, npcController.EyeFocusPosition);
-        Assert.True(hmd.position == avatars.SelfAvatar.avatarController.Head.position);
+        Vector3 head = avatars.SelfAvatar.avatarController.Head.position;
+        Assert.Equal(hmd.position.x, head.x, 1e-5f);
+        Assert.Equal(hmd.position.y, head.y, 1e-5f);
+        Assert.Equal(hmd.position.z, head.z, 1e-5f);
         Assert.InRange(Vector3.Angle(hmd.position - eye.position, eye.forward), 0f, 0.1f);
 
         // A nearer remote player is looked at instead.
@@ -100,13 +103,17 @@ public class NpcTests
         Transform bob = avatars.OtherPlayersAvatars["bob"].avatarController.transform;
         bob.position = new Vector3(0f, 0f, 1.5f);
         EngineHost.Frame();
-        Assert.True(new Vector3(0f, 1.6f, 1.5f) == npcController.EyeFocusPosition);
+        Assert.Equal(0f, npcController.EyeFocusPosition.x, 1e-5f);
+        Assert.Equal(1.6f, npcController.EyeFocusPosition.y, 1e-5f);
+        Assert.Equal(1.5f, npcController.EyeFocusPosition.z, 1e-5f);
 
         // Behind the NPC, the weight falls and the focus stays.
         bob.position = new Vector3(0f, 0f, -1.5f);
         EngineHost.Frames(60);
         Assert.InRange(npcController.EyeFocusWeight, 0.02f, 0.1f);
-        Assert.True(new Vector3(0f, 1.6f, 1.5f) == npcController.EyeFocusPosition);
+        Assert.Equal(0f, npcController.EyeFocusPosition.x, 1e-5f);
+        Assert.Equal(1.6f, npcController.EyeFocusPosition.y, 1e-5f);
+        Assert.Equal(1.5f, npcController.EyeFocusPosition.z, 1e-5f);
 
         // Bob leaves; the local player, in front but 6 m away, is out of range.
         c[1].LeaveGame();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
 using CommonComponent;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -46,7 +47,8 @@ public class UiPrefabFadeTests : LogCapture
 
         Transform panel = ui.ShowUiOnGenericLocation<Transform>("TestPanel");
         Assert.Equal("GenericUiRoot", panel.parent.name);
-        Assert.True(panel.localPosition == Vector3.zero && panel.localScale == Vector3.one);
+        Assert.Equal((0f, 0f, 0f), (panel.localPosition.x, panel.localPosition.y, panel.localPosition.z));
+        Assert.Equal((1f, 1f, 1f), (panel.localScale.x, panel.localScale.y, panel.localScale.z));
         Assert.Same(panel, ui.ShowUiOnVrKeyboardLocation<Transform>("TestPanel"));
 
         Transform board = ui.ShowUiOnVrKeyboardLocation<Transform>("TestBoard", false);
@@ -74,7 +76,7 @@ public class UiPrefabFadeTests : LogCapture
             sourceType = type,
             loadingSetting = addressable ? PrefabComponentLoading.FromAddressableAssets : PrefabComponentLoading.FromResources,
             prefabComponentsResourcePath = path,
-            prefabComponentAssets = new AssetReference(path),
+            prefabComponentAssets = (AssetReference)AssetFiles.Convert(JsonDocument.Parse("{\"address\": \"" + path + "\"}").RootElement, typeof(AssetReference), null),
         };
     }
 
@@ -146,7 +148,7 @@ public class ScreenFadeTests
 
     private static bool LogoShown(VRMeetingScreenFaderManager fm)
     {
-        return fm.transform.Find("LogoCubeBox(Clone)/CubeBox").gameObject.activeSelf;
+        return fm.transform.Find("LogoCubeBox(Clone)/CubeBox").gameObject.activeInHierarchy;
     }
 
     [Fact]

@@ -117,13 +117,13 @@ public class VRSystemTests
         GameObject extCam = Rig(vr, "ExternalCamera");
         hmd.EnableFrontCamera();
         EngineHost.Frame();
-        Assert.True(extCam.activeSelf);
+        Assert.True(extCam.activeInHierarchy);
         Assert.Same(frame, hmd.GetFrontCamRenderTexture());
         Transform fadeQuad = extCam.transform.Find("FadeOutQuad");
         Material fadeMaterial = fadeQuad.GetComponent<MeshRenderer>().material;
         int called = 0;
         hmd.FadeoutFrontCameraRenderer(() => called++);
-        Assert.False(extCam.transform.Find("Quad").gameObject.activeSelf);
+        Assert.False(extCam.transform.Find("Quad").gameObject.activeInHierarchy);
         Assert.Same(frame, fadeMaterial.mainTexture);
         EngineHost.Frames(20);
         Assert.Equal(0, called);
@@ -132,7 +132,7 @@ public class VRSystemTests
         Assert.Equal((new Vector3(5, 5, 5), new Color(1, 1, 1, 0.5f)), (fadeQuad.localScale, fadeMaterial.GetColor("_TintColor")));
         Assert.Null(hmd.GetFrontCamRenderTexture());
         hmd.DisableFrontCamera();
-        Assert.False(extCam.activeSelf);
+        Assert.False(extCam.activeInHierarchy);
     }
 
     [Fact]

@@ -11,10 +11,6 @@ namespace UnityEngine.AddressableAssets
     {
         [SerializeField] private string address;
 
-        public AssetReference() { }
-
-        public AssetReference(string address) { this.address = address; }
-
         public AsyncOperationHandle<TObject> LoadAssetAsync<TObject>()
         {
             var handle = new AsyncOperationHandle<TObject>(Resources.LoadAsync(address, typeof(TObject)));

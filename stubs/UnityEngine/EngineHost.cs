@@ -100,7 +100,6 @@ namespace UnityEngine
             quitSent = true;
             foreach (Component c in World.SceneObjects().SelectMany(g => g.components).ToList())
                 if (!c.destroyed) World.Send(c, "OnApplicationQuit");
-            Application.RaiseQuitting();
         }
 
         private static void RunStarts()

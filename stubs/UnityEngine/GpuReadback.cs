@@ -34,10 +34,10 @@ namespace UnityEngine
 {
     public partial class RenderTexture
     {
-        public GraphicsFormat graphicsFormat { get; set; } = GraphicsFormat.R8G8B8A8_UNorm;
+        public GraphicsFormat graphicsFormat { get; } = GraphicsFormat.R8G8B8A8_UNorm;
     }
 
-    public static partial class ImageConversion
+    public static class ImageConversion
     {
         /// <summary>Encodes raw 8-bit RGBA pixels (row 0 at the bottom) as a PNG.</summary>
         public static NativeArray<byte> EncodeNativeArrayToPNG<T>(NativeArray<T> array, GraphicsFormat format, uint width, uint height, uint rowBytes = 0) where T : struct

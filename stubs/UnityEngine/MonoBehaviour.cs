@@ -44,8 +44,6 @@ namespace UnityEngine
             foreach (Coroutine co in coroutines.ToList()) StopCoroutine(co);
         }
 
-        public void Invoke(string methodName, float time) { AddInvocation(methodName, time, -1f); }
-
         public void InvokeRepeating(string methodName, float time, float repeatRate) { AddInvocation(methodName, time, repeatRate); }
 
         private void AddInvocation(string methodName, float time, float repeatRate)

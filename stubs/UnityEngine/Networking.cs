@@ -25,7 +25,6 @@ namespace UnityEngine.Networking
         public UploadHandler uploadHandler { get; set; }
         public Result result { get; private set; }
         public string error { get; private set; }
-        public bool isDone { get; private set; }
 
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
         {
@@ -98,7 +97,6 @@ namespace UnityEngine.Networking
         private void Finish(UnityWebRequestAsyncOperation op, Action apply)
         {
             apply();
-            isDone = true;
             op.Complete();
         }
     }

@@ -67,7 +67,7 @@ namespace UnityEngine
 
         public bool enabled { get { return enabledField; } set { enabledField = value; } }
 
-        public Material sharedMaterial { get { return sharedMaterialField; } set { sharedMaterialField = value; } }
+        public Material sharedMaterial { get { return sharedMaterialField; } }
 
         /// <summary>This renderer's own copy of its material, made on first use.</summary>
         public Material material
@@ -80,11 +80,6 @@ namespace UnityEngine
                     instanced = true;
                 }
                 return sharedMaterialField;
-            }
-            set
-            {
-                sharedMaterialField = value;
-                instanced = true;
             }
         }
     }

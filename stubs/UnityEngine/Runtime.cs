@@ -14,7 +14,7 @@ namespace UnityEngine
         public static int frameCount { get; internal set; }
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Warning, Log, Exception }
 
     public static class Debug
     {
@@ -36,24 +36,21 @@ namespace UnityEngine
         public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
     }
 
-    public enum RuntimePlatform { WindowsPlayer = 2, LinuxPlayer = 13, Android = 11, WindowsEditor = 7 }
+    public enum RuntimePlatform { WindowsPlayer = 2 }
 
     public static class Application
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
-        public static event LogCallback logMessageReceived;
         public static event LogCallback logMessageReceivedThreaded;
-        public static event Action quitting;
 
-        /// <summary>The project's Assets folder; a setting of the host.</summary>
-        public static string dataPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Assets");
+        /// <summary>The project's Assets folder.</summary>
+        public static string dataPath { get; } = Path.Combine(AppContext.BaseDirectory, "Assets");
         public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
-        public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "Program", "persistent");
+        public static string persistentDataPath { get; } = Path.Combine(Path.GetTempPath(), "Program", "persistent");
         public static RuntimePlatform platform { get { return RuntimePlatform.WindowsPlayer; } }
-        public static bool isPlaying { get { return true; } }
         public static bool isMobilePlatform { get { return false; } }
-        public static string productName { get; set; } = "Program";
+        public static string productName { get; } = "Program";
 
         public static void Quit() { EngineHost.quitRequested = true; }
 
@@ -62,17 +59,11 @@ namespace UnityEngine
         internal static void RaiseLog(string message, string stackTrace, LogType type)
         {
             logMessageReceivedThreaded?.Invoke(message, stackTrace, type);
-            if (EngineHost.hostThread == null || System.Threading.Thread.CurrentThread == EngineHost.hostThread)
-                logMessageReceived?.Invoke(message, stackTrace, type);
         }
-
-        internal static void RaiseQuitting() { quitting?.Invoke(); }
     }
 
     public static class Screen
     {
-        public static int width { get; set; } = 1920;
-        public static int height { get; set; } = 1080;
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
     }
 
@@ -131,12 +122,8 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127, UpArrow = 273, DownArrow, RightArrow, LeftArrow,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-        Mouse0 = 323, Mouse1, Mouse2
+        A = 97, B, C, D, E, F,
+        F4 = 285
     }
 
     [AttributeUsage(AttributeTargets.Field)]
@@ -145,8 +132,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class RangeAttribute : Attribute
     {
-        public readonly float min, max;
-        public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
+        public RangeAttribute(float min, float max) { }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -154,6 +140,5 @@ namespace UnityEngine
     {
         public string menuName { get; set; }
         public string fileName { get; set; }
-        public int order { get; set; }
     }
 }

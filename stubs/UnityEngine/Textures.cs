@@ -8,15 +8,13 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-
     public partial class Texture : Object
     {
         internal Color32[] pixels = new Color32[0];
         internal int widthField, heightField;
 
-        public virtual int width { get { return widthField; } set { Resize(value, heightField); } }
-        public virtual int height { get { return heightField; } set { Resize(widthField, value); } }
+        public virtual int width { get { return widthField; } }
+        public virtual int height { get { return heightField; } }
 
         internal void Resize(int w, int h)
         {
@@ -33,11 +31,6 @@ namespace UnityEngine
     public partial class Texture2D : Texture
     {
         public Texture2D(int width, int height) { Resize(width, height); }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
-
-        public Color GetPixel(int x, int y) { return pixels[y * widthField + x]; }
-        public void SetPixel(int x, int y, Color color) { pixels[y * widthField + x] = color; }
-        public void Apply() { }
 
         /// <summary>Reads PNG bytes into the texture (resized to the image).</summary>
         public bool LoadImage(byte[] data)
@@ -59,16 +52,6 @@ namespace UnityEngine
     public partial class RenderTexture : Texture
     {
         public RenderTexture(int width, int height, int depth) { Resize(width, height); }
-
-        public static RenderTexture active { get; set; }
-
-        public void Release() { }
-    }
-
-    public static partial class ImageConversion
-    {
-        public static byte[] EncodeToPNG(this Texture2D tex) { return tex.EncodeToPNG(); }
-        public static bool LoadImage(this Texture2D tex, byte[] data) { return tex.LoadImage(data); }
     }
 
     public static partial class Graphics
@@ -146,14 +129,13 @@ namespace UnityEngine
             return png.ToArray();
         }
 
-        /// <summary>Decodes an 8-bit, non-interlaced PNG (grey, RGB, palette, grey+alpha, RGBA) into RGBA, top row first.</summary>
+        /// <summary>Decodes an 8-bit, non-interlaced PNG (RGB or RGBA) into RGBA, top row first.</summary>
         public static bool TryDecode(byte[] data, out int w, out int h, out Color32[] pixels)
         {
             w = h = 0;
             pixels = null;
             if (data == null || data.Length < 8 || !data.Take(8).SequenceEqual(Signature)) return false;
             int colorType = 0, pos = 8;
-            byte[] palette = null, trns = null;
             var idat = new MemoryStream();
             while (pos + 8 <= data.Length)
             {
@@ -168,12 +150,10 @@ namespace UnityEngine
                     if (body[8] != 8 || body[12] != 0) return false;
                     colorType = body[9];
                 }
-                else if (type == "PLTE") palette = body;
-                else if (type == "tRNS") trns = body;
                 else if (type == "IDAT") idat.Write(body, 0, len);
                 else if (type == "IEND") break;
             }
-            int bpp = colorType == 0 || colorType == 3 ? 1 : colorType == 4 ? 2 : colorType == 2 ? 3 : 4;
+            int bpp = colorType == 2 ? 3 : 4;
             int stride = w * bpp;
             var raw = new MemoryStream();
             idat.Position = 0;
@@ -196,19 +176,7 @@ namespace UnityEngine
                 for (int x = 0; x < w; x++)
                 {
                     int o = x * bpp;
-                    Color32 px;
-                    switch (colorType)
-                    {
-                        case 0: px = new Color32(cur[o], cur[o], cur[o], 255); break;
-                        case 2: px = new Color32(cur[o], cur[o + 1], cur[o + 2], 255); break;
-                        case 3:
-                            int i = cur[o];
-                            px = new Color32(palette[i * 3], palette[i * 3 + 1], palette[i * 3 + 2], trns != null && i < trns.Length ? trns[i] : (byte)255);
-                            break;
-                        case 4: px = new Color32(cur[o], cur[o], cur[o], cur[o + 1]); break;
-                        default: px = new Color32(cur[o], cur[o + 1], cur[o + 2], cur[o + 3]); break;
-                    }
-                    pixels[y * w + x] = px;
+                    pixels[y * w + x] = new Color32(cur[o], cur[o + 1], cur[o + 2], colorType == 2 ? (byte)255 : cur[o + 3]);
                 }
                 var t = prev; prev = cur; cur = t;
             }

@@ -6,7 +6,6 @@ namespace VRMeeting.InMeetingPrefabs
     /// <summary>
     /// Prefabs of the meeting stage.
     /// </summary>
-    [CreateAssetMenu(menuName = "VRMeeting/InMeetingPrefabSettings")]
     public class InMeetingPrefabSettings : ScriptableObject
     {
         public NotePrefabsCategory NotePrefabsCategory;

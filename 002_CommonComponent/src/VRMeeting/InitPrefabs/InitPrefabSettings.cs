@@ -6,7 +6,6 @@ namespace VRMeeting.InitPrefabs
     /// <summary>
     /// Prefabs of the start-up stage: menus and dynamic boards.
     /// </summary>
-    [CreateAssetMenu(menuName = "VRMeeting/InitPrefabSettings")]
     public class InitPrefabSettings : ScriptableObject
     {
         public MenuPrefabsCategory MenuPrefabsCategory;
