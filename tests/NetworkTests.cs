@@ -310,7 +310,7 @@ public class NetworkTests
         EngineHost.Reset();
         using var log = new LogCapture();
         NetworkManager m = Connected(1)[0];
-        Set(m.GetComponentInChildren<PhotonNetworkManager>(), "{\"reconnectRetryInterval\":60}");
+        Set(m.GetComponentInChildren<PhotonNetworkManager>(), "{\"reconnectRetryInterval\":250}");
         PhotonCloud.Online = false;
         EngineHost.Frame();
         PhotonCloud.Online = true;
