@@ -101,13 +101,10 @@ public class ServerScene : LogCapture
 /// <summary>The meeting scene of player/ (a Vive Pro with two controllers), started as the player starts it, once its network is connected.</summary>
 public class MeetingScene : ServerScene
 {
-    /// <summary>A typed line, as the player hands it to the scene.</summary>
-    public readonly Func<string, bool> Type;
-
     public MeetingScene()
     {
         EngineHost.Reset();
-        Type = Player.Scenes.Meeting(Server, "VIVE_Pro MV,lighthouse");
+        Player.Scenes.Meeting(Server, "VIVE_Pro MV,lighthouse");
         Assert.True(Kit.Pump(() => Logged("[Player] network connected, error code: None")));
     }
 }
