@@ -1,5 +1,6 @@
 // Stand-in for the ViveSR anipal SDK (eye and lip tracking frameworks): a framework started on a
-// component reports STOP until the tracker device answers, then WORKING, ERROR or NOT_SUPPORT.
+// component reports STOP until the tracker device answers, then WORKING or ERROR; an absent eye
+// tracker answers NOT_SUPPORT, an absent lip tracker ERROR (the lip status has no NOT_SUPPORT).
 // The device is state the host sets (AnipalDevice).
 using System.Collections;
 using UnityEngine;
@@ -27,13 +28,14 @@ namespace ViveSR.anipal
         }
     }
 
-    /// <summary>Shared start-up of a tracking framework; status 0 is STOP, then 1 WORKING, 2 ERROR, 3 NOT_SUPPORT.</summary>
+    /// <summary>Shared start-up of a tracking framework; status 0 is STOP, then 1 WORKING, 2 ERROR or, when absent, AbsentStatus.</summary>
     public abstract class AnipalFramework : MonoBehaviour
     {
         protected int status;
         private bool starting;
 
         protected abstract AnipalDevice.State Device { get; }
+        protected abstract int AbsentStatus { get; }
 
         public void StartFramework()
         {
@@ -47,7 +49,7 @@ namespace ViveSR.anipal
             // The tracker answers after a second.
             yield return new WaitForSeconds(1f);
             AnipalDevice.State device = Device;
-            status = device == AnipalDevice.State.Ready ? 1 : device == AnipalDevice.State.Failing ? 2 : 3;
+            status = device == AnipalDevice.State.Ready ? 1 : device == AnipalDevice.State.Failing ? 2 : AbsentStatus;
             starting = false;
         }
     }
@@ -62,6 +64,7 @@ namespace ViveSR.anipal.Eye
         public FrameworkStatus Status { get { return (FrameworkStatus)status; } }
 
         protected override AnipalDevice.State Device { get { return AnipalDevice.Eye; } }
+        protected override int AbsentStatus { get { return (int)FrameworkStatus.NOT_SUPPORT; } }
     }
 }
 
@@ -69,10 +72,11 @@ namespace ViveSR.anipal.Lip
 {
     public class SRanipal_Lip_Framework : AnipalFramework
     {
-        public enum FrameworkStatus { STOP, WORKING, ERROR, NOT_SUPPORT }
+        public enum FrameworkStatus { STOP, WORKING, ERROR }
 
         public FrameworkStatus Status { get { return (FrameworkStatus)status; } }
 
         protected override AnipalDevice.State Device { get { return AnipalDevice.Lip; } }
+        protected override int AbsentStatus { get { return (int)FrameworkStatus.ERROR; } }
     }
 }
