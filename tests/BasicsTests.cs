@@ -33,7 +33,7 @@ public class BasicsTests
         byte[] encrypted = util.AES_Encrypt(data, out byte[] key1, out byte[] iv1, eAESKeySize.KS256, "secret");
         util.AES_Encrypt(data, out byte[] key2, out byte[] iv2, eAESKeySize.KS256, "secret");
         Assert.Equal(key1, key2);
-        Assert.Equal(iv1, iv2);
+        Assert.NotEqual(iv1, iv2);
         Assert.Equal(data, util.AES_Decrypt(encrypted, key1, iv1));
     }
 

@@ -57,7 +57,11 @@ public class UiPrefabFadeTests : LogCapture
         EngineHost.Frame();
         Assert.True(board == null);
         Transform other = new GameObject("Other").transform;
-        Assert.Same(other, ui.ShowUiOnOther<Transform>(other, "TestBoard", false).parent);
+        board = ui.ShowUiOnOther<Transform>(other, "TestBoard", false);
+        Assert.Same(other, board.parent);
+        UnityEngine.Object.Destroy(board.gameObject);
+        EngineHost.Frame();
+        Assert.NotNull(ui.ShowUiOnOther<Transform>(other, "TestBoard", false));
 
         ui.CloseUi(panel.gameObject);
         EngineHost.Frame();
@@ -181,6 +185,7 @@ public class ScreenFadeTests
         Assert.True(LogoShown(fm));
         fm.AddScreenFader(fm, 0.1f, 0.1f);
         EngineHost.Frames(10);
+        Assert.All(Shown(), r => Assert.Equal(1f, r));
         Assert.Equal(VRSystem.instance.HmdManager.CameraHeadObj.transform.position, fm.GetComponentInChildren<ScreenFaderCubeBox>().transform.position);
 
         fm.FadeFromTextureToScreen(fm);
@@ -190,6 +195,10 @@ public class ScreenFadeTests
         fm.FadeFromTextureToScreen(fm);
         Assert.False(LogoShown(fm));
         Assert.Equal(0, fm.ScreenFaderCount);
+
+        fm.AddScreenFader(fm, 0.1f, 0.1f);
+        fm.AddScreenFader(fm, 0.1f, 0.1f, true);
+        Assert.True(LogoShown(fm));
     }
 
     [Fact]
@@ -219,6 +228,18 @@ public class ScreenFadeTests
         EngineHost.Frame();
         Assert.True(before.All(e => e == null) && Eyes.All(e => e != null));
         Assert.All(Shown(), r => Assert.Equal(1f, r));
+
+        // A request still waiting for its eye cameras is answered on the rebuilt rig.
+        fm = StartScene(true);
+        UnityEngine.Object.Destroy(Eyes[0]);
+        EngineHost.Frame();
+        bool added = false;
+        fm.AddScreenFader(fm, 0.1f, 0.1f, false, () => added = true);
+        EngineHost.Frame();
+        Assert.False(added);
+        VRSystem.instance.BuildCameraRig();
+        EngineHost.Frame();
+        Assert.True(added);
     }
 
     [Fact]

@@ -36,7 +36,10 @@ namespace VRAvatar.Networking
                 var hash = SHA256.Create();
                 byte[] btHasheSrc = hash.ComputeHash(btBytes);
                 Array.Copy(btHasheSrc, btKey, nKeyLen);
-                Array.Copy(btHasheSrc, btIv, 16);
+                using (RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider())
+                {
+                    rng.GetBytes(btIv);
+                }
             }
         }
 
@@ -224,9 +227,9 @@ namespace VRAvatar.Networking
                 byte[] btKey = new byte[nKeyLen];
                 byte[] btIv = new byte[EncryptUtility._DefaultIVLen];
                 int nClipSize = btSrc.Length - (EncryptUtility._AESInfoLen + nKeyLen + EncryptUtility._DefaultIVLen);
-                byte[] btEncryped = new byte[nClipSize];
                 try
                 {
+                    byte[] btEncryped = new byte[nClipSize];
                     Array.Copy(btSrc, EncryptUtility._AESInfoLen, btKey, 0, nKeyLen);
                     Array.Copy(btSrc, EncryptUtility._AESInfoLen + nKeyLen, btIv, 0, EncryptUtility._DefaultIVLen);
                     Array.Copy(btSrc, EncryptUtility._AESInfoLen + nKeyLen + EncryptUtility._DefaultIVLen

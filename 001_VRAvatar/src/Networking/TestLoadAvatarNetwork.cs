@@ -17,7 +17,7 @@ namespace VRAvatar.Networking
 
         public AvatarGenerateLod generateLod = AvatarGenerateLod.Lod1;
 
-        private AccountProfile accountProfile;
+        private AccountProfile accountProfile = new AccountProfile();
 
         private void Start()
         {

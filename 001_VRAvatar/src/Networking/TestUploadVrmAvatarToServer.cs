@@ -17,7 +17,7 @@ namespace VRAvatar.Networking
 
         public bool loginSuccessful { get; private set; } = false;
 
-        private AccountProfile accountProfile;
+        private AccountProfile accountProfile = new AccountProfile();
 
         private void Start()
         {
@@ -50,6 +50,12 @@ namespace VRAvatar.Networking
 
         public void SetActiveAvatar()
         {
+            if (string.IsNullOrEmpty(accountProfile.AccessToken))
+            {
+                Debug.LogError("Login Failed");
+                return;
+            }
+
             Debug.LogError("=== Set active. Avatar ID: " + targetAvatarIdToHandle);
             var detailData = new VRAvatarIndexWithModelData(-1, "");
             detailData.ConstructAvatarData(AvatarType.Vrm);
@@ -74,6 +80,12 @@ namespace VRAvatar.Networking
 
         public void DeleteAvatar()
         {
+            if (string.IsNullOrEmpty(accountProfile.AccessToken))
+            {
+                Debug.LogError("Login Failed");
+                return;
+            }
+
             Debug.LogError("=== Delete avatar. Avatar ID: " + targetAvatarIdToHandle);
             var detailData = new VRAvatarIndexWithModelData(-1, "");
             detailData.ConstructAvatarData(AvatarType.Vrm);
