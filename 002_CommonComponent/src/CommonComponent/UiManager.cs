@@ -42,8 +42,7 @@ namespace CommonComponent
         private T CreateUiUnder<T>(string p_uiPrefabName, Transform p_trans, bool p_fromAssetBundle = true) 
             where T : Component
         {
-            // An entry whose object has been destroyed is not returned. The code then goes on to
-            // Add the same key, which throws for a duplicate key.
+            // An entry whose object has been destroyed is not returned; the new instance replaces it.
             if(m_uiMap.ContainsKey(p_uiPrefabName))
             {
                 GameObject uiGameObject = m_uiMap[p_uiPrefabName];
@@ -75,9 +74,10 @@ namespace CommonComponent
                                 go.transform.localPosition = Vector3.zero;
                                 go.transform.localScale = Vector3.one;
                                 go.transform.localRotation = Quaternion.identity;
-                                m_uiMap.Add(p_uiPrefabName, go);
+                                m_uiMap[p_uiPrefabName] = go;
                                 return script;
                             }
+                            Destroy(go);
                         }
                     }
                 }
@@ -101,7 +101,7 @@ namespace CommonComponent
                         go.transform.localPosition = Vector3.zero;
                         go.transform.localScale = Vector3.one;
                         go.transform.localRotation = Quaternion.identity;
-                        m_uiMap.Add(p_uiPrefabName, go);
+                        m_uiMap[p_uiPrefabName] = go;
                         return script;
                     }
                 }

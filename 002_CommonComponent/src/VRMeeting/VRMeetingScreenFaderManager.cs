@@ -125,8 +125,8 @@ namespace VRMeeting
         }
 
         /// <summary>
-        /// The fade-out is started only by the first open request; later requests just bump the
-        /// counters and keep the device awake.
+        /// The fade-out or logo cube is started only by the first open request of its kind; later
+        /// requests just bump the counters and keep the device awake.
         /// </summary>
         public void AddScreenFader(UnityEngine.Object caller, float fadeOutDuration, float fadeInDuration, bool showLogo = false, System.Action onScreenFaderAddedCallback = null)
         {
@@ -149,18 +149,27 @@ namespace VRMeeting
                 Debug.Log("[VRMeetingScreenFaderManager::AddScreenFader] make the screen sleep to NeverSleep");
                 Screen.sleepTimeout = SleepTimeout.NeverSleep;
 
-                // While cameras are still being awaited, the callback is queued so it fires
-                // together with the first request's callback.
-                if (addScreenFaderCoroutine != null)
+                // The first logo request beside open camera requests shows the cube box; the first
+                // camera request beside open logo requests goes on below to add its faders.
+                if (showLogo && cubeBoxScreenFaderCount == 1)
                 {
-                    onScreenFaderAddedCallbacks += onScreenFaderAddedCallback;
+                    ShowLogoCube();
                 }
-                else
+                if (showLogo || cameraScreenFaderCount > 1)
                 {
-                    onScreenFaderAddedCallback?.Invoke();
+                    // While cameras are still being awaited, the callback is queued so it fires
+                    // together with the first request's callback.
+                    if (addScreenFaderCoroutine != null)
+                    {
+                        onScreenFaderAddedCallbacks += onScreenFaderAddedCallback;
+                    }
+                    else
+                    {
+                        onScreenFaderAddedCallback?.Invoke();
+                    }
+                    
+                    return;
                 }
-                
-                return;
             }
             else if (screenFaderCount < 1)
             {
@@ -425,12 +434,15 @@ namespace VRMeeting
             }
             if (isFaderRemaining && screenFaderCount > 0)
             {
+                // The restarted coroutine takes over the callbacks still waiting for cameras.
+                System.Action tempWaitingCallbacks = null;
                 if (addScreenFaderCoroutine != null)
                 {
+                    tempWaitingCallbacks = onScreenFaderAddedCallbacks;
                     StopCoroutine(addScreenFaderCoroutine);
                 }
 
-                addScreenFaderCoroutine = WaitCamerasAndAddScreenFaderCoroutine(0, fadeInDuration, false);
+                addScreenFaderCoroutine = WaitCamerasAndAddScreenFaderCoroutine(0, fadeInDuration, false, tempWaitingCallbacks);
                 StartCoroutine(addScreenFaderCoroutine);
             }
 
