@@ -107,6 +107,9 @@ public class UiPrefabFadeTests : LogCapture
         Assert.False(policy.isLoaded(PrefabSourceType.InitPrefab));
         Assert.Null(policy.GetPrefabAssets(PrefabSourceType.InitPrefab));
         Assert.NotSame(init, Resources.Load("VRMeeting/PrefabSettings/InitPrefabSettings"));
+        host.StartCoroutine(policy.LoadPrefabSourceCoroutine(PrefabSourceType.InitPrefab));
+        Assert.True(EngineHost.RunUntil(() => policy.isLoaded(PrefabSourceType.InitPrefab), 5));
+        Assert.NotSame(init, policy.GetPrefabAssets(PrefabSourceType.InitPrefab));
     }
 
     [Fact]

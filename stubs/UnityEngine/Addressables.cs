@@ -1,6 +1,7 @@
 // Stand-in for Unity's Addressables package (AssetReference, AsyncOperationHandle<T>): an address
 // names an asset file under Resources/, read as Resources.Load reads it; the handle reports done in
-// the next frame.
+// the next frame. A reference holds its load, and hands the same handle out again, until
+// ReleaseAsset unloads the asset.
 using System.Collections;
 using UnityEngine.ResourceManagement.AsyncOperations;
 
@@ -10,12 +11,20 @@ namespace UnityEngine.AddressableAssets
     public class AssetReference
     {
         [SerializeField] private string address;
+        private ResourceRequest loaded;
 
         public AsyncOperationHandle<TObject> LoadAssetAsync<TObject>()
         {
-            var handle = new AsyncOperationHandle<TObject>(Resources.LoadAsync(address, typeof(TObject)));
+            loaded = loaded ?? Resources.LoadAsync(address, typeof(TObject));
+            var handle = new AsyncOperationHandle<TObject>(loaded);
             if (handle.Result == null) Debug.LogError("InvalidKeyException: No asset at address " + address);
             return handle;
+        }
+
+        public void ReleaseAsset()
+        {
+            if (loaded != null && loaded.asset != null) Resources.UnloadAsset(loaded.asset);
+            loaded = null;
         }
     }
 }

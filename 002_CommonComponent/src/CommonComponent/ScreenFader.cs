@@ -53,6 +53,7 @@ namespace CommonComponent
         /// </summary>
         public void BeginFadeFromTextureToScreen()
         {
+            StopFadeFromTextureToScreen();
             fadeToScreenCoroutine = FadeFromTextureToScreen(Time.time);
             StartCoroutine(fadeToScreenCoroutine);
         }
@@ -189,6 +190,14 @@ namespace CommonComponent
             screenFadeMaterial.SetFloat("_FadeRatio", fadeRatio);
 
             Graphics.Blit(src, dst, screenFadeMaterial);
+        }
+
+        void OnDestroy()
+        {
+            if (screenFadeMaterial != null)
+            {
+                Destroy(screenFadeMaterial);
+            }
         }
 
         #endregion

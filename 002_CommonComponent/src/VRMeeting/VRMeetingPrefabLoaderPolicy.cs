@@ -47,8 +47,8 @@ namespace VRMeeting {
 		}
 
 		/// <summary>
-		/// Unloads through Resources.UnloadAsset whatever the load path was; a type absent from the
-		/// table is ignored.
+		/// Unloads through Resources.UnloadAsset whatever the load path was, and releases an
+		/// addressable load through its reference; a type absent from the table is ignored.
 		/// </summary>
 		public void UnloadPrefabSource(PrefabSourceType type)
 		{
@@ -68,6 +68,11 @@ namespace VRMeeting {
 					case PrefabSourceType.InMeetingPrefab:
 						Resources.UnloadAsset(loadedPrefabAssetPrefabLUT[type] as InMeetingPrefabSettings);
 						break;
+				}
+				var loadSource = prefabObjectInfo.Where(s => s.sourceType == type).First();
+				if (loadSource.loadingSetting == PrefabComponentLoading.FromAddressableAssets)
+				{
+					loadSource.prefabComponentAssets.ReleaseAsset();
 				}
 			    loadedPrefabAssetPrefabLUT.Remove(type);
 			}
@@ -106,7 +111,7 @@ namespace VRMeeting {
 
 								// Entries are added only after the request completes; a failed
 								// load still stores a null asset, which makes isLoaded true.
-								loadedPrefabAssetPrefabLUT.Add(type, request.asset);
+								loadedPrefabAssetPrefabLUT[type] = request.asset;
 							}
 							else
 							{
@@ -125,7 +130,7 @@ namespace VRMeeting {
 
 							yield return request;
 
-							loadedPrefabAssetPrefabLUT.Add(type, request.Result);
+							loadedPrefabAssetPrefabLUT[type] = request.Result;
 						}
 						break;
 				}
