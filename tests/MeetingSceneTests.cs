@@ -72,5 +72,10 @@ public class MeetingSceneTests
         Assert.NotNull(quad);
         Assert.True((quad.position - (head.position + head.forward * 0.2f)).magnitude < 1e-4f);
         Assert.Equal(1, s.Count("try to attach the external camera quad to head camera"));
+        // Switched off and on again, the quad goes back in front of the head.
+        hmd.DisableFrontCamera();
+        hmd.EnableFrontCamera();
+        EngineHost.Frames(2);
+        Assert.Same(head, quad.parent);
     }
 }

@@ -133,6 +133,10 @@ public class VRSystemTests
         Assert.Null(hmd.GetFrontCamRenderTexture());
         hmd.DisableFrontCamera();
         Assert.False(extCam.activeInHierarchy);
+        // Enabled again, the live quad shows and the fade quad is hidden at its own size.
+        hmd.EnableFrontCamera();
+        Assert.True(extCam.transform.Find("Quad").gameObject.activeInHierarchy && !fadeQuad.gameObject.activeInHierarchy);
+        Assert.Equal(Vector3.one, fadeQuad.localScale);
     }
 
     [Fact]
@@ -229,6 +233,11 @@ public class VRSystemTests
         Assert.True(input.GetTouch(ButtonId.TOUCH_PAD, Hand.RIGHT));
         Manager<IControllerManager>(vr, Hand.RIGHT).InputEnabled = false;
         Assert.False(input.GetTouch(ButtonId.TOUCH_PAD, Hand.RIGHT));
+        Assert.Equal(TouchPadDirection.NONE, input.GetTouchPadDirection(Hand.RIGHT));
+        Manager<IControllerManager>(vr, Hand.RIGHT).InputEnabled = true;
+        IInputManager.IsDisableInput = true;
+        try { Assert.Equal(TouchPadDirection.NONE, input.GetTouchPadDirection(Hand.RIGHT)); }
+        finally { IInputManager.IsDisableInput = false; }
     }
 
     [Fact]

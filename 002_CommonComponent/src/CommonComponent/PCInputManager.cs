@@ -158,7 +158,8 @@ namespace CommonComponent
                     if (buttonId == ButtonId.TRIGGER)
                     {
                         if (detectMouseLeftDownFrame > 1) { return false; }
-                        return Input.GetMouseButtonUp(0);
+                        // A release held back above is reported with the late press-down.
+                        return Input.GetMouseButtonUp(0) || (detectMouseLeftDownFrame == 1 && !Input.GetMouseButton(0));
 
                     }
                     if (buttonId == ButtonId.GRIP)
@@ -239,6 +240,14 @@ namespace CommonComponent
 
         public override TouchPadDirection GetTouchPadDirection(Hand handId)
         {
+            if (IsDisableInput)
+            {
+                return TouchPadDirection.NONE;
+            }
+            if ((handId == Hand.LEFT && !pcLeftControllerManager.InputEnabled) || (handId == Hand.RIGHT && !pcRightControllerManager.InputEnabled))
+            {
+                return TouchPadDirection.NONE;
+            }
             if (Input.mouseScrollDelta.y > 0)
             {
                 return TouchPadDirection.UP;

@@ -12,6 +12,7 @@ namespace CommonComponent
         System.Threading.Timer timer;
         IReconnect connectionInstance;
         int currentRetryCount;
+        readonly object timerLock = new object();
 
         public int retryInterval;
         public int maxRetryCount;
@@ -30,8 +31,11 @@ namespace CommonComponent
         /// </summary>
         public void StopReconnect()
         {
-            currentRetryCount = 0;
-            StopTimer();
+            lock (timerLock)
+            {
+                currentRetryCount = 0;
+                StopTimer();
+            }
         }
 
         /// <summary>
@@ -39,18 +43,21 @@ namespace CommonComponent
         /// </summary>
         public void StartReconnect()
         {
-            // Restarting resets the count to zero, so each start allows a full set of attempts.
-            if (IsTimerStart())
-                StopReconnect();
-
-            // Nothing starts when maxRetryCount is 0 or less.
-            if (currentRetryCount >= maxRetryCount)
+            lock (timerLock)
             {
-                UnityEngine.Debug.Log("[ReconnectHandler][StartReconnect] Reach max retry count. Stop reconnecting. Current: " + currentRetryCount + ", max: " + maxRetryCount);
-                return;
-            }
+                // Restarting resets the count to zero, so each start allows a full set of attempts.
+                if (IsTimerStart())
+                    StopReconnect();
+
+                // Nothing starts when maxRetryCount is 0 or less.
+                if (currentRetryCount >= maxRetryCount)
+                {
+                    UnityEngine.Debug.Log("[ReconnectHandler][StartReconnect] Reach max retry count. Stop reconnecting. Current: " + currentRetryCount + ", max: " + maxRetryCount);
+                    return;
+                }
                 
-            StartTimer();
+                StartTimer();
+            }
         }
 
         /// <summary>
@@ -59,23 +66,26 @@ namespace CommonComponent
         /// <param name="obj"></param>
         private void DoReconnect(object obj)
         {
-            // The attempt after the last one disposes the timer. With max 3, the fourth tick stops
-            // it.
-            if (currentRetryCount >= maxRetryCount)
+            lock (timerLock)
             {
-                UnityEngine.Debug.Log("[ReconnectHandler][DoReconnect] Reach max retry count. Stop reconnecting. Current: " + currentRetryCount + ", max: " + maxRetryCount);
-                StopTimer();
-                return;
-            }
+                // The attempt after the last one disposes the timer. With max 3, the fourth tick stops
+                // it.
+                if (currentRetryCount >= maxRetryCount)
+                {
+                    UnityEngine.Debug.Log("[ReconnectHandler][DoReconnect] Reach max retry count. Stop reconnecting. Current: " + currentRetryCount + ", max: " + maxRetryCount);
+                    StopTimer();
+                    return;
+                }
 
-            currentRetryCount++;
-            // The count still rises with no connection, so it runs out its attempts without doing
-            // anything.
-            if (connectionInstance != null)
-            {
-                UnityEngine.Debug.Log("[ReconnectHandler][DoReconnect] Start reconnecting, count = " + currentRetryCount);
-                connectionInstance.NotifyReconnectProgress(currentRetryCount);
-                connectionInstance.Reconnect();
+                currentRetryCount++;
+                // The count still rises with no connection, so it runs out its attempts without doing
+                // anything.
+                if (connectionInstance != null)
+                {
+                    UnityEngine.Debug.Log("[ReconnectHandler][DoReconnect] Start reconnecting, count = " + currentRetryCount);
+                    connectionInstance.NotifyReconnectProgress(currentRetryCount);
+                    connectionInstance.Reconnect();
+                }
             }
         }
 

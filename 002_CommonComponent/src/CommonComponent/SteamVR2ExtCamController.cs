@@ -61,6 +61,7 @@ namespace CommonComponent
         public void MoveTargetBack()
         {
             target.transform.SetParent(transform);
+            headCamTrans = null;
         }
 
         void Update()

@@ -52,6 +52,19 @@ namespace CommonComponent
 			}
 			extFrontCam.enabled = true;
 			extFrontCam.gameObject.SetActive(true);
+			// A fade out leaves the live quad hidden and FadeOutQuad shown at 5x scale, so both
+			// are put back here.
+			Transform tempQuadTransform = extFrontCam.transform.Find("Quad");
+			if (null != tempQuadTransform)
+			{
+				tempQuadTransform.gameObject.SetActive(true);
+			}
+			Transform tempFadeOutQuadTransform = extFrontCam.transform.Find("FadeOutQuad");
+			if (null != tempFadeOutQuadTransform)
+			{
+				tempFadeOutQuadTransform.gameObject.SetActive(false);
+				tempFadeOutQuadTransform.localScale = Vector3.one;
+			}
 		}
 
 		public override void DisableFrontCamera()

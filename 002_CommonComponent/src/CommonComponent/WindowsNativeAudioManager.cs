@@ -167,7 +167,7 @@ namespace CommonComponent
 
             try
             {
-                MMDeviceEnumerator devEnumerator = new MMDeviceEnumerator();
+                using MMDeviceEnumerator devEnumerator = new MMDeviceEnumerator();
 
                 if (devEnumerator == null)
                 {
@@ -175,7 +175,7 @@ namespace CommonComponent
                     return -1;
                 }
 
-                MMDevice audioDev = devEnumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
+                using MMDevice audioDev = devEnumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
 
                 if (audioDev == null)
                 {
