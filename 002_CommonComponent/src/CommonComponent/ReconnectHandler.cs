@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using System.Threading;
 
 
@@ -12,7 +13,6 @@ namespace CommonComponent
         System.Threading.Timer timer;
         IReconnect connectionInstance;
         int currentRetryCount;
-        readonly object timerLock = new object();
 
         public int retryInterval;
         public int maxRetryCount;
@@ -29,63 +29,57 @@ namespace CommonComponent
         /// <summary>
         /// Stop reconnect timer
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void StopReconnect()
         {
-            lock (timerLock)
-            {
-                currentRetryCount = 0;
-                StopTimer();
-            }
+            currentRetryCount = 0;
+            StopTimer();
         }
 
         /// <summary>
         /// Start reconnect timer
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void StartReconnect()
         {
-            lock (timerLock)
-            {
-                // Restarting resets the count to zero, so each start allows a full set of attempts.
-                if (IsTimerStart())
-                    StopReconnect();
+            // Restarting resets the count to zero, so each start allows a full set of attempts.
+            if (IsTimerStart())
+                StopReconnect();
 
-                // Nothing starts when maxRetryCount is 0 or less.
-                if (currentRetryCount >= maxRetryCount)
-                {
-                    UnityEngine.Debug.Log("[ReconnectHandler][StartReconnect] Reach max retry count. Stop reconnecting. Current: " + currentRetryCount + ", max: " + maxRetryCount);
-                    return;
-                }
-                
-                StartTimer();
+            // Nothing starts when maxRetryCount is 0 or less.
+            if (currentRetryCount >= maxRetryCount)
+            {
+                UnityEngine.Debug.Log("[ReconnectHandler][StartReconnect] Reach max retry count. Stop reconnecting. Current: " + currentRetryCount + ", max: " + maxRetryCount);
+                return;
             }
+                
+            StartTimer();
         }
 
         /// <summary>
         /// Do reconnect function
         /// </summary>
         /// <param name="obj"></param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void DoReconnect(object obj)
         {
-            lock (timerLock)
+            // The attempt after the last one disposes the timer. With max 3, the fourth tick stops
+            // it.
+            if (currentRetryCount >= maxRetryCount)
             {
-                // The attempt after the last one disposes the timer. With max 3, the fourth tick stops
-                // it.
-                if (currentRetryCount >= maxRetryCount)
-                {
-                    UnityEngine.Debug.Log("[ReconnectHandler][DoReconnect] Reach max retry count. Stop reconnecting. Current: " + currentRetryCount + ", max: " + maxRetryCount);
-                    StopTimer();
-                    return;
-                }
+                UnityEngine.Debug.Log("[ReconnectHandler][DoReconnect] Reach max retry count. Stop reconnecting. Current: " + currentRetryCount + ", max: " + maxRetryCount);
+                StopTimer();
+                return;
+            }
 
-                currentRetryCount++;
-                // The count still rises with no connection, so it runs out its attempts without doing
-                // anything.
-                if (connectionInstance != null)
-                {
-                    UnityEngine.Debug.Log("[ReconnectHandler][DoReconnect] Start reconnecting, count = " + currentRetryCount);
-                    connectionInstance.NotifyReconnectProgress(currentRetryCount);
-                    connectionInstance.Reconnect();
-                }
+            currentRetryCount++;
+            // The count still rises with no connection, so it runs out its attempts without doing
+            // anything.
+            if (connectionInstance != null)
+            {
+                UnityEngine.Debug.Log("[ReconnectHandler][DoReconnect] Start reconnecting, count = " + currentRetryCount);
+                connectionInstance.NotifyReconnectProgress(currentRetryCount);
+                connectionInstance.Reconnect();
             }
         }
 
