@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using System.Threading;
 
 
@@ -28,6 +29,7 @@ namespace CommonComponent
         /// <summary>
         /// Stop reconnect timer
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void StopReconnect()
         {
             currentRetryCount = 0;
@@ -37,6 +39,7 @@ namespace CommonComponent
         /// <summary>
         /// Start reconnect timer
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void StartReconnect()
         {
             // Restarting resets the count to zero, so each start allows a full set of attempts.
@@ -57,6 +60,7 @@ namespace CommonComponent
         /// Do reconnect function
         /// </summary>
         /// <param name="obj"></param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void DoReconnect(object obj)
         {
             // The attempt after the last one disposes the timer. With max 3, the fourth tick stops
