@@ -38,6 +38,11 @@ public class NoteTests
         Color32[] mirrored = Decode(s.Server.Notes[1].Png);
         for (int i = 0; i < 6; i++) Assert.Equal(Pixels[i / 3 * 3 + 2 - i % 3], mirrored[i]);
         Assert.True(s.Logged("[NoteUploadHelper::OnScreenCaptureNoteSave] Uploaded"));
+
+        Capture(Pixels, 3, ScreenCaptureMode.NormalMode);
+        Capture(Pixels, 2, ScreenCaptureMode.NormalMode);
+        Assert.True(Pump(() => s.Server.Notes.Count == 4));
+        Assert.Equal(new[] { 2, 3 }, s.Server.Notes.Skip(2).Select(n => n.Width).OrderBy(w => w));
     }
 
     [Fact]
@@ -133,5 +138,14 @@ public class NoteTests
         Assert.Equal(ControllerModel.Mode.Note, left.CurrentMode);
         Press("BtnTeamNote", BtnState.Up);
         Assert.True(left.CurrentMode == ControllerModel.Mode.Default && right.CurrentMode == ControllerModel.Mode.Default && !right.IsHovered);
+
+        Press("BtnPersonalNote", BtnState.Clicked);
+        Hover(Hand.LEFT, true);
+        Press("BtnPersonalNote", BtnState.Up);
+        Hover(Hand.LEFT, false);
+        Press("BtnPersonalNote", BtnState.Clicked);
+        Hover(Hand.LEFT, true);
+        Hover(Hand.LEFT, false);
+        Assert.False(left.IsHovered);
     }
 }

@@ -36,6 +36,8 @@ namespace Unity.Jobs
         internal Task task;
 
         public bool IsCompleted { get { return task == null || task.IsCompleted; } }
+
+        public void Complete() { task?.Wait(); }
     }
 
     public static class IJobParallelForExtensions

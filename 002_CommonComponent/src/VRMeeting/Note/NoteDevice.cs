@@ -115,7 +115,7 @@ namespace VRMeeting.Note
             // Must finish before the quota check, because the check compares against the PNG bytes
             // this produces.
             await SetTextureAsync(screenCaptureEvent.renderTexture, screenCaptureEvent.screenCaptureMode);
-            CheckStorageEnough();
+            CheckStorageEnough(pngDataForUpload, pngWidth, pngHeight);
         }
 
         private void OnLocalSpeechToTextCaptured(LocalSpeechToTextCaptureEvent speechToTextCaptureEvent)
@@ -172,16 +172,17 @@ namespace VRMeeting.Note
             {
                 // Selfie captures are mirrored horizontally, row by row, before encoding.
                 JobHandle flipJobHandle = StartFlipJob( width, height, pixelsData);
-                // IsCompleted is polled without Complete(), so the job's safety handle is never
-                // released before the array is used again.
+                // IsCompleted is polled to spread the wait across frames; Complete() then releases
+                // the job's safety handle before the array is used again.
                 while (!flipJobHandle.IsCompleted)
                 {
                     await Task.Yield();
                 }
+                flipJobHandle.Complete();
             }
             Debug.Log("[NoteDevice::SetTextureAsync] Processing");
-            // A capture that arrives before this finishes can overwrite pngDataForUpload while an
-            // earlier one is being checked.
+            // A later capture overwrites these fields, so the quota check and upload are handed this
+            // capture's PNG as parameters.
             pngDataForUpload = await EncodeToPNGAsync(pixelsData, graphicsFormat, (uint)width, (uint)height);
             pngWidth = width;
             pngHeight = height;
@@ -191,22 +192,22 @@ namespace VRMeeting.Note
 
         #region ShowPicture
 
-        private void CheckStorageEnough()
+        private void CheckStorageEnough(byte[] pngData, int width, int height)
         {
             VrMeetingWebServiceHelper webServiceHelper = new VrMeetingWebServiceHelper();
-            webServiceHelper.GetUploadedSize(OnGetUploadedSizeSucceed,OnGetUploadedSizeFailed);
+            webServiceHelper.GetUploadedSize(inData => OnGetUploadedSizeSucceed(inData, pngData, width, height), errorMessage => OnGetUploadedSizeFailed(errorMessage, pngData, width, height));
         }
 
-        private void OnGetUploadedSizeSucceed(GetUploadedSizeResponseData inData)
+        private void OnGetUploadedSizeSucceed(GetUploadedSizeResponseData inData, byte[] pngData, int width, int height)
         {
             // Bytes / 1024 / 1024 gives megabytes; for example, 5368709120 bytes is 5120 MB.
             Debug.Log("[NoteDevice::OnGetUploadedSizeSucceed] UploadedSize: " + inData.UploadedSize + " Bytes = " + (inData.UploadedSize/1024f/1024f) + " MB");
             Debug.Log("[NoteDevice::OnGetUploadedSizeSucceed] SizeLimit: " + inData.SizeLimit + " Bytes = " + (inData.SizeLimit/1024f/1024f) + " MB");
-            Debug.Log("[NoteDevice::OnGetUploadedSizeSucceed] pngDataForUpload.Length: " + pngDataForUpload.Length + " Bytes = " + (pngDataForUpload.Length/1024f/1024f) + " MB" );
+            Debug.Log("[NoteDevice::OnGetUploadedSizeSucceed] pngDataForUpload.Length: " + pngData.Length + " Bytes = " + (pngData.Length/1024f/1024f) + " MB" );
 
             // Compares the quota against the existing total plus this PNG; a capture that fits
             // exactly is still uploaded.
-            if (inData.UploadedSize + pngDataForUpload.Length > inData.SizeLimit)
+            if (inData.UploadedSize + pngData.Length > inData.SizeLimit)
             {
                 Debug.Log("[NoteDevice::OnGetUploadedSizeSucceed] Storage not enough.");
 
@@ -241,11 +242,11 @@ namespace VRMeeting.Note
             }
             else
             {
-                UploadImageToServer();
+                UploadImageToServer(pngData, width, height);
             }
         }
         
-        private void OnGetUploadedSizeFailed(string errorMessage)
+        private void OnGetUploadedSizeFailed(string errorMessage, byte[] pngData, int width, int height)
         {
             Debug.LogError("[NoteDevice::OnGetUploadedSizeFailed]");
             getStorageInfoFailedCount++;
@@ -254,22 +255,22 @@ namespace VRMeeting.Note
             if (getStorageInfoFailedCount < 5)
             {
                 Debug.LogError("[NoteDevice::OnGetUploadedSizeFailed] Retry count: " + getStorageInfoFailedCount);
-                CheckStorageEnough();
+                CheckStorageEnough(pngData, width, height);
             }
             else
             {
                 Debug.LogError("[NoteDevice::OnGetUploadedSizeFailed] Give up! Directly try uploading.");
-                UploadImageToServer();
+                UploadImageToServer(pngData, width, height);
             }
         }
 
-        private void UploadImageToServer()
+        private void UploadImageToServer(byte[] pngData, int width, int height)
         {
             Debug.Log("[NoteDevice::UploadImageToServer]");
             bool isPublicNote = false;
             // Rotated 180 degrees about Y so the note faces back toward the device's viewer.
             var noteRot = this.transform.rotation.eulerAngles + new Vector3(0, 180f, 0);
-            EventBus.TriggerEvent( new ScreenCaptureNoteSaveEvent(pngDataForUpload, pngWidth, pngHeight, isPublicNote, this.transform.position, Quaternion.Euler(noteRot) ) );
+            EventBus.TriggerEvent( new ScreenCaptureNoteSaveEvent(pngData, width, height, isPublicNote, this.transform.position, Quaternion.Euler(noteRot) ) );
         }
         #endregion
         #endregion

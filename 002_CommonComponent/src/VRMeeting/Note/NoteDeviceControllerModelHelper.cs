@@ -50,14 +50,15 @@ namespace VRMeeting.Note {
         private void OnAnnotationHover(AnnotationHoverEvent evt) {
             // switch device model based on being hovered or not
             // update the controller on selected hand only
+            Hand hand = evt.hand;
+            bool rightHand = (hand == Hand.RIGHT);
+            // counted outside note mode too, so an exit after the note button is released is not missed
+            if (evt.enter) {
+                if (rightHand) rightHoverCount++; else leftHoverCount++;
+            } else {
+                if (rightHand) rightHoverCount--; else leftHoverCount--;
+            }
             if (noteModeCount > 0) {
-                Hand hand = evt.hand;
-                bool rightHand = (hand == Hand.RIGHT);
-                if (evt.enter) {
-                    if (rightHand) rightHoverCount++; else leftHoverCount++;
-                } else {
-                    if (rightHand) rightHoverCount--; else leftHoverCount--;
-                }
                 // A hand counts as hovered while its enter count exceeds its exit count, but a
                 // published annotation never shows as hovered.
                 bool isHovered = (rightHand ? rightHoverCount : leftHoverCount) > 0 && !evt.isPublished;
