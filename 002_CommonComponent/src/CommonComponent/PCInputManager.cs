@@ -261,10 +261,6 @@ namespace CommonComponent
             {
                 return TouchPadDirection.NONE;
             }
-            if ((handId == Hand.LEFT && !pcLeftControllerManager.InputEnabled) || (handId == Hand.RIGHT && !pcRightControllerManager.InputEnabled))
-            {
-                return TouchPadDirection.NONE;
-            }
             Vector2 v = GetTouchPadAxis(handId); ;
             if (v.x > 0 && v.y > 0)
             {
