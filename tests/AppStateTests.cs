@@ -66,7 +66,7 @@ public class AppStateTests : ServerScene
     }
 
     [Fact]
-    public void J38_OtherHeadsetsNonVrModeAndFlagOffGoStraightToJoinRole()
+    public void OtherHeadsetsNonVrModeAndFlagOffGoStraightToJoinRole()
     {
         EngineHost.Reset();
         // Non-VR mode (no runtime), a headset other than the Vive Pros (flag on by default), a Vive Pro with the flag saved off.
@@ -80,7 +80,7 @@ public class AppStateTests : ServerScene
     }
 
     [Fact]
-    public void J38_ContinueStartsSRanipalAndTheSuccessMenuGoesOn()
+    public void ContinueStartsSRanipalAndTheSuccessMenuGoesOn()
     {
         EngineHost.Reset();
         SRanipalConfirmMessageMenuController menu = ResultMenu(AnipalDevice.State.Ready, AnipalDevice.State.Ready);
@@ -101,7 +101,7 @@ public class AppStateTests : ServerScene
     }
 
     [Fact]
-    public void J38_FailureMenuQuitStopsTheApplication()
+    public void FailureMenuQuitStopsTheApplication()
     {
         EngineHost.Reset();
         // No eye tracker (NOT_SUPPORT), a working lip tracker: the confirm-or-cancel menu.
@@ -116,7 +116,7 @@ public class AppStateTests : ServerScene
     }
 
     [Fact]
-    public void J38_CancelSavesTheFlagOffOnTheServerAndGoesOn()
+    public void CancelSavesTheFlagOffOnTheServerAndGoesOn()
     {
         EngineHost.Reset();
         NewLobbyCommonDailogController prompt = Prompt();
@@ -137,7 +137,7 @@ public class AppStateTests : ServerScene
     }
 
     [Fact]
-    public void J39_SignOutLogsOutAndRedirectsToUserLogin()
+    public void SignOutLogsOutAndRedirectsToUserLogin()
     {
         EngineHost.Reset();
         StartScene(null, localFile: true);
@@ -161,7 +161,7 @@ public class AppStateTests : ServerScene
     }
 
     [Fact]
-    public void J39_RoomToRoomAndBackToTheOwnOffice()
+    public void RoomToRoomAndBackToTheOwnOffice()
     {
         EngineHost.Reset();
         StartScene(null);

@@ -22,7 +22,7 @@ public class AvatarTests
     }
 
     [Fact]
-    public void J2_UploadedModelIsStoredEncryptedAndDownloadsDecrypted_TamperedOneFails()
+    public void UploadedModelIsStoredEncryptedAndDownloadsDecrypted_TamperedOneFails()
     {
         EngineHost.Reset();
         using var s = new AvatarScene();
@@ -60,7 +60,7 @@ public class AvatarTests
     }
 
     [Fact]
-    public void J3_StartSignsInLoadsListAndGeneratesTheActivatedAvatar()
+    public void StartSignsInLoadsListAndGeneratesTheActivatedAvatar()
     {
         EngineHost.Reset();
         using var s = new AvatarScene();
@@ -77,7 +77,7 @@ public class AvatarTests
     }
 
     [Fact]
-    public void J3_WrongPasswordLogsLoginFailedAndAsksNothingMore()
+    public void WrongPasswordLogsLoginFailedAndAsksNothingMore()
     {
         EngineHost.Reset();
         using var s = new AvatarScene();
@@ -89,7 +89,7 @@ public class AvatarTests
     }
 
     [Fact]
-    public void J4_KeysAToFReachTheServer()
+    public void KeysAToFReachTheServer()
     {
         EngineHost.Reset();
         using var s = new AvatarScene();
@@ -125,7 +125,7 @@ public class AvatarTests
     }
 
     [Fact]
-    public void J5_UploadToolUploadsActivatesAndDeletes()
+    public void UploadToolUploadsActivatesAndDeletes()
     {
         EngineHost.Reset();
         using var s = new AvatarScene();

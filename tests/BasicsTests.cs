@@ -20,7 +20,7 @@ public class BasicsTests
     }
 
     [Fact]
-    public void J1_PackUnpackAndPasswordKeys()
+    public void PackUnpackAndPasswordKeys()
     {
         EngineHost.Reset();
         var util = new EncryptUtility();
@@ -38,7 +38,7 @@ public class BasicsTests
     }
 
     [Fact]
-    public void J14_MessageIdClasses()
+    public void MessageIdClasses()
     {
         EngineHost.Reset();
         Assert.Equal(new[] { true, false, false, true },
@@ -52,7 +52,7 @@ public class BasicsTests
     }
 
     [Fact]
-    public void J16_ActionFromOtherThreadRunsInNextUpdate()
+    public void ActionFromOtherThreadRunsInNextUpdate()
     {
         EngineHost.Reset();
         new GameObject("Main").AddComponent<MainThreadActionManager>();
@@ -64,7 +64,7 @@ public class BasicsTests
     }
 
     [Fact]
-    public void J17_ManagerFoundOnManagerObjectAddedOrCreated()
+    public void ManagerFoundOnManagerObjectAddedOrCreated()
     {
         EngineHost.Reset();
         var manager = new GameObject("Managers") { tag = "Manager" };
@@ -83,7 +83,7 @@ public class BasicsTests
     }
 
     [Fact]
-    public void J18_TasksRunOneAtATimeInOrder()
+    public void TasksRunOneAtATimeInOrder()
     {
         EngineHost.Reset();
         RecordedTask.Started.Clear();
@@ -108,7 +108,7 @@ public class BasicsTests
     }
 
     [Fact]
-    public void J43_PreInitializeFillsInputAndSetsHandOutTheirActions()
+    public void PreInitializeFillsInputAndSetsHandOutTheirActions()
     {
         EngineHost.Reset();
         SteamVR_Actions.PreInitialize();

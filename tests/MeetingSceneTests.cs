@@ -12,7 +12,7 @@ using AudioChanged = VRMeeting.Events.Audio.AudioOutputDeviceChannelChanged;
 public class MeetingSceneTests
 {
     [Fact]
-    public void J33_PublicNoteMessageOfASecondPlayerReachesNoteDeviceWhichLooksUpTheSender()
+    public void PublicNoteMessageOfASecondPlayerReachesNoteDeviceWhichLooksUpTheSender()
     {
         using var s = new MeetingScene();
         NetworkManager scene = NetworkManager.instance, other = NetworkTests.Client();
@@ -29,7 +29,7 @@ public class MeetingSceneTests
     }
 
     [Fact]
-    public void J29_AudioManagerOfTheSceneRegistersAndAnUnchangedCountRaisesNothing()
+    public void AudioManagerOfTheSceneRegistersAndAnUnchangedCountRaisesNothing()
     {
         var raised = new List<AudioChanged>();
         Action<AudioChanged> onChanged = raised.Add;
@@ -49,7 +49,7 @@ public class MeetingSceneTests
     }
 
     [Fact]
-    public void J25_ControllersOfTheSceneAreReadyWithTheirBattery()
+    public void ControllersOfTheSceneAreReadyWithTheirBattery()
     {
         using var s = new MeetingScene();
         foreach (string hand in new[] { VRSystem.LeftControllerManagerObjectName, VRSystem.RightControllerManagerObjectName })
@@ -61,7 +61,7 @@ public class MeetingSceneTests
     }
 
     [Fact]
-    public void J28_CameraWithoutTrackingPutsTheQuadInFrontOfTheHead()
+    public void CameraWithoutTrackingPutsTheQuadInFrontOfTheHead()
     {
         using var s = new MeetingScene();
         OpenVRRuntime.Camera = new TrackedCameraState { Frame = new Texture2D(4, 2), HasTracking = false };

@@ -41,7 +41,7 @@ public class NetworkTests
     }
 
     [Fact]
-    public void J6_OneSharedBackEndAndFallbacksWithoutOne()
+    public void OneSharedBackEndAndFallbacksWithoutOne()
     {
         EngineHost.Reset();
         using var log = new LogCapture();
@@ -59,7 +59,7 @@ public class NetworkTests
     }
 
     [Fact]
-    public void J7_RefusedCustomOptionsFallBackToTheDefaultConnect()
+    public void RefusedCustomOptionsFallBackToTheDefaultConnect()
     {
         EngineHost.Reset();
         using var log = new LogCapture();
@@ -83,7 +83,7 @@ public class NetworkTests
     }
 
     [Fact]
-    public void J8_LobbiesRoomsPropertiesLockAndShutdown()
+    public void LobbiesRoomsPropertiesLockAndShutdown()
     {
         EngineHost.Reset();
         NetworkManager[] c = Connected(2);
@@ -127,7 +127,7 @@ public class NetworkTests
     }
 
     [Fact]
-    public void J8_AutoMatchmakingCreatesAfterItsWaitJoinsWhatItFindsAndCancels()
+    public void AutoMatchmakingCreatesAfterItsWaitJoinsWhatItFindsAndCancels()
     {
         EngineHost.Reset();
         NetworkManager[] c = Connected(2);
@@ -145,7 +145,7 @@ public class NetworkTests
     }
 
     [Fact]
-    public void J9_MessagesBetweenTwoPlayersInOneRoom()
+    public void MessagesBetweenTwoPlayersInOneRoom()
     {
         EngineHost.Reset();
         NetworkManager[] c = InRoom(2);
@@ -163,7 +163,7 @@ public class NetworkTests
     }
 
     [Fact]
-    public void J10_PlayerInfoAndPlayerList()
+    public void PlayerInfoAndPlayerList()
     {
         EngineHost.Reset();
         NetworkManager[] c = InRoom(2);
@@ -181,7 +181,7 @@ public class NetworkTests
     }
 
     [Fact]
-    public void J11_EveryEventPairReachesThenStopsReachingItsListener()
+    public void EveryEventPairReachesThenStopsReachingItsListener()
     {
         EngineHost.Reset();
         var hits = new Dictionary<string, int>();
@@ -247,7 +247,7 @@ public class NetworkTests
     }
 
     [Fact]
-    public void J12_SettingFilesGuideAppIdsAndQuit()
+    public void SettingFilesGuideAppIdsAndQuit()
     {
         EngineHost.Reset();
         using var log = new LogCapture();
@@ -281,7 +281,7 @@ public class NetworkTests
     }
 
     [Fact]
-    public void J13_RttLoggedEverySecondQueueCappedOrDumpedPeriodically()
+    public void RttLoggedEverySecondQueueCappedOrDumpedPeriodically()
     {
         EngineHost.Reset();
         using var log = new LogCapture();
@@ -305,7 +305,7 @@ public class NetworkTests
     }
 
     [Fact]
-    public void J15_DroppedConnectionRetriesOnTheTimerUpToItsCountThenStops()
+    public void DroppedConnectionRetriesOnTheTimerUpToItsCountThenStops()
     {
         EngineHost.Reset();
         using var log = new LogCapture();

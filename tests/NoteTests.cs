@@ -22,7 +22,7 @@ public class NoteTests
     static readonly Color32[] Pixels = Enumerable.Range(0, 6).Select(i => new Color32((byte)(40 * i), (byte)(255 - i), (byte)(i * 7), (byte)(200 + i))).ToArray();
 
     [Fact]
-    public void J30_CaptureBecomesPngNoteThatIsUploaded_SelfieMirrored()
+    public void CaptureBecomesPngNoteThatIsUploaded_SelfieMirrored()
     {
         EngineHost.Reset();
         using var s = new NoteScene();
@@ -46,7 +46,7 @@ public class NoteTests
     }
 
     [Fact]
-    public void J30_NoteOverTheLimitOpensTheStorageDialogOfTheTier()
+    public void NoteOverTheLimitOpensTheStorageDialogOfTheTier()
     {
         EngineHost.Reset();
         using var s = new NoteScene();
@@ -69,7 +69,7 @@ public class NoteTests
     }
 
     [Fact]
-    public void J30_FailingStorageServiceIsAskedFiveTimesThenTheNoteIsUploaded()
+    public void FailingStorageServiceIsAskedFiveTimesThenTheNoteIsUploaded()
     {
         EngineHost.Reset();
         using var s = new NoteScene();
@@ -82,7 +82,7 @@ public class NoteTests
     }
 
     [Fact]
-    public void J31_OneNoteWindow_CloseParksItKeepingTheRigOffset_StopRecording()
+    public void OneNoteWindow_CloseParksItKeepingTheRigOffset_StopRecording()
     {
         EngineHost.Reset();
         using var s = new NoteScene();
@@ -112,7 +112,7 @@ public class NoteTests
     static void Hover(Hand hand, bool enter, bool published = false) { EventBus.TriggerEvent(new AnnotationHoverEvent(hand, enter, published)); }
 
     [Fact]
-    public void J32_NoteModeWhileANoteButtonIsHeld_HoverOnlyInNoteModeAndNotPublished()
+    public void NoteModeWhileANoteButtonIsHeld_HoverOnlyInNoteModeAndNotPublished()
     {
         EngineHost.Reset();
         using var s = new NoteScene();

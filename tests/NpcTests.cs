@@ -34,7 +34,7 @@ public class NpcTests
     }
 
     [Fact]
-    public void J34_NpcPlaysAnswerAndVirtualMicClipsAndStopsOnReset()
+    public void NpcPlaysAnswerAndVirtualMicClipsAndStopsOnReset()
     {
         EngineHost.Reset();
         GameObject npc = Npc("None", "BlendShape");
@@ -60,14 +60,14 @@ public class NpcTests
         Assert.False(source.isPlaying);
         Assert.Equal(0f, mouth.GetBlendShapeWeight(0));
 
-        // Manual eye tracking gets the eye focus helper (Auto: J35); no blendshapes, no blendshape helper.
+        // Manual eye tracking gets the eye focus helper (Auto: the test below); no blendshapes, no blendshape helper.
         GameObject other = Npc("Manual", "None");
         Assert.NotNull(other.GetComponent<VRMeetingNpcEyeFocusController>());
         Assert.Null(other.GetComponent<VRMeetingNpcBlendshapeFollowController>());
     }
 
     [Fact]
-    public void J35_NpcEyesFollowTheNearestAvatarInFrontWithin5m()
+    public void NpcEyesFollowTheNearestAvatarInFrontWithin5m()
     {
         EngineHost.Reset();
         NetworkManager[] c = NetworkTests.Connected(2);
@@ -125,7 +125,7 @@ public class NpcTests
     }
 
     [Fact]
-    public void J36_AssistantPodThinksAnswersAndGlowsWithLoudness()
+    public void AssistantPodThinksAnswersAndGlowsWithLoudness()
     {
         using var scene = new MeetingScene();
         GameObject pod = UnityEngine.Object.FindObjectOfType<VRMeetingAltatroPodNpcController>().gameObject;
@@ -153,7 +153,7 @@ public class NpcTests
     }
 
     [Fact]
-    public void J37_SpawnPositionRequestIsAnsweredWithTheSpawnPointsTransform()
+    public void SpawnPositionRequestIsAnsweredWithTheSpawnPointsTransform()
     {
         EngineHost.Reset();
         var spawnPoint = new GameObject("NpcSpawnPos");

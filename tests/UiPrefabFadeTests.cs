@@ -36,7 +36,7 @@ public class UiPrefabFadeTests : LogCapture
     }
 
     [Fact]
-    public void J19_UiWindowsOpenOncePerNameAndClose()
+    public void UiWindowsOpenOncePerNameAndClose()
     {
         EngineHost.Reset();
         WritePanel(Path.Combine(Application.streamingAssetsPath, "uiassets"), "TestPanel");
@@ -87,7 +87,7 @@ public class UiPrefabFadeTests : LogCapture
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
-    public void J40_SettingsLoadedAndUnloadedPerSource(bool addressable)
+    public void SettingsLoadedAndUnloadedPerSource(bool addressable)
     {
         EngineHost.Reset();
         var host = new GameObject("Host").AddComponent<VRMeetingPrefabManager>();
@@ -113,7 +113,7 @@ public class UiPrefabFadeTests : LogCapture
     }
 
     [Fact]
-    public void J40_SceneManagerHandsOutCategories()
+    public void SceneManagerHandsOutCategories()
     {
         EngineHost.Reset();
         var manager = Kit.Spawn("Managers/VRMeetingPrefabManager").GetComponent<VRMeetingPrefabManager>();
@@ -124,7 +124,7 @@ public class UiPrefabFadeTests : LogCapture
     }
 
     [Fact]
-    public void J40_MissingAssetAndUnlistedSource()
+    public void MissingAssetAndUnlistedSource()
     {
         EngineHost.Reset();
         var policy = new VRMeetingPrefabLoaderPolicy(new[] { Info(PrefabSourceType.InMeetingPrefab, false, "No/Such/Settings") });
@@ -159,7 +159,7 @@ public class ScreenFadeTests
     }
 
     [Fact]
-    public void J41_NestedFadesStayDarkUntilTheLastRelease()
+    public void NestedFadesStayDarkUntilTheLastRelease()
     {
         var fm = StartScene(false);
         int added = 0;
@@ -181,7 +181,7 @@ public class ScreenFadeTests
     }
 
     [Fact]
-    public void J41_LogoRequestsShowAndHideTheCube()
+    public void LogoRequestsShowAndHideTheCube()
     {
         var fm = StartScene(false);
         fm.StartCoroutine(fm.AddScreenFaderCoroutine(fm, 0.1f, 0.1f, true));
@@ -205,7 +205,7 @@ public class ScreenFadeTests
     }
 
     [Fact]
-    public void J41_ExtraReleaseResetsTheCounts()
+    public void ExtraReleaseResetsTheCounts()
     {
         var fm = StartScene(false);
         using (var log = new LogCapture())
@@ -221,7 +221,7 @@ public class ScreenFadeTests
     }
 
     [Fact]
-    public void J41_RigRebuiltWhileDarkGetsNewFaders()
+    public void RigRebuiltWhileDarkGetsNewFaders()
     {
         var fm = StartScene(true);
         fm.AddScreenFader(fm, 0.1f, 0.1f);
@@ -246,7 +246,7 @@ public class ScreenFadeTests
     }
 
     [Fact]
-    public void J42_CompositorFadeOutAndIn()
+    public void CompositorFadeOutAndIn()
     {
         var vr = StartScene(true);
         var ctl = VRMeetingSteamVRCompositorController.instance;
@@ -282,7 +282,7 @@ public class ScreenFadeTests
     }
 
     [Fact]
-    public void J42_NoVRDeviceReturnsAtOnce()
+    public void NoVRDeviceReturnsAtOnce()
     {
         StartScene(false);
         var ctl = VRMeetingSteamVRCompositorController.instance;

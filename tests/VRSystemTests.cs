@@ -38,7 +38,7 @@ public class VRSystemTests
     static SteamVR2ExtCamController ExtCam(VRSystem vr) { return Rig(vr, "ExternalCamera").GetComponent<SteamVR2ExtCamController>(); }
 
     [Fact]
-    public void J27_RigBuiltWithRuntimeHeadset()
+    public void RigBuiltWithRuntimeHeadset()
     {
         EngineHost.Reset();
         VRSystem vr = StartWithHeadset();
@@ -56,7 +56,7 @@ public class VRSystemTests
     }
 
     [Fact]
-    public void J27_NonVRModeWithoutRuntime()
+    public void NonVRModeWithoutRuntime()
     {
         EngineHost.Reset();
         VRSystem vr = StartVRSystem();
@@ -72,7 +72,7 @@ public class VRSystemTests
     }
 
     [Fact]
-    public void J26_HeadsetTypesFromModelAndTracking()
+    public void HeadsetTypesFromModelAndTracking()
     {
         foreach (var (model, tracking, expected) in new[] {
             ("Vive Pro 2", "lighthouse", VRHeadSetDevice.VivePro2), ("VIVE MV", "lighthouse", VRHeadSetDevice.Vive),
@@ -95,7 +95,7 @@ public class VRSystemTests
     }
 
     [Fact]
-    public void J26_StandbyWornAndFrontCamera()
+    public void StandbyWornAndFrontCamera()
     {
         EngineHost.Reset();
         VRSystem vr = StartWithHeadset();
@@ -140,7 +140,7 @@ public class VRSystemTests
     }
 
     [Fact]
-    public void J25_SteamVRControllers()
+    public void SteamVRControllers()
     {
         EngineHost.Reset();
         VRSystem vr = StartWithHeadset();
@@ -172,7 +172,7 @@ public class VRSystemTests
     }
 
     [Fact]
-    public void J24_SteamVRInputPerHand()
+    public void SteamVRInputPerHand()
     {
         EngineHost.Reset();
         VRSystem vr = StartWithHeadset();
@@ -210,7 +210,7 @@ public class VRSystemTests
     }
 
     [Fact]
-    public void J23_MouseActsAsRightController()
+    public void MouseActsAsRightController()
     {
         EngineHost.Reset();
         VRSystem vr = StartVRSystem();
@@ -241,7 +241,7 @@ public class VRSystemTests
     }
 
     [Fact]
-    public void J22_TouchInteractorColliders()
+    public void TouchInteractorColliders()
     {
         EngineHost.Reset();
         VRSystem vr = StartWithHeadset(rightModel: "vive_focus3_controller");
@@ -259,7 +259,7 @@ public class VRSystemTests
     }
 
     [Fact]
-    public void J21_F4TogglesLIVAndRigRebuildSetsItUpAgain()
+    public void F4TogglesLIVAndRigRebuildSetsItUpAgain()
     {
         EngineHost.Reset();
         VRSystem vr = StartWithHeadset();
@@ -286,7 +286,7 @@ public class VRSystemTests
     }
 
     [Fact]
-    public void J20_ScreenFadeOverDurationsWithHeadsetOffset()
+    public void ScreenFadeOverDurationsWithHeadsetOffset()
     {
         EngineHost.Reset();
         ScreenFader.TextureOffset = 0;
@@ -319,7 +319,7 @@ public class VRSystemTests
     }
 
     [Fact]
-    public void J20_WithoutTheShaderFramesPassUnchanged()
+    public void WithoutTheShaderFramesPassUnchanged()
     {
         EngineHost.Reset();
         // As in a build without the shader.
@@ -341,7 +341,7 @@ public class VRSystemTests
     }
 
     [Fact]
-    public void J28_ExternalCameraFeedOnQuad()
+    public void ExternalCameraFeedOnQuad()
     {
         EngineHost.Reset();
         VRSystem vr = StartWithHeadset("VIVE MV", "lighthouse");
