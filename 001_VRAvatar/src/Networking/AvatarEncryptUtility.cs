@@ -100,10 +100,9 @@ namespace VRAvatar.Networking
         {
             try
             {
-                byte[] byteIv;
-                var _random = SecureRandom.GetInstance(_RandomAlgorithm);
-                byteIv = new byte[_IvLength];
-                _random.NextBytes(byteIv);
+                var random = SecureRandom.GetInstance(_RandomAlgorithm);
+                var byteIv = new byte[_IvLength];
+                random.NextBytes(byteIv);
                 encodedIv = Convert.ToBase64String(byteIv);
                 var sTag = new byte[_TagLength];
                 var encryptedBytes  = new byte[srcBytes.Length + _TagLength];

@@ -18,7 +18,7 @@ namespace VRAvatar.Networking
             string szTag = "[EncryptUtility:GenerateAESKey]";
             int nKeyLen = (int)eKeySize / 8;
             btKey = new byte[nKeyLen];
-            btIv = new byte[16];
+            btIv = new byte[_DefaultIVLen];
 
             if(String.IsNullOrEmpty(szPwd))
             {
@@ -34,8 +34,8 @@ namespace VRAvatar.Networking
                 Debug.LogFormat("{0} KeySize: {1}, randomPwd:false", szTag, eKeySize);
                 var btBytes = Encoding.UTF8.GetBytes(szPwd);
                 var hash = SHA256.Create();
-                byte[] btHasheSrc = hash.ComputeHash(btBytes);
-                Array.Copy(btHasheSrc, btKey, nKeyLen);
+                byte[] btHashSrc = hash.ComputeHash(btBytes);
+                Array.Copy(btHashSrc, btKey, nKeyLen);
                 using (RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider())
                 {
                     rng.GetBytes(btIv);
@@ -45,7 +45,7 @@ namespace VRAvatar.Networking
 
         public byte[] AES_Encrypt(byte[] btSrc, out byte[] btKey, out byte[] btIv, eAESKeySize eKeySize = eAESKeySize.KS256, string szPwd = "")
         {
-            string szTag = "[EncryptUtility:AES_Decrypt]";
+            string szTag = "[EncryptUtility:AES_Encrypt]";
             if (btSrc == null)
             {
                 btKey = null;
@@ -130,10 +130,9 @@ namespace VRAvatar.Networking
             return decryptedData;
         }
 
-        protected byte[] GenerateAESInfromation(int nKeyLen, int nIvLen)
+        protected byte[] GenerateAESInformation(int nKeyLen, int nIvLen)
         {
-            byte[] btInfo = new byte[] { 0x10, (byte)nKeyLen, (byte)nIvLen, 0x10};
-            return btInfo;
+            return new byte[] { _AESInfoStart, (byte)nKeyLen, (byte)nIvLen, _AESInfoEnd};
         }
 
         public byte[] AES_EncryptAndPackData(byte[] btSrc, eAESKeySize eKeySize = eAESKeySize.KS256)
@@ -153,7 +152,7 @@ namespace VRAvatar.Networking
             {
                 try
                 {
-                    byte[] btAESInfo = GenerateAESInfromation(btKey.Length, btIv.Length);
+                    byte[] btAESInfo = GenerateAESInformation(btKey.Length, btIv.Length);
                     var ivKeyLen = btKey.Length + btIv.Length;
                     btEncryptedOutput = new byte[btAESInfo.Length + ivKeyLen + btEncrypted.Length];
 

@@ -73,8 +73,8 @@ namespace VRAvatar.Networking
                     avatarDataManager.CurrentAvatarData.Id.Value, texture =>
                     {
                         Debug.LogError("===DownloadAvatarSnapshot Success.");
-                        var tex = texture.EncodeToPNG();
-                        File.WriteAllBytes("_Snapshot.png", tex);
+                        var pngData = texture.EncodeToPNG();
+                        File.WriteAllBytes("_Snapshot.png", pngData);
                     }, dataString =>
                     {
                         Debug.LogError("===DownloadAvatarSnapshot Failed: " + dataString);
@@ -104,8 +104,8 @@ namespace VRAvatar.Networking
                     avatarDataManager.CurrentAvatarData.Id.Value, texture =>
                     {
                         Debug.LogError("===DownloadAvatarHeadIcon Success.");
-                        var tex = texture.EncodeToPNG();
-                        File.WriteAllBytes("_HeadIcon.png", tex);
+                        var pngData = texture.EncodeToPNG();
+                        File.WriteAllBytes("_HeadIcon.png", pngData);
                     }, dataString =>
                     {
                         Debug.LogError("===DownloadAvatarHeadIcon Failed: " + dataString);
@@ -136,13 +136,13 @@ namespace VRAvatar.Networking
                     {
                         Debug.LogError("===UploadAvatarCustomData Success. Avatar ID: " + vrAvatarData.Id.Value);
 
-                        string projectBasePath = Directory.GetParent(Application.dataPath) + "/VRM/ViveSyncAvatar.vrm";
+                        string vrmFilePath = Directory.GetParent(Application.dataPath) + "/VRM/ViveSyncAvatar.vrm";
 
-                        Debug.LogError(projectBasePath);
+                        Debug.LogError(vrmFilePath);
 
-                        var avatarData = File.ReadAllBytes(projectBasePath);
+                        var avatarData = File.ReadAllBytes(vrmFilePath);
 
-                        avatarDataManager.UploadAvatarVRMData(accountProfile.AccessToken, projectBasePath, vrAvatarData,
+                        avatarDataManager.UploadAvatarVRMData(accountProfile.AccessToken, vrmFilePath, vrAvatarData,
 
                             avatarData, fullData =>
                             {

@@ -61,7 +61,7 @@ namespace VRAvatar.Networking
             detailData.ConstructAvatarData(AvatarType.Vrm);
 
             var dataEntity = new VRAvatarData(
-                (long)targetAvatarIdToHandle,
+                targetAvatarIdToHandle,
                 null,
                 null,
                 AvatarType.Vrm,
@@ -91,7 +91,7 @@ namespace VRAvatar.Networking
             detailData.ConstructAvatarData(AvatarType.Vrm);
 
             var dataEntity = new VRAvatarData(
-                (long)targetAvatarIdToHandle,
+                targetAvatarIdToHandle,
                 null,
                 null,
                 AvatarType.Vrm,
