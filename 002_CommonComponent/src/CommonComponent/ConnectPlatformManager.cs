@@ -1253,13 +1253,10 @@ namespace CommonComponent
         {
             // Only the Photon back end supports reassigning the app id; for any other back end the
             // call does nothing.
-            if (null != currentNetworkManager && currentNetworkManager is PhotonNetworkManager)
+            PhotonNetworkManager photonNetworkManager = currentNetworkManager as PhotonNetworkManager;
+            if (null != photonNetworkManager)
             {
-                PhotonNetworkManager tmp = currentNetworkManager as PhotonNetworkManager;
-                if (null != tmp)
-                {
-                    tmp.ReAssignAppId(inAppId);
-                }
+                photonNetworkManager.ReAssignAppId(inAppId);
             }
         }
         /// <summary>
@@ -1267,13 +1264,10 @@ namespace CommonComponent
         /// </summary>
         public void ReAssignVoiceAppId(string inVoiceId)
         {
-            if (null != currentNetworkManager && currentNetworkManager is PhotonNetworkManager)
+            PhotonNetworkManager photonNetworkManager = currentNetworkManager as PhotonNetworkManager;
+            if (null != photonNetworkManager)
             {
-                PhotonNetworkManager tmp = currentNetworkManager as PhotonNetworkManager;
-                if (null != tmp)
-                {
-                    tmp.ReAssignVoiceAppId(inVoiceId);
-                }
+                photonNetworkManager.ReAssignVoiceAppId(inVoiceId);
             }
         }
 

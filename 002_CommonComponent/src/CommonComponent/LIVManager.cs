@@ -69,8 +69,8 @@ namespace CommonComponent
             // only as a last resort.
             if (this.livCore == null && this.livObject)
             {
-                GameObject livInstant = Instantiate(this.livObject, this.transform);
-                livCore = livInstant.GetComponent<LIV.SDK.Unity.LIV>();
+                GameObject livInstance = Instantiate(this.livObject, this.transform);
+                livCore = livInstance.GetComponent<LIV.SDK.Unity.LIV>();
             }
 
             if (this.livCore == null)

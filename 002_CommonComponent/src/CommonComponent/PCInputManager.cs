@@ -261,7 +261,7 @@ namespace CommonComponent
             {
                 return TouchPadDirection.NONE;
             }
-            Vector2 v = GetTouchPadAxis(handId); ;
+            Vector2 v = GetTouchPadAxis(handId);
             if (v.x > 0 && v.y > 0)
             {
                 if (Mathf.Abs(v.x) > Mathf.Abs(v.y))

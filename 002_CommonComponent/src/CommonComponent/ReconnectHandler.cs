@@ -10,7 +10,7 @@ namespace CommonComponent
     /// </summary>
     public class ReconnectHandler
     {
-        System.Threading.Timer timer;
+        Timer timer;
         IReconnect connectionInstance;
         int currentRetryCount;
 
@@ -88,12 +88,7 @@ namespace CommonComponent
         /// </summary>
         private bool IsTimerStart()
         {
-            bool ret = false;
-
-            if (timer != null)
-                ret = true;
-
-            return ret;
+            return timer != null;
         }
 
         /// <summary>

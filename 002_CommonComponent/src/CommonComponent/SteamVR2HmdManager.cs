@@ -16,7 +16,7 @@ namespace CommonComponent
 		private Texture extFrontCamRenderTexture;
 		private bool isStandby;
 
-		private int hmdInstaceId;
+		private int hmdInstanceId;
 
 		public override bool IsWearingHeadset()
 		{
@@ -163,7 +163,6 @@ namespace CommonComponent
 
 		public override Texture GetFrontCamRenderTexture()
 		{
-			Texture tempRenderTexture = null;
 			if (null == extFrontCam)
 			{
 				Debug.LogError("Unable to find the external camera");
@@ -178,20 +177,19 @@ namespace CommonComponent
 
 			// The texture is the mainTexture of the controller's material, so it follows whatever
 			// that material currently shows.
-			tempRenderTexture = extFrontCam.material.mainTexture;
-			return tempRenderTexture;
+			return extFrontCam.material.mainTexture;
 		}
 
 		protected override void UpdateHmdData(GameObject cameraHeadObj)
 		{
 			if (cameraHeadObj != null)
 			{
-				int tempInstaceId = cameraHeadObj.GetInstanceID();
+				int tempInstanceId = cameraHeadObj.GetInstanceID();
 				// The camera state is applied only when the head object changes, not on every
 				// update.
-				if (tempInstaceId != hmdInstaceId)
+				if (tempInstanceId != hmdInstanceId)
 				{
-					hmdInstaceId = tempInstaceId;
+					hmdInstanceId = tempInstanceId;
 					SetHeadCameraEnabled(this.IsAllowEnableCamera());
 				}
 			}
@@ -199,7 +197,7 @@ namespace CommonComponent
 			{
 				// Clearing the ID makes any head object that appears later count as new, so it
 				// gets the standby rule applied.
-				hmdInstaceId = 0;
+				hmdInstanceId = 0;
 			}
 		}
 

@@ -62,8 +62,7 @@ namespace CommonComponent
                     Object obj = m_uiAssetBundle.LoadAsset(p_uiPrefabName.ToLower());
                     if (null != obj)
                     {
-                        Object inwObj = Object.Instantiate(obj, Vector3.zero, Quaternion.identity, p_trans);
-                        GameObject go = inwObj as GameObject;
+                        GameObject go = Object.Instantiate(obj, Vector3.zero, Quaternion.identity, p_trans) as GameObject;
                         if (null != go)
                         {
                             T script = go.GetComponent<T>();
@@ -93,8 +92,7 @@ namespace CommonComponent
                 Object obj = Resources.Load("UI/" + p_uiPrefabName);
                 if (null != obj)
                 {
-                    Object inwObj = Object.Instantiate(obj, Vector3.zero, Quaternion.identity, p_trans);
-                    GameObject go = inwObj as GameObject;
+                    GameObject go = Object.Instantiate(obj, Vector3.zero, Quaternion.identity, p_trans) as GameObject;
                     if (null != go)
                     {
                         T script = go.GetComponent<T>();
