@@ -25,7 +25,7 @@ public class MeetingSceneTests
         other.SetPlayerInfo(new PlayerInfo { playerId = "u2", playerName = "Bob" });
         EngineHost.Frame();
         other.SendMessage(new MessageInfo(VRMeetingMultiplayerManager.PublicNoteMessageId, ""), false);
-        Assert.True(EngineHost.RunUntil(() => s.Logged("[NoteDevice::OnBeingReuqestToUpdatePublicNotes] Public notes of Bob changed.")));
+        Assert.True(EngineHost.RunUntil(() => s.Logged("[NoteDevice::OnBeingRequestedToUpdatePublicNotes] Public notes of Bob changed.")));
     }
 
     [Fact]

@@ -79,7 +79,7 @@ namespace VRMeeting.Note
             EventBus.StartListeningEvent<CloseMainMenuEvent>(OnCloseMainMenuTriggered);
             EventBus.StartListeningEvent<UpdatePublicNoteEvent>(OnUpdatePublicNoteDataTriggered);
 
-            EventBus.StartListeningEvent<VRMeetingMultiplayerPublicNoteEvent>(OnBeingReuqestToUpdatePublicNotes);
+            EventBus.StartListeningEvent<VRMeetingMultiplayerPublicNoteEvent>(OnBeingRequestedToUpdatePublicNotes);
 
             EventBus.StartListeningEvent<NoteStartRecordingEvent>(OnOneNoteStartRecordingEvent);
             EventBus.StartListeningEvent<NoteStopRecordingEvent>(OnOneNoteStopRecordingEvent);
@@ -99,7 +99,7 @@ namespace VRMeeting.Note
             EventBus.StopListeningEvent<CloseMainMenuEvent>(OnCloseMainMenuTriggered);
             EventBus.StopListeningEvent<UpdatePublicNoteEvent>(OnUpdatePublicNoteDataTriggered);
 
-            EventBus.StopListeningEvent<VRMeetingMultiplayerPublicNoteEvent>(OnBeingReuqestToUpdatePublicNotes);
+            EventBus.StopListeningEvent<VRMeetingMultiplayerPublicNoteEvent>(OnBeingRequestedToUpdatePublicNotes);
 
             EventBus.StopListeningEvent<NoteStartRecordingEvent>(OnOneNoteStartRecordingEvent);
             EventBus.StopListeningEvent<NoteStopRecordingEvent>(OnOneNoteStopRecordingEvent);
@@ -141,11 +141,10 @@ namespace VRMeeting.Note
         {
             // Encoding runs on a thread-pool thread. The array must stay allocated until this task
             // completes.
-            byte[] bytes = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 return ImageConversion.EncodeNativeArrayToPNG(array, format, width, height).ToArray();
             });
-            return bytes;
         }
 
         public async Task SetTextureAsync(RenderTexture renderTexture, ScreenCaptureMode currentScreenCaptureMode)
@@ -318,13 +317,13 @@ namespace VRMeeting.Note
             VRMeetingMultiplayerManager.instance.SendPublicNoteMessage();
         }
 
-        void OnBeingReuqestToUpdatePublicNotes(VRMeetingMultiplayerPublicNoteEvent inData)
+        void OnBeingRequestedToUpdatePublicNotes(VRMeetingMultiplayerPublicNoteEvent inData)
         {
             User onlineUserOfSender = VRMeetingDataManager.instance.UsersData.GetOnlineUser(inData.senderPlayerId);
             if(onlineUserOfSender != null)
             {
                 var onlineUserProfileOfSender = onlineUserOfSender.Profile;
-                Debug.Log("[NoteDevice::OnBeingReuqestToUpdatePublicNotes] Public notes of " + onlineUserProfileOfSender.playerName + " changed.");
+                Debug.Log("[NoteDevice::OnBeingRequestedToUpdatePublicNotes] Public notes of " + onlineUserProfileOfSender.playerName + " changed.");
             }
         }
 
@@ -341,7 +340,7 @@ namespace VRMeeting.Note
 
         #region Note Recording method
 
-        void OnOneNoteStartRecordingEvent(NoteStartRecordingEvent inExcptNote)
+        void OnOneNoteStartRecordingEvent(NoteStartRecordingEvent inData)
         {
             
         }
@@ -391,7 +390,7 @@ namespace VRMeeting.Note
                 {
                     int leftIndex = rowStart + left;
                     int rightIndex = rowStart + right;
-                    Color temp = colors[leftIndex];
+                    Color32 temp = colors[leftIndex];
                     colors[leftIndex] = colors[rightIndex];
                     colors[rightIndex] = temp;
                 }

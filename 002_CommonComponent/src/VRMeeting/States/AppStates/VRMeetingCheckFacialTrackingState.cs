@@ -22,7 +22,7 @@ namespace VRMeeting.States.AppStates
     /// </summary>
     public class VRMeetingCheckFacialTrackingState : IState
     {
-        private NewLobbyCommonDailogController commonDailogController;
+        private NewLobbyCommonDailogController commonDialogController;
         private SRanipalConfirmMessageMenuController sranipalResultConfirmMenuController;
 
         public override void EnterState()
@@ -106,25 +106,25 @@ namespace VRMeeting.States.AppStates
         {
             Debug.Log("[VRMeetingCheckFacialTrackingState::ShowSRanipalResultDialog]");
 
-            SRanipal_Eye_Framework.FrameworkStatus enableEyeStatue = VRMeetingSRanipalInitializer.instance.GetEyeTrackingStatus();
-            SRanipal_Lip_Framework.FrameworkStatus enableLipStatue = VRMeetingSRanipalInitializer.instance.GetLipTrackingStatus();
+            SRanipal_Eye_Framework.FrameworkStatus enableEyeStatus = VRMeetingSRanipalInitializer.instance.GetEyeTrackingStatus();
+            SRanipal_Lip_Framework.FrameworkStatus enableLipStatus = VRMeetingSRanipalInitializer.instance.GetLipTrackingStatus();
 
             // Wait until the (initialized) tracking status is decided.
-            while (enableEyeStatue == SRanipal_Eye_Framework.FrameworkStatus.STOP ||
-                   enableLipStatue == SRanipal_Lip_Framework.FrameworkStatus.STOP)
+            while (enableEyeStatus == SRanipal_Eye_Framework.FrameworkStatus.STOP ||
+                   enableLipStatus == SRanipal_Lip_Framework.FrameworkStatus.STOP)
             {
-                enableEyeStatue = VRMeetingSRanipalInitializer.instance.GetEyeTrackingStatus();
-                enableLipStatue = VRMeetingSRanipalInitializer.instance.GetLipTrackingStatus();
+                enableEyeStatus = VRMeetingSRanipalInitializer.instance.GetEyeTrackingStatus();
+                enableLipStatus = VRMeetingSRanipalInitializer.instance.GetLipTrackingStatus();
 
                 // Yields one frame per check, so polling never blocks the main thread.
                 yield return null;
             }
 
-            Debug.Log($"[VRMeetingCheckFacialTrackingState::ShowSRanipalResultDialog] Eye tracking status: {enableEyeStatue.ToString()}");
-            Debug.Log($"[VRMeetingCheckFacialTrackingState::ShowSRanipalResultDialog] Lip tracking status: {enableLipStatue.ToString()}");
+            Debug.Log($"[VRMeetingCheckFacialTrackingState::ShowSRanipalResultDialog] Eye tracking status: {enableEyeStatus.ToString()}");
+            Debug.Log($"[VRMeetingCheckFacialTrackingState::ShowSRanipalResultDialog] Lip tracking status: {enableLipStatus.ToString()}");
 
-            if (enableEyeStatue == SRanipal_Eye_Framework.FrameworkStatus.WORKING &&
-                enableLipStatue == SRanipal_Lip_Framework.FrameworkStatus.WORKING)
+            if (enableEyeStatus == SRanipal_Eye_Framework.FrameworkStatus.WORKING &&
+                enableLipStatus == SRanipal_Lip_Framework.FrameworkStatus.WORKING)
             {
                 ShowSucceedDialog();
             }
@@ -145,8 +145,8 @@ namespace VRMeeting.States.AppStates
 
             if (sranipalResultConfirmMenuController == null)
             {
-                GameObject sranipalConfirmMessageMenuPrefab = UnityEngine.Object.Instantiate(VRMeetingPrefabManager.instance.InitPrefab.MenuPrefabsCategory.sranipalConfirmMessageMenuPrefab);
-                sranipalResultConfirmMenuController = sranipalConfirmMessageMenuPrefab.GetComponent<SRanipalConfirmMessageMenuController>();
+                GameObject sranipalConfirmMessageMenu = UnityEngine.Object.Instantiate(VRMeetingPrefabManager.instance.InitPrefab.MenuPrefabsCategory.sranipalConfirmMessageMenuPrefab);
+                sranipalResultConfirmMenuController = sranipalConfirmMessageMenu.GetComponent<SRanipalConfirmMessageMenuController>();
             }
 
             string titleKey = "STRING_MessageMenu_Title_SRanipalStatus";
@@ -173,8 +173,8 @@ namespace VRMeeting.States.AppStates
             string lipTrackingText = UpdateText(lipLabelKey, "Lip tracking") + " - ";
             string msgContent = "";
 
-            SRanipal_Eye_Framework.FrameworkStatus enableEyeStatue = VRMeetingSRanipalInitializer.instance.GetEyeTrackingStatus();
-            switch (enableEyeStatue)
+            SRanipal_Eye_Framework.FrameworkStatus enableEyeStatus = VRMeetingSRanipalInitializer.instance.GetEyeTrackingStatus();
+            switch (enableEyeStatus)
             {
                 case SRanipal_Eye_Framework.FrameworkStatus.WORKING:
                     sranipalResultConfirmMenuController.SetEyeTrackingResult(SRanipalConfirmMessageMenuController.SRanipalInitResult.Succeed);
@@ -282,8 +282,8 @@ namespace VRMeeting.States.AppStates
 
             if (sranipalResultConfirmMenuController == null)
             {
-                GameObject sranipalConfirmOrCancelMessageMenuPrefab = UnityEngine.Object.Instantiate(VRMeetingPrefabManager.instance.InitPrefab.MenuPrefabsCategory.sranipalConfirmOrCancelMessageMenuPrefab);
-                sranipalResultConfirmMenuController = sranipalConfirmOrCancelMessageMenuPrefab.GetComponent<SRanipalConfirmMessageMenuController>();
+                GameObject sranipalConfirmOrCancelMessageMenu = UnityEngine.Object.Instantiate(VRMeetingPrefabManager.instance.InitPrefab.MenuPrefabsCategory.sranipalConfirmOrCancelMessageMenuPrefab);
+                sranipalResultConfirmMenuController = sranipalConfirmOrCancelMessageMenu.GetComponent<SRanipalConfirmMessageMenuController>();
             }
 
             string titleKey = "STRING_MessageMenu_Title_SRanipalStatus";
@@ -308,8 +308,8 @@ namespace VRMeeting.States.AppStates
             string lipTrackingText = UpdateText(lipLabelKey, "Lip tracking") + " - ";
             string msgContent = "";
 
-            SRanipal_Eye_Framework.FrameworkStatus enableEyeStatue = VRMeetingSRanipalInitializer.instance.GetEyeTrackingStatus();
-            switch (enableEyeStatue)
+            SRanipal_Eye_Framework.FrameworkStatus enableEyeStatus = VRMeetingSRanipalInitializer.instance.GetEyeTrackingStatus();
+            switch (enableEyeStatus)
             {
                 case SRanipal_Eye_Framework.FrameworkStatus.WORKING:
                     sranipalResultConfirmMenuController.SetEyeTrackingResult(SRanipalConfirmMessageMenuController.SRanipalInitResult.Succeed);
@@ -369,14 +369,14 @@ namespace VRMeeting.States.AppStates
         /// </summary>
         private void ShowDialog()
         {
-            if (commonDailogController == null)
+            if (commonDialogController == null)
             {
                 // Instantiate new common dialog
-                var commonDialogPrefab = UnityEngine.Object.Instantiate(VRMeetingPrefabManager.instance.InitPrefab.DynamicBoardCategory.commonMsgBoard);
-                commonDialogPrefab.transform.localPosition = UiGlobal.LobbyCommonMenuPos;
-                commonDialogPrefab.transform.localEulerAngles = UiGlobal.LobbyCommonMenuEulerAngle;
-                commonDialogPrefab.transform.localScale = Vector3.one * 5f;
-                commonDailogController = commonDialogPrefab.GetComponent<NewLobbyCommonDailogController>();
+                var commonDialog = UnityEngine.Object.Instantiate(VRMeetingPrefabManager.instance.InitPrefab.DynamicBoardCategory.commonMsgBoard);
+                commonDialog.transform.localPosition = UiGlobal.LobbyCommonMenuPos;
+                commonDialog.transform.localEulerAngles = UiGlobal.LobbyCommonMenuEulerAngle;
+                commonDialog.transform.localScale = Vector3.one * 5f;
+                commonDialogController = commonDialog.GetComponent<NewLobbyCommonDailogController>();
             }
 
             string dialogTitleLocalizationKey = "STRING_MessageMenu_Title_InitSRanipal";
@@ -386,8 +386,8 @@ namespace VRMeeting.States.AppStates
 
             // InitCommonDialog runs inside the Open callback, so the text and the button handlers
             // are set after the dialog has opened.
-            commonDailogController.Open(() => {
-                commonDailogController.InitCommonDialog(dialogTitleLocalizationKey, "Title", dialogMessageLocalizationKey, "Content", dialogConfirmBtnKey, "Continue", dialogCancelBtnKey, "Cancel", OnConfirmed, OnCanceled);
+            commonDialogController.Open(() => {
+                commonDialogController.InitCommonDialog(dialogTitleLocalizationKey, "Title", dialogMessageLocalizationKey, "Content", dialogConfirmBtnKey, "Continue", dialogCancelBtnKey, "Cancel", OnConfirmed, OnCanceled);
             });
             // The same prompt is also sent as a common message menu event, which gives a second
             // view of it. Both views are closed together in OnConfirmed and OnCanceled.
@@ -404,12 +404,12 @@ namespace VRMeeting.States.AppStates
             VRMeetingSRanipalInitializer.instance.StartSRanipal();
 
             // Close dialog
-            if (commonDailogController != null)
+            if (commonDialogController != null)
             {
                 EventBus.TriggerEvent(new CloseCommonMessageMenuEvent(CommonMessageDlgCanvasController.DlgGoal.None));
 
-                commonDailogController.Close();
-                UnityEngine.Object.Destroy(commonDailogController.gameObject); // Destroy this dialog directly for now
+                commonDialogController.Close();
+                UnityEngine.Object.Destroy(commonDialogController.gameObject); // Destroy this dialog directly for now
             }
 
             // The coroutine runs on this state object, so the result dialog depends on this state
@@ -426,12 +426,12 @@ namespace VRMeeting.States.AppStates
             VRMeetingDataManager.instance.PersonalSavedData.SaveDataToServer();
 
             // Close dialog
-            if (commonDailogController != null)
+            if (commonDialogController != null)
             {
                 EventBus.TriggerEvent(new CloseCommonMessageMenuEvent(CommonMessageDlgCanvasController.DlgGoal.None));
 
-                commonDailogController.Close();
-                UnityEngine.Object.Destroy(commonDailogController.gameObject); // Destroy this dialog directly for now
+                commonDialogController.Close();
+                UnityEngine.Object.Destroy(commonDialogController.gameObject); // Destroy this dialog directly for now
             }
 
             GotoNextState();
@@ -443,14 +443,14 @@ namespace VRMeeting.States.AppStates
         /// </summary>
         private string UpdateText(string key, string defaultText)
         {
-            var _text = SmartLocalization.LanguageManager.Instance.GetTextValue(key);
-            if (string.IsNullOrEmpty(_text))
+            var text = SmartLocalization.LanguageManager.Instance.GetTextValue(key);
+            if (string.IsNullOrEmpty(text))
             {
                 return defaultText;
             }
             else
             {
-                return _text;
+                return text;
             }
         }
     }

@@ -14,14 +14,14 @@ namespace VRMeeting.States.AppStates
     public class VRMeetingDetermineNextRoomState : IState
     {
         private bool bIsSignOutComplete = false;
-        private bool bIsStateExisting = false;
+        private bool bIsStateExiting = false;
 
         public override void EnterState()
         {
             bIsSignOutComplete = false;
             // Both flags are reset on entry because the same state object may be entered again
             // after an earlier sign-out.
-            bIsStateExisting = false;
+            bIsStateExiting = false;
 
             Debug.Log($"[VRMeetingDetermineNextRoomState][EnterState][Enter] SignOutFromSelfPersonalOffice : {VRMeetingUserLoginManager.instance.SignOutFromSelfPersonalOffice.ToString()}" +
                         $", IsRoomToRoom : {ManagerComponent<VRMeetingRoomToRoomManager>.Instance.IsRoomToRoom.ToString()}" +
@@ -89,7 +89,7 @@ namespace VRMeeting.States.AppStates
 
         public override void ExitState()
         {
-            bIsStateExisting = true;
+            bIsStateExiting = true;
         }
 
         /// <summary>
@@ -98,7 +98,7 @@ namespace VRMeeting.States.AppStates
         /// </summary>
         public override void UpdateState()
         {
-            if (bIsStateExisting)
+            if (bIsStateExiting)
             {
                 return;
             }
